@@ -1,0 +1,35 @@
+using System;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Forms;
+using EmbeddedBrowserHelper;
+using Message = System.Windows.Forms.Message;
+
+namespace EmbeddedBrowser
+{
+    /// <summary>
+    /// Form whose window messages are offered to FormWndProc subscribers before the default Windows
+    /// Forms handling.
+    /// </summary>
+    internal class BrowserWindow : Form
+    {
+        public event HwndSourceHook FormWndProc;
+        protected override void WndProc(ref Message m)
+        {
+            // With no subscriber, messages go straight to default handling.
+            if (null != FormWndProc)
+            {
+                bool handled = false;
+                IntPtr result = FormWndProc(m.HWnd, m.Msg, m.WParam, m.LParam, ref handled);
+                if (handled)
+                {
+                    // The handler's result is kept only when it sets handled.
+                    m.Result = result;
+                }
+            }
+            // This runs even when a handler set handled, so default processing always follows and
+            // may set m.Result again.
+            base.WndProc(ref m);
+        }
+    }
+}
