@@ -38,6 +38,7 @@ namespace BulletinBoard.Gadget
 	{
 		Silent,
 		GenericMessage,
-		SpecificMessage
+		SpecificMessage,
+		Fatal = GenericMessage
 	}
 }

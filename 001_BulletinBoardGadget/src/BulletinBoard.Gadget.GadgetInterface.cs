@@ -10,7 +10,9 @@ namespace BulletinBoard.Gadget
 		CanNotUnpin,
 		CanNotCopy,
 		CanNotSelect,
-		ShowDescription
+		ShowDescription,
+		IsWidthResizable, IsHeightResizable, PreviewableContent, HasDragDropExtension, Resizable, Rotatable,
+		Draggable, Replicatable, UrlFollowable, ContextMenu, GenericMoniker, HasToolTip, HasLabel
 	}
 
 	/// <summary>
@@ -21,21 +23,25 @@ namespace BulletinBoard.Gadget
 	{
 		Default,
 		True,
-		False
+		False,
+		Implemented = True, Handled = True, NotImplemented = Default, NotHandled = Default
 	}
 
 	public enum ToolTipType
 	{
 		Text,
 		Custom,
-		Replace
+		Replace,
+		None,
+		Default = Text
 	}
 
 	public enum ResizeType
 	{
 		None,
 		Resiable,
-		Scalable
+		Scalable,
+		NONE = None, FreeSizing = Resiable, FREELY = Resiable, NonProportional = Resiable, AllEdge = Resiable, UNIFORM = Scalable
 	}
 
 	public interface IGadget
@@ -116,7 +122,12 @@ namespace BulletinBoard.Gadget
 		BottomLeft,
 		BottomRight,
 		Corner,
-		Release
+		Release,
+		OVERSIZE,
+		NONE = None, DEFAULT = None, LEFT = Left, RIGHT = Right, BOTTOM = Bottom, TOP = Top,
+		TOP_LEFT = TopLeft, TOP_RIGHT = TopRight, BOTTOM_LEFT = BottomLeft, BOTTOM_RIGHT = BottomRight,
+		UPPERLEFT = TopLeft, UPPERRIGHT = TopRight, LOWERLEFT = BottomLeft, LOWERRIGHT = BottomRight,
+		RIGHTBOTTOM = BottomRight, SCALE = Corner
 	}
 
 	public interface IGadgetConvertToNote

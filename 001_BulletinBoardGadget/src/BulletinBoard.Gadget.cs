@@ -100,7 +100,8 @@ namespace BulletinBoard.Gadget
 		OK,
 		Cancel,
 		Yes,
-		No
+		No,
+		Ok = OK, Canceled = Cancel
 	}
 
 	public enum ChildWindowButton
@@ -110,7 +111,8 @@ namespace BulletinBoard.Gadget
 		OKCancel,
 		YesNo,
 		YesNoCancel,
-		Cancel
+		Cancel,
+		Ok = OK, OnlyOK = OK, OkCancel = OKCancel, OK_Cancel = OKCancel
 	}
 
 	public class GadgetAddedEventArgs : System.EventArgs
@@ -152,7 +154,9 @@ namespace BulletinBoard.Gadget
 		Deserialize,
 		Drop,
 		Undo,
-		Paste
+		Paste,
+		API, Clipping, Initialize, Reload, USER, None,
+		BoardData = Deserialize, Clipboard = Paste, Undoer = Undo
 	}
 
 	public delegate void DragDropHandler( IBulletinBoard board, DragDropEventArg arg );
@@ -180,6 +184,8 @@ namespace BulletinBoard.Gadget
 		FileContent,
 		Url,
 		ShellItem,
-		Internal
+		Internal,
+		Evernote, SuperFile, Clip,
+		FileContet = FileContent, ShellIdList = ShellItem
 	}
 }

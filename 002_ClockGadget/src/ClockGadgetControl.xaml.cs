@@ -121,7 +121,7 @@ namespace ClockGadget
             ClockSettingWindow setWin = new ClockSettingWindow(_clockName, _timeZoneID, _clockFaceNo);            
 
             IBulletinBoardChildWindowHost cwinHost = _board.GetChildWindowHost();            
-            ChildWindowResult result = cwinHost.ShowChildWindow(setWin, "", ChildWindowButton.OK | ChildWindowButton.Cancel);
+            ChildWindowResult result = cwinHost.ShowChildWindow(setWin, "", ChildWindowButton.OKCancel);
 
             if (result == ChildWindowResult.OK)
             {

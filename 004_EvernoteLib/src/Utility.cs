@@ -8,7 +8,7 @@ using System.Reflection;
 /// General helpers for paths, unique names, hex encoding, time formatting and small collection
 /// utilities.
 /// </summary>
-static class Utility {
+public static class Utility {
     #region Files
 
     public const string EXE_EXT = ".exe";
@@ -265,7 +265,7 @@ static class Utility {
     /// is written with the StreamWriter default UTF-8 encoding. The position is reset to 0 so
     /// readers start at the beginning.
     /// </summary>
-    public static Stream StringToStream(string str) {
+    public static Stream StringToStream(this string str) {
         var stream = new System.IO.MemoryStream();
         var writer = new System.IO.StreamWriter(stream);
         writer.Write(str);
@@ -388,7 +388,7 @@ static class Utility {
         return e == null || 0 == e.Count();
     }
 
-    public static int SafeCount<T>(IEnumerable<T> e) {
+    public static int SafeCount<T>(this IEnumerable<T> e) {
         if (e == null)
             return 0;
         return e.Count();

@@ -110,11 +110,11 @@ namespace BulletinBoard.Share
 
         /// <summary>
         /// Strips the root prefix wherever it is found in the path, trying the form with a
-        /// backslash first. With no match the path is returned as it is.
+        /// directory separator first. With no match the path is returned as it is.
         /// </summary>
         public string GetRelativePath( string relativePath )
         {
-            string front = this.RootDir + "\\";
+            string front = this.RootDir + Path.DirectorySeparatorChar;
             int index = relativePath.IndexOf( front );
 
             if ( 0 <= index )
