@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Win32 calls shared by the board program and its browser helper.
 /// </summary>
-public static class Interop
+public static partial class Interop
 {
 	[DllImport("gdi32.dll")]
 	[return: MarshalAs(UnmanagedType.Bool)]
