@@ -148,6 +148,7 @@ namespace EvernoteLib
             Added = 1,
             Modified = 2,
             Expunged = 3,
+            Deleted = Expunged,
         }
 
         public class NoteChangedEventArg

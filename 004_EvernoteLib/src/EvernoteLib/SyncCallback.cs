@@ -6,6 +6,9 @@ namespace EvernoteLib
     /// </summary>
     public enum SyncProgress
     {
-        GetInformation = 0, DownloadNote, DownloadResource, Upload, UploadNote
+        GetInformation = 0, DownloadNote, DownloadResource, Upload, UploadNote,
+        // The names the program's progress window reads.
+        SyncingInfo = GetInformation, DownloadingNote = DownloadNote, DownloadingNoteContent = DownloadResource,
+        UploadingNote = Upload, UploadingNoteContent = UploadNote
     }
 }
