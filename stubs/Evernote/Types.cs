@@ -100,6 +100,13 @@ namespace Evernote.EDAM.Type
         public long UploadLimitNextMonth { get; set; }
     }
 
+    public class UserAttributes
+    {
+        public int SentEmailCount { get; set; }
+        public long SentEmailDate { get; set; }
+        public int DailyEmailLimit { get; set; }
+    }
+
     public class User
     {
         public int Id { get; set; }
@@ -109,6 +116,7 @@ namespace Evernote.EDAM.Type
         public string Timezone { get; set; }
         public PrivilegeLevel Privilege { get; set; }
         public string ShardId { get; set; }
+        public UserAttributes Attributes { get; set; }
         public Accounting Accounting { get; set; }
     }
 

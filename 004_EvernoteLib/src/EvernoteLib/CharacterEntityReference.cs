@@ -13,8 +13,7 @@ namespace EvernoteLib {
 
         /// <summary>
         /// Maps an entity name without the "&amp;" and ";" to its numeric reference, including both
-        /// delimiters. The comparer ignores case, so names that differ only in case share one key.
-        /// The later assignment wins.
+        /// delimiters. Names are case-sensitive, as in HTML: "Agrave" and "agrave" are two keys.
         /// </summary>
         private static readonly Dictionary<string, string> _characterEntityReferences;
         /// <summary>
@@ -27,7 +26,7 @@ namespace EvernoteLib {
         /// it would miss entries.
         /// </summary>
         static CharacterEntityReference() {
-            _characterEntityReferences = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            _characterEntityReferences = new Dictionary<string, string>(StringComparer.Ordinal);
             // Latin-1 range: code points 160 to 255, in order.
             _characterEntityReferences["nbsp"] = "&#160;";
             _characterEntityReferences["iexcl"] = "&#161;";
@@ -285,7 +284,7 @@ namespace EvernoteLib {
             // Keys are letters and digits only, so they go into the pattern without escaping. The
             // required trailing ";" makes the engine backtrack past shorter names. For example, in
             // "&notin;" the alternative "not" fails at "i", and "notin" then matches.
-            _matcher = new Regex("&(" + string.Join("|", _characterEntityReferences.Keys.ToArray()) + ");", RegexOptions.IgnoreCase);
+            _matcher = new Regex("&(" + string.Join("|", _characterEntityReferences.Keys.ToArray()) + ");");
         }
 
         #endregion // privates
@@ -297,8 +296,6 @@ namespace EvernoteLib {
         /// "&amp;amp;" passes through unchanged because those names are not keys.
         /// </summary>
         public static string ResolveCharacterEntityReferences(string html) {
-            // The lookup ignores case like the regex, so "&COPY;" resolves the same way as
-            // "&copy;".
             return _matcher.Replace(html, m => _characterEntityReferences[m.Groups[1].Value]);
         }
         #endregion // publics

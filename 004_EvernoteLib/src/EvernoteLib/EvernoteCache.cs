@@ -1580,7 +1580,7 @@ namespace EvernoteLib
 
                     // noteのリソースのハッシュを更新
                     nc.Note.Resources.Add(res);
-                    var old = nc.Note.Resources.First(rr => rr.Data != null && Utility.IsEqualIgnoreCase(EvernoteUtility.HashToString(rr.Data.BodyHash), orgHash));
+                    var old = nc.Note.Resources.FirstOrDefault(rr => rr.Data != null && Utility.IsEqualIgnoreCase(EvernoteUtility.HashToString(rr.Data.BodyHash), orgHash));
                     if (old != null)
                     {
                         MyDebug.WriteLine("Remove original resource " + old);
@@ -2991,8 +2991,8 @@ namespace EvernoteLib
             if (c == 0)
             {
                 var s = fullPath.Substring(_cacheDir.Length);
-                // 先頭に「\」が入る
-                if (0 < s.Length && s[0] == '\\')
+                // 先頭に区切り文字が入る
+                if (0 < s.Length && s[0] == Path.DirectorySeparatorChar)
                 {
                     s = s.Substring(1);
                 }

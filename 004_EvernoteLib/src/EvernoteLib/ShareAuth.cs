@@ -125,10 +125,10 @@ namespace EvernoteLib
         {
             try
             {
-                string fn = GetCacheDirPath(ShareAuthXml.FILENAME);
+                string fn = GetCacheDirPath(SHARED_NOTEBOOK_FILENAME);
                 if (File.Exists(fn))
                 {
-                    MyDebug.WriteLine("Delete ShareAuthXml [{0}]", fn);
+                    MyDebug.WriteLine("Delete SharedNotebook [{0}]", fn);
                     File.Delete(fn);
                 }
             }

@@ -167,6 +167,7 @@ namespace WebClip.NoteConverter
                 XmlReaderSettings setting = new XmlReaderSettings();
                 setting.ValidationType = ValidationType.DTD;
                 setting.ProhibitDtd = false;
+                setting.XmlResolver = new EnmlDtdResolver();
 
                 setting.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(ValidationCallBack);
 
@@ -824,7 +825,7 @@ namespace WebClip.NoteConverter
                 MyDebug.WriteLine("Could not append local dtd declaration. retry to Network dtd");
                 try
                 {
-                    CreateDTD(EN_DTD);
+                    _ContentDataDocumnet.AppendChild(CreateDTD(EN_DTD));
                 }
                 catch( Exception ex2 ) {
                     MyDebug.ExceptionLog(ex2);

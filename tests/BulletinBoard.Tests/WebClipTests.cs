@@ -1,0 +1,32 @@
+extern alias EvernoteLib;
+using System.IO;
+using System.Linq;
+using WebClip;
+using Xunit;
+
+public class WebClipTests : EvernoteTestBase
+{
+    [Fact]
+    public void ClipIsImportedAsANoteWithItsImages()
+    {
+        var cache = SignedIn("a");
+        string dir = Path.Combine(Root, "clip");
+        Directory.CreateDirectory(dir);
+        string logo = Path.Combine(dir, "logo.png");
+        File.WriteAllBytes(logo, Png);
+        string clip = Path.Combine(dir, "clip.html");
+        File.WriteAllText(clip, "<HTML><HEAD><TITLE>Clipped page</TITLE></HEAD><BODY><DIV class=\"box\">Hello <B>web</B>" +
+            "<IMG src=\"" + logo + "\" /></DIV><P>More</P></BODY></HTML>");
+
+        var note = new ImportWebClip().Import(clip, "http://example.com/page", this, cache, cache.DefaultNotebook.CacheGuid);
+
+        Assert.Equal("Clipped page", note.Title);
+        Assert.Equal("http://example.com/page", note.Note.Attributes.SourceURL);
+        string content = note.NoteContent;
+        Assert.Contains("<b>web</b>", content);
+        Assert.Contains("<en-media", content);
+        Assert.DoesNotContain("class=", content);
+        Assert.Equal("image/png", note.FirstResource.Resource.Mime);
+        Assert.False(cache.Sync().HasError);
+    }
+}
