@@ -91,8 +91,13 @@ namespace EmbeddedBrowser
         {
             MessageBoxButtons buttons = MessageBoxButtons.OK;
             // The first test that matches wins, so a type whose bits cover several values gets the
-            // earliest branch. With no match the box shows OK only.
-            if (MessageType.YesNo == (type & MessageType.YesNo))
+            // earliest branch: Retry/Cancel (5) comes before Yes/No (4), whose bits it holds. With
+            // no match the box shows OK only.
+            if (MessageType.RetryCancel == (type & MessageType.RetryCancel))
+            {
+                buttons = MessageBoxButtons.RetryCancel;
+            }
+            else if (MessageType.YesNo == (type & MessageType.YesNo))
             {
                 buttons = MessageBoxButtons.YesNo;
             }
@@ -137,8 +142,8 @@ namespace EmbeddedBrowser
 
             IntPtr iRet = IntPtr.Zero;
 
-            // These are the Win32 MessageBox codes IDOK 1, IDCANCEL 2, IDYES 6 and IDNO 7. Any
-            // other result gives zero.
+            // These are the Win32 MessageBox codes IDOK 1, IDCANCEL 2, IDRETRY 4, IDYES 6 and IDNO
+            // 7. Any other result gives zero.
             if (result == DialogResult.OK)
             {
                 iRet = new IntPtr(1);
@@ -146,6 +151,10 @@ namespace EmbeddedBrowser
             else if (result == DialogResult.Cancel)
             {
                 iRet = new IntPtr(2);
+            }
+            else if (result == DialogResult.Retry)
+            {
+                iRet = new IntPtr(4);
             }
             else if (result == DialogResult.Yes)
             {
