@@ -9,7 +9,7 @@ namespace EmbeddedBrowser
 {
     /// <summary>
     /// Form whose window messages are offered to FormWndProc subscribers before the default Windows
-    /// Forms handling.
+    /// Forms handling, which a subscriber that sets handled replaces.
     /// </summary>
     internal class BrowserWindow : Form
     {
@@ -23,12 +23,12 @@ namespace EmbeddedBrowser
                 IntPtr result = FormWndProc(m.HWnd, m.Msg, m.WParam, m.LParam, ref handled);
                 if (handled)
                 {
-                    // The handler's result is kept only when it sets handled.
+                    // The handler's result is kept only when it sets handled, and default
+                    // processing, which would set m.Result again, is skipped.
                     m.Result = result;
+                    return;
                 }
             }
-            // This runs even when a handler set handled, so default processing always follows and
-            // may set m.Result again.
             base.WndProc(ref m);
         }
     }

@@ -5,45 +5,37 @@ using System.Security.Cryptography;
 
 namespace FormBrowser
 {
-    /// <summary>
-    /// Field order and types follow the Win32 COPYDATASTRUCT layout passed with WM_COPYDATA;
-    /// reordering or resizing fields breaks marshaling across processes.
-    /// </summary>
-    public struct COPYDATASTRUCT
+    // The messages exchanged with the owner are EmbeddedBrowser.Req (003), in the order of the
+    // former TMSP_MSG_* codes; their COPYDATASTRUCT is Interop's.
+    static class Program
     {
-        public IntPtr dwData;
-        public int cbData;
-        public IntPtr lpData;
-    }
+        /// <summary>
+        /// FormBrowser.exe x y width height url [owner]: shows the borderless browser at x, y with
+        /// that size and opens url, which is also its home page. The page is zoomed against that
+        /// first size when the owner later resizes the browser. owner is the decimal handle of the
+        /// window that receives its reports; without it, the first message from the owner tells it.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
 
-    /// <summary>
-    /// Values are implicit from declaration order, starting at zero; inserting or reordering
-    /// members shifts codes both processes must agree on.
-    /// </summary>
-    enum TMSP_MSG
-    {
-        TMSP_MSG_RESTART,
-        TMSP_MSG_SIZECHANGE,
-        TMSP_MSG_POSCHANGE,
-        TMSP_MSG_FULLSCREEN,
-        TMSP_MSG_EXITSCREEN,
-        TMSP_MSG_HOME,
-        TMSP_MSG_BACK,
-        TMSP_MSG_NEXT,
-        TMSP_MSG_REFRESH,
-        TMSP_MSG_DONE,
-        TMSP_MSG_EXIT,
-        TMSP_MSG_BACK_ISENABLE,
-        TMSP_MSG_NEXT_ISENABLE,
-        TMSP_MSG_DOCUMENTCOMPLETED,
-        TMSP_MSG_NAVIGATE_URL,
-        TMSP_MSG_PRINT,
-        TMSP_MSG_NAVIGATING,
-        TMSP_MSG_NAVIGATED,
-        TMSP_MSG_PROGRESS,
-        TMSP_MSG_DOWNLOAD_BEGIN,
-        TMSP_MSG_DOWNLOAD_COMPLETE,
-        TMSP_MSG_BROWSER_LOG,
-        TMSP_MSG_BROWSER_SHOW_MESSAGE,
+            int x = int.Parse(args[0]);
+            int y = int.Parse(args[1]);
+            int w = int.Parse(args[2]);
+            int h = int.Parse(args[3]);
+            webForm form = new webForm(x, y, w, h);
+            form.Url = args[4];
+            form.BrowserWidth = w;
+            form.BrowserHeight = h;
+            if (args.Length > 5)
+            {
+                form.Ownerhandle = new IntPtr(long.Parse(args[5]));
+            }
+            form.myFormBrowser.Navigate(form.Url);
+
+            Application.Run(form);
+        }
     }
 }

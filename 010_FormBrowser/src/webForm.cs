@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 
 using System.Threading;
 using System.Windows.Threading;
+using EmbeddedBrowser;
 
 namespace FormBrowser
 {
@@ -37,13 +38,14 @@ namespace FormBrowser
         EmbeddedBrowser.WebBrowserMessage _webBrowserMessage = new EmbeddedBrowser.WebBrowserMessage();
         public webForm(int x, int y, int w, int h)
         {
-            Left = x;   //位置設定(独立)させているのでこれで正解？？
+            InitializeComponent();
+
+            // After InitializeComponent, whose ClientSize would replace the size.
+            Left = x;
             Top = y;
             Width = w;
             Height = h;
             StartPosition = FormStartPosition.Manual;
-
-            InitializeComponent();
 
             if (m_ZoomClassPtr == null)
             {
@@ -58,8 +60,13 @@ namespace FormBrowser
             this.Cursor = Cursors.WaitCursor;
 
 
-            _dpi = BulletinBoard.DeviceHelper.DpiX / 96.0;
-            MyDebug.WriteLine("DPI " + _dpi);
+            try {
+                // Windows only (WPF and GDI); elsewhere, as under Mono, the scale stays 1.
+                _dpi = BulletinBoard.DeviceHelper.DpiX / 96.0;
+                MyDebug.WriteLine("DPI " + _dpi);
+            } catch (Exception ex) {
+                MyDebug.WriteLine(ex);
+            }
 
             try {
                 MyDebug.WriteLine("***AllowWebBrowserDrop");
@@ -246,7 +253,7 @@ namespace FormBrowser
             for (int indx = 0; indx < s.Length; )
             {
                 int newIndx = s.IndexOf('\n', indx);
-                if (indx < newIndx)
+                if (indx <= newIndx)
                 {
                     lStr.Add(s.Substring(indx, newIndx - indx));
                     indx = newIndx + 1;
@@ -281,6 +288,7 @@ namespace FormBrowser
 
                     case ((int)Req.Req_ShowBrowser): //WinDowsStateMinimized(復帰)
                         this.WindowState = FormWindowState.Normal;
+                        this.Show();    // after Req_Done's Hide
                         break;
 
                     case ((int)Req.Req_Home): //ホームページの表示
@@ -340,6 +348,7 @@ namespace FormBrowser
         private void EndMyProject()
         {
             FinalizedisplayTimer();
+            m_ZoomClassPtr.Dispose();
             this.Close();
         }
 
