@@ -10,7 +10,7 @@ using Microsoft.Win32;
 namespace IxteTo
 {
     [Guid("646CE14C-1437-4ecb-A53C-0B07BE658ED1")]
-    [ProgIDAttribute("MelriNiaCom.IxteTo")]
+    [ProgId("MelriNiaCom.IxteTo")]
     [ClassInterface(ClassInterfaceType.AutoDual)]
     public class IxteTo : IIxteTo
     {
@@ -117,7 +117,7 @@ namespace IxteTo
                 try
                 {
                     object index=idx;
-                    HTMLWindow2Class frameWin = (HTMLWindow2Class)frames.item(ref index);
+                    IHTMLWindow2 frameWin = (IHTMLWindow2)frames.item(ref index);
                     IHTMLDocument2 frameDoc = frameWin.document;
                     string frameUrl = frameDoc.url;
                     SaveXMLframe(frameDoc, ContentsFolderPath, FolderName, frameUrl,dicFramesMap);
@@ -292,7 +292,7 @@ namespace IxteTo
                     try
                     {
                         object index = idx;
-                        HTMLWindow2Class frameWin = (HTMLWindow2Class)frames.item(ref index);
+                        IHTMLWindow2 frameWin = (IHTMLWindow2)frames.item(ref index);
                         IHTMLDocument2 frameDoc = frameWin.document;
                         // Recursing first and ORing afterwards ensures every frame is still
                         // visited once a selection has been found.
@@ -714,14 +714,14 @@ namespace IxteTo
             return value;
         }
         /// <summary>
-        /// Example: "/pics/photograph_large.jpg?x=1" gives "photograph.jpg"; the query is removed
-        /// by GetExtension and GetFileNameWithoutExtension.
+        /// Example: "/pics/photograph_large.jpg?x=1" gives "photograph.jpg"; the query is left out
+        /// by taking the URI's path only.
         /// </summary>
         private string FileNameLengthCheck(string FilePath)
         {
             string truncedFileName = "";
             Uri uri = new Uri(FilePath);
-            string fullName = uri.PathAndQuery;
+            string fullName = uri.AbsolutePath;
             string extName = Path.GetExtension(fullName);
 
             string fileName = Path.GetFileNameWithoutExtension(fullName);
@@ -786,10 +786,11 @@ namespace IxteTo
             return ret;
         }
         /// <summary>
-        /// Has an empty body, so nothing passed to it is written anywhere.
+        /// Appends the text as one entry to this logger's file.
         /// </summary>
         public void WriteLog(string text)
         {
+            WriteLogFile(Path.GetFileName(_logFilePath), text + "\r\n");
         }
 
         public void WriteLogFile(string fileName, string text)
