@@ -52,6 +52,7 @@ namespace WebThumbnailGadget
             _storage = storage;
 
             InitializeComponent();
+            this.ContextMenuOpening += new ContextMenuEventHandler(WebThumbnailGadget_ContextMenuOpening);
             serverstate = ServerState.FINISH;
             isConnecting = new ManualResetEvent(true);
 
@@ -106,7 +107,11 @@ namespace WebThumbnailGadget
         {
             MyDebug.Enter();
             _isthumbnail = isthumbnail;
-            _bulletinboard.OnGadgetSettingUpdated(this);
+            // The factory renders before the board pins the gadget, so a failure can come first.
+            if (_bulletinboard != null)
+            {
+                _bulletinboard.OnGadgetSettingUpdated(this);
+            }
             Redraw();
         }
 
@@ -255,6 +260,7 @@ namespace WebThumbnailGadget
 
         private WebRendererService serv;
         private WebRendererReceiver recv;
+        private IpcChannel clientchannel;
         private ServerState serverstate;
         DispatcherTimer server_timeout_timer;
         private bool isHaveSemaphore;
@@ -305,6 +311,7 @@ namespace WebThumbnailGadget
             prop["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
             IpcChannel clientch = new IpcChannel(prop, cliefprov, serverprov);
             ChannelServices.RegisterChannel(clientch, false);
+            clientchannel = clientch;
             string url = String.Format("ipc://WebThumbnailServer_{0}/WebRendererService", servicename);
             serv = (WebRendererService)Activator.GetObject(typeof(WebRendererService), url);
         }       
@@ -432,7 +439,7 @@ namespace WebThumbnailGadget
             recv.SetNotify(this);
             RemotingServices.Marshal(recv, remote_name, typeof(WebRendererReceiver));
 
-            IpcChannel server_ch = (IpcChannel)ChannelServices.RegisteredChannels[0];
+            IpcChannel server_ch = clientchannel;
             ChannelDataStore cds = (ChannelDataStore)server_ch.ChannelData;
             string chname = cds.ChannelUris[0];
             string fullpath = String.Format("{0}/{1}", chname, remote_name);
@@ -609,7 +616,10 @@ namespace WebThumbnailGadget
         {
             MyDebug.Enter();
             _title = title;
-            _bulletinboard.OnGadgetSettingUpdated(this);
+            if (_bulletinboard != null)
+            {
+                _bulletinboard.OnGadgetSettingUpdated(this);
+            }
             MyDebug.WriteLine("End ChangeTitle");
         }
 
@@ -734,7 +744,11 @@ namespace WebThumbnailGadget
         #region ContextMenu
         private void WebThumbnailGadget_ContextMenuOpening(object o, ContextMenuEventArgs e)
         {
-            this._contextmenu.SetThumbnailMenu(_isthumbnail);
+            // The menu items come from GetCustomMenuItems, which the board may call after this.
+            if (this._contextmenu != null)
+            {
+                this._contextmenu.SetThumbnailMenu(_isthumbnail);
+            }
         }
         #endregion
 
@@ -882,7 +896,8 @@ namespace WebThumbnailGadget
             string validFilename;
             string linkpath;
             
-            validFilename = title;
+            // A new link has no title until its page has loaded.
+            validFilename = title ?? "";
             validFilename = validFilename.Replace('*', '_');
             validFilename = validFilename.Replace('|', '_');
             validFilename = validFilename.Replace('\'', '_');
