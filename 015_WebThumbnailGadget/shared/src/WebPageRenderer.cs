@@ -99,7 +99,15 @@ namespace WebThumbnailHelper
 				return;
 			}
 
-			SendThumbnail();
+			try
+			{
+				SendThumbnail();
+			}
+			catch ( Exception ex )
+			{
+				// A page that cannot be drawn leaves the gadget its icon; the page is still done.
+				Debug.WriteLine( ex );
+			}
 			Notify( delegate { _notify.OnWebRendererStateChanged( State.COMPLETE ); } );
 			Notify( delegate { _notify.OnWebRendererComplete(); } );
 		}
