@@ -80,6 +80,14 @@ namespace BulletinBoard {
              MaximizedTopMarginPercent = 0;
         }
 
+        /// <summary>
+        /// Scheme and host that take the place of Box.net's in its URLs, e.g. http://127.0.0.1:8760
+        /// for the stand-in server (stubs/BoxNet); empty keeps Box.net.
+        /// </summary>
+        public static string BoxNetServer { get {
+            return XmlHelper.ReadElementText(RootElement, "BoxNetServer", null);
+        } }
+
         public static double MarketPlaceBoardRatio {get {
             return XmlHelper.ReadElementDouble(RootElement, "MarketPlaceBoardRatio", 1);
         }}

@@ -55,6 +55,12 @@ namespace BulletinBoard.BoxNet
 
         private string ConvertProtocol(string url)
         {
+            string server = Configuration.BoxNetServer;
+            if (!string.IsNullOrEmpty(server) && url.StartsWith("https://"))
+            {
+                url = server.TrimEnd('/') + url.Substring(url.IndexOf('/', "https://".Length));
+            }
+
             if (ConvertToHttp)
             {
                 return "http:" + url.Substring("https:".Length);
@@ -87,8 +93,7 @@ namespace BulletinBoard.BoxNet
             {
                 if (e.InnerException is AuthenticationException && !ConvertToHttp)
                 {
-                    var result = AppMessage.AppMessageBoxUiThread("BOX_NET_ASK_USE_HTTP", MessageBoxButton.YesNo, MessageBoxImage.Question);
-                    if (result == MessageBoxResult.Yes)
+                    if (AskUseHttp())
                     {
                         ConvertToHttp = true;
                         request = ConvertProtocol(request);
@@ -113,6 +118,13 @@ namespace BulletinBoard.BoxNet
             }
 
             return null;
+        }
+
+        // Apart from RestRequest, so that it runs without WPF until the question is asked.
+        private static bool AskUseHttp()
+        {
+            var result = AppMessage.AppMessageBoxUiThread("BOX_NET_ASK_USE_HTTP", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            return result == MessageBoxResult.Yes;
         }
 
         private XDocument LoadXml(string url)
