@@ -98,8 +98,8 @@ public class BoxNetHelperTests : IDisposable
     {
         var box = LogOn(new BoxNetHelper());
         string boards = (string)CreateFolder(box, "0", "Boards", "create_ok").Element("folder_id");
-        string board = (string)CreateFolder(box, boards, "My Board", "create_ok").Element("folder_id");
-        var again = CreateFolder(box, boards, "My Board", "s_folder_exists");
+        string board = (string)CreateFolder(box, boards, "Tom & Jerry #1+%20", "create_ok").Element("folder_id");
+        var again = CreateFolder(box, boards, "Tom & Jerry #1+%20", "s_folder_exists");
         Assert.Equal(board, (string)again.Element("folder_id"));
         Assert.Equal(box.RestRequest("get_account_info", true).Element("user").Element("user_id").Value, (string)again.Element("user_id"));
         Upload(box, board, "Board.xml", new byte[] { 1 });
@@ -108,7 +108,7 @@ public class BoxNetHelperTests : IDisposable
         var listed = root.Element("folders").Elements("folder").Single(f => (string)f.Attribute("name") == "Boards")
             .Element("folders").Elements("folder").Single();
         Assert.Equal(board, (string)listed.Attribute("id"));
-        Assert.Equal("My Board", (string)listed.Attribute("name"));
+        Assert.Equal("Tom & Jerry #1+%20", (string)listed.Attribute("name"));
         Assert.Equal("Board.xml", (string)listed.Element("files").Element("file").Attribute("file_name"));
 
         var deleted = box.RestRequest("delete", true, new BoxNetHelper.RestParam("target", "folder"), new BoxNetHelper.RestParam("target_id", board));

@@ -24,7 +24,8 @@ namespace BulletinBoard.BoxNet
 
             public string Format()
             {
-                return string.Format("&{0}={1}", this.Key, this.Value);
+                // Escaped, so that a name holding &, #, + or % reaches the server whole.
+                return string.Format("&{0}={1}", this.Key, Uri.EscapeDataString(this.Value ?? ""));
             }
 
             public string Key
