@@ -141,8 +141,8 @@ namespace Windows7Taskbar
             {
                 case NativeMethods.WM_DWMSENDICONICTHUMBNAIL:
                     {
-                        int lParam = m.LParam.ToInt32();
-                        var args = new BitmapRequestedEventArgs((lParam >> 16) & 0xFFFF, lParam & 0xFFFF);
+                        long lParam = m.LParam.ToInt64();
+                        var args = new BitmapRequestedEventArgs((int)((lParam >> 16) & 0xFFFF), (int)(lParam & 0xFFFF));
                         if (ThumbnailRequested != null)
                         {
                             ThumbnailRequested(this, args);
@@ -171,13 +171,13 @@ namespace Windows7Taskbar
                         return true;
                     }
                 case NativeMethods.WM_ACTIVATE:
-                    if ((m.WParam.ToInt32() & 0xFFFF) != NativeMethods.WA_INACTIVE)
+                    if ((m.WParam.ToInt64() & 0xFFFF) != NativeMethods.WA_INACTIVE)
                     {
                         OnActivateActive();
                     }
                     return false;
                 case NativeMethods.WM_SYSCOMMAND:
-                    if ((m.WParam.ToInt32() & 0xFFF0) != NativeMethods.SC_CLOSE)
+                    if ((m.WParam.ToInt64() & 0xFFF0) != NativeMethods.SC_CLOSE)
                     {
                         return false;
                     }
