@@ -29,7 +29,7 @@ namespace BulletinBoard
         }
 
         // ログファイルに書き込む
-        public static string WriteErrorLog(string text, string errorInfo, Exception ex)
+        public static string WriteErrorLog(string text, string errorInfo = null, Exception ex = null)
         {
             DateTime dt = DateTime.Now;
             string log = "---Error: " + dt.ToString() + "\r\n";
@@ -105,7 +105,7 @@ namespace BulletinBoard
         /// Builds a dialog for a file error: the resource text, then the archive-file line with the
         /// file name. A null resource id falls back to FATAL_ERROR.
         /// </summary>
-        public static void ShowErrorMessageFile(string textResourceId, string file, ErrorCode errorCode, Exception ex, string hiddenErrorInfo)
+        public static void ShowErrorMessageFile(string textResourceId, string file, ErrorCode errorCode, Exception ex, string hiddenErrorInfo = null)
         {
             // エラー情報
             string errorInfo = "ErrorCode: [" + errorCode.ToString() + "]";
@@ -144,7 +144,7 @@ namespace BulletinBoard
 
 
         // テキストに該当のエラーコードを追加して、アプリのメッセージボックスで表示
-        public static void ShowFatalErrorMessage(ErrorCode errorCode, Exception ex, string hiddenErrorInfo)
+        public static void ShowFatalErrorMessage(ErrorCode errorCode, Exception ex, string hiddenErrorInfo = null)
         {
             ShowErrorMessage("FATAL_ERROR", errorCode, ex, hiddenErrorInfo);
         }
@@ -154,7 +154,7 @@ namespace BulletinBoard
         /// nothing, Fatal names the gadget with its own error code, and SpecificMessage shows its
         /// text. In those cases the resource id and errorCode text are skipped.
         /// </summary>
-        public static void ShowErrorMessage(string textResourceId, ErrorCode errorCode, Exception ex, string hiddenErrorInfo)
+        public static void ShowErrorMessage(string textResourceId, ErrorCode errorCode, Exception ex = null, string hiddenErrorInfo = null)
         {
             // エラー情報
             string errorInfo = "ErrorCode: [" + errorCode.ToString() + "]";

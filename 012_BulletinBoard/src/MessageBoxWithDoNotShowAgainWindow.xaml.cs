@@ -88,7 +88,7 @@ namespace BulletinBoard
             MessageBoxButton button,
             MessageBoxResult defaultResult,
             Window owner,
-            bool bulletinBoardDialog)
+            bool bulletinBoardDialog = true)
         {
             XDocument setting = null;
             XElement root = null;

@@ -92,7 +92,7 @@ static class XmlHelper
     /// Returns defaultValue when the child is absent, or when parentElement is null, because that
     /// exception is swallowed. An empty element gives "".
     /// </summary>
-    public static string ReadElementText(this XElement parentElement, string name, string defaultValue)
+    public static string ReadElementText(this XElement parentElement, string name, string defaultValue = null)
     {
         try
         {

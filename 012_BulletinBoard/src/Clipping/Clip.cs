@@ -195,7 +195,7 @@ namespace BulletinBoard.Clipping
 
                 // A flick counts as a clip only when its dot product with the Vega direction is
                 // positive.
-                if (_flick.FlickDirection != FlickDirection.NONE)
+                if (_flick.FlickDirection != FlickDirection.None)
                 {
                     this.Velocity = (_flick.UpPoint - _flick.DownPoint);
 

@@ -15,7 +15,6 @@ namespace BulletinBoard.Clipping
     using System.Windows.Media.Imaging;
     using System.Windows.Shapes;
     using System.Windows.Interop;
-    using BulletinBoard.ClipLib;
     using System.Windows.Media.Effects;
     using BulletinBoard.Vega;
 

@@ -658,9 +658,9 @@ namespace BulletinBoard.EvernoteBoard
                 _board.ClearUndoStack();
                 _board.LayoutUpdated -= this.board_LayoutUpdated;
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                MyDebug.WriteLine(e);
+                MyDebug.WriteLine(ex);
             }
 
             Tile.SkipCheckPosition = false;

@@ -77,7 +77,7 @@ namespace BulletinBoard.EvernoteBoard
                                 var state = gadgetBase.SaveState();
                                 // Added at the saved size and position, then LoadState restores
                                 // the rest of the saved state.
-                                var newGadget = importedBoardGadget.AddNoteGadget(note, state.size, state.position, GadgetAddSource.USER);
+                                var newGadget = importedBoardGadget.AddNoteGadget(note, state.size, state.position, GadgetAddSource.USER, false);
                                 newGadget.LoadState(state);
                                 NoteGadget noteGadget = (NoteGadget)newGadget.Gadget;
                                 MyDebug.WriteLine(" added " + noteGadget.Note);

@@ -19,7 +19,7 @@ namespace BulletinBoard.EvernoteBoard
     /// editing to an inner INoteGadget picked by note kind, so the inner gadget can be swapped
     /// without replacing this object on the board.
     /// </summary>
-    class NoteGadget : IGadget2, IPreviewable, IGadgetContextMenu, IGadgetDragDrop, IGadgetInternal, IGadgetKeyboardEdittable
+    class NoteGadget : IGadget, IGadget2, IPreviewable, IGadgetContextMenu, IGadgetDragDrop, IGadgetInternal, IGadgetKeyboardEdittable
     {
         /// <summary>
         /// Stored as an int under NOTE_TYPE, so existing members must keep their order and new ones

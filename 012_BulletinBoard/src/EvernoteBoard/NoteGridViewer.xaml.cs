@@ -12,7 +12,7 @@ using BulletinBoard.Input;
 using BulletinBoard.Share;
 using EvernoteLib;
 using System.IO;
-using GadgetBase;
+using static BulletinBoard.GadgetBase;
 
 namespace BulletinBoard.EvernoteBoard
 {
@@ -477,7 +477,7 @@ namespace BulletinBoard.EvernoteBoard
 			}
 		}
 
-		public void SelectGadget(BulletinBoard.Gadget.GadgetBase gadget)
+		public void SelectGadget(BulletinBoard.GadgetBase gadget)
 		{
 			foreach (var value in _items.Values)
 			{

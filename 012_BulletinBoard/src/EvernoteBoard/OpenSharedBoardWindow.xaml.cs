@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using BulletinBoard.Gadget;
-using Utility = global::Utility;
 
 namespace BulletinBoard.EvernoteBoard
 {

@@ -11,11 +11,10 @@ using System.Linq;
 
 using Evernote.EDAM.Type;
 using EvernoteLib;
-using EvernoteLib.NoteList;
 using BulletinBoard;
-using BulletinBoard.EvernoteBoard.NoteGadget;
+using static BulletinBoard.EvernoteBoard.NoteGadget;
 
-using GadgetBase = BulletinBoard.Gadget.GadgetBase;
+using GadgetBase = BulletinBoard.GadgetBase;
 using Board = BulletinBoard.Board;
 using System.Windows.Threading;
 using BulletinBoard.Gadget;

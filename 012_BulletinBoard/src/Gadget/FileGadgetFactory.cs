@@ -5,11 +5,8 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 using BulletinBoard.Clipping;
-using BulletinBoard.Metro;
 using BulletinBoard.Share;
 using BulletinBoard.Vega;
-using BulletinBoard.Windows;
-using global::WebClip;
 
 namespace BulletinBoard.Gadget
 {

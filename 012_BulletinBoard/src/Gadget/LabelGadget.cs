@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Xml;
+using System.Xml.Linq;
 
 namespace BulletinBoard.Gadget
 {
@@ -93,7 +93,7 @@ namespace BulletinBoard.Gadget
 			return typeof(LabelGadget).FullName;
 		}
 
-		public void OnDoubleClick(MouseButtonEventArgs e)
+		public void OnDoubleClick(Point pointOnGadget)
 		{
 			// 特に動作無し
 		}
@@ -138,9 +138,14 @@ namespace BulletinBoard.Gadget
 			return _stickyNoteGadget.IsDraggable(pointOnGadget);
 		}
 
-		public void Serialize(XmlElement xmlElement, String xmlFilePath)
+		public void Serialize(XElement xmlElement, IGadgetStorage storage)
 		{
-			_stickyNoteGadget.Serialize(xmlElement, xmlFilePath);
+			_stickyNoteGadget.Serialize(xmlElement, storage);
+		}
+
+		public string GetDescription()
+		{
+			return _stickyNoteGadget.GetDescription();
 		}
 
 		public void OnPinned(IBulletinBoard board)

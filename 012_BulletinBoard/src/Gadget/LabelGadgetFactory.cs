@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using System.Xml;
+using System.Xml.Linq;
 
 namespace BulletinBoard.Gadget
 {
@@ -21,10 +21,10 @@ namespace BulletinBoard.Gadget
 			_stickyNoteFactory = stickyNoteFactory;
 		}
 
-		public IGadget CreateGadget(double defaultWidth, double defaultHeight, object parameter)
+		public IGadget CreateGadget(double defaultWidth, double defaultHeight, IGadgetStorage storage, object parameter)
 		{
 			// 内容が違う付箋なのでstickynoteFactoryのIGadgetを内部に持つ
-			IGadget stickyNoteGadget = _stickyNoteFactory.CreateGadget(defaultWidth, defaultHeight, parameter);
+			IGadget stickyNoteGadget = _stickyNoteFactory.CreateGadget(defaultWidth, defaultHeight, storage, parameter);
 			LabelGadget gadget = new LabelGadget(stickyNoteGadget);
 			return gadget;
 		}
@@ -47,10 +47,10 @@ namespace BulletinBoard.Gadget
 			return image;
 		}
 
-		public IGadget Deserialize(XmlElement xmlElement, String xmlFilePath, double width, double height)
+		public IGadget Deserialize(XElement xmlElement, IGadgetStorage storage, double width, double height)
 		{
 			// 中を移すときに付箋に変換後保存とかするのも嫌なのでそのまま
-			IGadget stickyNoteGadget = _stickyNoteFactory.Deserialize(xmlElement, xmlFilePath, width, height);
+			IGadget stickyNoteGadget = _stickyNoteFactory.Deserialize(xmlElement, storage, width, height);
 			LabelGadget gadget = new LabelGadget(stickyNoteGadget);
 			// deserialize後に板のサイズが変更していた場合にデザイナ文字を参照してloadされている可能性があるので調整
 			gadget.GetFrameworkElement().Width = width;
