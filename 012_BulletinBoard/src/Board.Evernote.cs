@@ -3,7 +3,7 @@ using System;
 namespace BulletinBoard
 {
 	/// <summary>
-	/// The members of Board whose types come from EvernoteLib (004) or rest on it.
+	/// The members of Board that concern Evernote boards (EvernoteLib types).
 	/// SCAFFOLDING: declarations only, to be written for real (issue 5).
 	/// </summary>
 	public partial class Board

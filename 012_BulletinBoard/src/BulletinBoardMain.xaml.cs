@@ -82,6 +82,7 @@ namespace BulletinBoard
 		public void SetCurrentBoardBackgroundColor(string color) { throw new NotImplementedException("scaffold"); }
 
 		public void HideToolList() { throw new NotImplementedException("scaffold"); }
+		public void TrimBoardsList(BoardsList list) { throw new NotImplementedException("scaffold"); }
 		public void ShowBoardsList(bool b) { throw new NotImplementedException("scaffold"); }
 		public void ShowToolListAndAdjust(FrameworkElement toolList, FrameworkElement button, Panel panel) { throw new NotImplementedException("scaffold"); }
 		public void ShowToolOnToolbar(FrameworkElement tool) { throw new NotImplementedException("scaffold"); }

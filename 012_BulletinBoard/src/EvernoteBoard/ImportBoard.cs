@@ -54,7 +54,7 @@ namespace BulletinBoard.EvernoteBoard
                     board.Serialize();
 
                     // create new notebook
-                    var notebook = _cache.AddNewNotebook(name);
+                    var notebook = _cache.AddNewNotebook(name, false);
                     MyDebug.WriteLine("ImportBoard: create notebook " + notebook);
 
                     var importedBoard = _main.AddEvernoteBoard(_cache, notebook.CacheGuid, null, null, false, false, null, false);

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using BulletinBoard.Clipping;
 using BulletinBoard.Share;
 using BulletinBoard.Vega;
+using global::WebClip;
 
 namespace BulletinBoard.Gadget
 {
