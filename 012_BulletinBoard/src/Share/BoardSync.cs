@@ -35,8 +35,10 @@ namespace BulletinBoard.Share
 
         Thread _thread;
         Thread _threadAsync;
-        Board _board;
-        BulletinBoardMain _main;
+        // The board and the progress window are held as object and read through the typed
+        // properties at the end of this class, so that BoardSync loads without WPF: its file logic
+        // runs in the Mono tests.
+        object _boardObject;
         long _serializingTime;
         BoardModifyInfo _lastModifyInfo;
         BoardModifyInfo _localModifyInfo;
@@ -51,7 +53,7 @@ namespace BulletinBoard.Share
 
         long _changeLogTime;
 
-        SyncProgressWindow _progressWindow;
+        object _progressWindowObject;
 
         long _fileSizeModified;
 
@@ -60,8 +62,7 @@ namespace BulletinBoard.Share
 
         public BoardSync(Board board, long serializingTime, BoardModifyInfo lastModifyInfo, long changeLogTime)
         {
-            _board = board;
-            _main = board.Main;
+            _boardObject = board;
             _serializingTime = serializingTime;
             _lastModifyInfo = lastModifyInfo;
             _changeLogTime = changeLogTime;
@@ -484,7 +485,7 @@ namespace BulletinBoard.Share
 
             LogWriteLine("- Mofidied file size [{0}]", _fileSizeModified);
             // With nothing to copy, the progress maximum is left alone, so no zero maximum is set.
-            if (0 < _fileSizeModified)
+            if (0 < _fileSizeModified && _progressWindowObject != null)
             {
                 InvokeUiThread(() =>
                 {
@@ -574,7 +575,20 @@ namespace BulletinBoard.Share
             }
         }
 
+        /// <summary>
+        /// An auto sync of local changes shows no progress window: its files are copied plainly.
+        /// </summary>
         private void CopyFileWithProgress(IBoardStorage sourceStorage, string sourceFile, IBoardStorage destStorage, string destFile)
+        {
+            if (_progressWindowObject == null)
+            {
+                StorageHelper.CopyFile(sourceStorage, sourceFile, destStorage, destFile);
+                return;
+            }
+            CopyFileWithProgressWindow(sourceStorage, sourceFile, destStorage, destFile);
+        }
+
+        private void CopyFileWithProgressWindow(IBoardStorage sourceStorage, string sourceFile, IBoardStorage destStorage, string destFile)
         {
             _progressWindow.CopyFileWithProgress(sourceStorage, sourceFile, destStorage, destFile);
         }
@@ -867,7 +881,7 @@ namespace BulletinBoard.Share
                 // Otherwise the remote files are deleted too.
                 if (!localModifyInfo.GadgetModifyInfos.ContainsKey(guid))
                 {
-                    LogWriteLine("- deleted on local", GadgetToString(guid));
+                    LogWriteLine("- deleted on local [{0}]", GadgetToString(guid));
 
                     bool layoutModified = lastMod.LayoutModifyInfo.IsModifiedByUserInfo(remoteMod.LayoutModifyInfo);
                     bool settingsModified = lastMod.SettingsModifyInfo.IsModifiedByUserInfo(remoteMod.SettingsModifyInfo);
@@ -1108,7 +1122,9 @@ namespace BulletinBoard.Share
             // layout conflict alone does not branch; the local layout wins instead.
             bool isRemoteModified = isSettingsModifiedByLocal && isSettingsModifiedByRemote;
 
-            if (isFileModifiedByLocal || isFileModifiedByRemote)
+            // A gadget removed on remote has no remote state to branch from: its local edits are
+            // kept below.
+            if (isRemoteGadgetExists && (isFileModifiedByLocal || isFileModifiedByRemote))
             {
                 var fileList = new List<string>();
                 _remoteCurrentInfo.AddGadgetFiles(guid, ref fileList);
@@ -1545,6 +1561,10 @@ namespace BulletinBoard.Share
         /// </summary>
         private void CloseProgressWindow()
         {
+            if (_progressWindowObject == null)
+            {
+                return;
+            }
             InvokeUiThread(() =>
             {
                 _progressWindow.Close();
@@ -1603,6 +1623,12 @@ namespace BulletinBoard.Share
         /// </summary>
         private string GadgetToString(Guid guid)
         {
+            // Without a board (the file logic run on its own, as in the tests) the GUID is shown.
+            return _boardObject == null ? guid.ToString() : GadgetOnBoardToString(guid);
+        }
+
+        private string GadgetOnBoardToString(Guid guid)
+        {
             var gadget = _board.GetGadgetFromGuid(guid);
             if (gadget != null)
             {
@@ -1641,6 +1667,22 @@ namespace BulletinBoard.Share
         private IBoardStorage LocalStorage
         {
             get { return _board.LocalStorage; }
+        }
+
+        private Board _board
+        {
+            get { return (Board)_boardObject; }
+        }
+
+        private BulletinBoardMain _main
+        {
+            get { return _board.Main; }
+        }
+
+        private SyncProgressWindow _progressWindow
+        {
+            get { return (SyncProgressWindow)_progressWindowObject; }
+            set { _progressWindowObject = value; }
         }
     }
 }

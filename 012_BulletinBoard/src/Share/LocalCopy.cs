@@ -13,11 +13,13 @@ namespace BulletinBoard.Share
     class LocalCopy
     {
         const string LOCAL_COPY_DIR = "LocalCopy";
-        Board _board;
+        // The board is reached only for its gadget storages, so that LocalCopy loads without WPF
+        // (Mono tests).
+        Func<Guid, GadgetStorage> _getStorage;
         List<FileLocalCopy> _fileLocalCopies = new List<FileLocalCopy>();
 
         public LocalCopy( Board board ) {
-            _board = board;
+            _getStorage = board.GetStorage;
         }
 
         /// <summary>
@@ -94,7 +96,7 @@ namespace BulletinBoard.Share
             // A unique path keeps copies of same-named files from different gadgets apart inside
             // the shared LocalCopy directory.
             path = Utility.CreateUniqueFilePath( localCopyStorage.RootDir, fileName );
-            var gadgetStorage = _board.GetStorage( gadgetGuid );
+            var gadgetStorage = _getStorage( gadgetGuid );
             var storePath = gadgetStorage.GetPath( fileName );
             // File.Copy without overwrite throws if the path already exists; the entry is
             // registered only after the copy succeeds.
@@ -144,7 +146,7 @@ namespace BulletinBoard.Share
                     // Inequality rather than "newer than" is tested, so a copy restored to an
                     // older time is also copied back.
                     if( lastWrite != fileLocalCopy.LastWrittenTime ) {
-                        var gadgetStorage = _board.GetStorage( fileLocalCopy.GadgetGuid );
+                        var gadgetStorage = _getStorage( fileLocalCopy.GadgetGuid );
                         var storePath = gadgetStorage.GetPath( fileLocalCopy.FileName );
                         MyDebug.WriteLine( "Overwrite [{0}] ({1}) with [{2}] ({3})", storePath,
                             Utility.FileTimeToString(fileLocalCopy.LastWrittenTime),

@@ -41,8 +41,12 @@ namespace BulletinBoard.Share
             {
                 ctrlSetting.OnOK();
 
+                // A folder refused by OnOK (not empty) leaves this window open for another choice.
                 this.ResultStorage = ctrlSetting.ResultStorage;
-                _host.CloseChildWindow(result);
+                if (this.ResultStorage != null)
+                {
+                    _host.CloseChildWindow(result);
+                }
             }
         }
 
@@ -61,7 +65,10 @@ namespace BulletinBoard.Share
                 ctrlSetting.OnOK();
 
                 this.ResultStorage = ctrlSetting.ResultStorage;
-                _host.CloseChildWindow(result);
+                if (this.ResultStorage != null)
+                {
+                    _host.CloseChildWindow(result);
+                }
             }
 
         }
