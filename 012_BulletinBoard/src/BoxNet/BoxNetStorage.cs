@@ -9,7 +9,7 @@ using System.Linq;
 namespace BulletinBoard.BoxNet {
     /// <summary>
     /// Board storage on one cloud folder. The folder listing is cached in _folderElement and
-    /// fetched again after any write marks it dirty.
+    /// fetched again after any write here or in a folder below marks it dirty.
     /// </summary>
     class BoxNetStorage : IBoardStorage {
         internal const string CLASS_NAME = "BoxNetStorage";
@@ -25,6 +25,8 @@ namespace BulletinBoard.BoxNet {
         private BoxNetHelper _boxNet = new BoxNetHelper();
 
         private XElement _folderElement;
+        // The storage whose listing holds this folder's: a write here makes it stale too.
+        private BoxNetStorage _parent;
 
         public BoxNetStorage(string token, string folderId) {
             _boxNet.AuthToken = token;
@@ -36,10 +38,11 @@ namespace BulletinBoard.BoxNet {
         /// <summary>
         /// Used by GetSubDirectory, which reuses the parent's nested listing so no fetch is needed.
         /// </summary>
-        private BoxNetStorage(string token, string folderId, XElement folderElement) {
+        private BoxNetStorage(string token, string folderId, XElement folderElement, BoxNetStorage parent) {
             _boxNet.AuthToken = token;
             _folderId = folderId;
             _folderElement = folderElement;
+            _parent = parent;
             IsElementDirty = false;
         }
 
@@ -103,6 +106,17 @@ namespace BulletinBoard.BoxNet {
         }
 
         private bool IsElementDirty { get; set; }
+
+        /// <summary>
+        /// After a write the listing of this folder and those of the folders above it are fetched
+        /// again, so that a sub-storage taken from them later sees the write.
+        /// </summary>
+        private void SetElementDirty() {
+            IsElementDirty = true;
+            if(_parent != null) {
+                _parent.SetElementDirty();
+            }
+        }
 
         public string[] GetDirectories() {
             RefreshIfDirty();
@@ -180,7 +194,7 @@ namespace BulletinBoard.BoxNet {
             if(status !=  "upload_ok") {
                 throw new BulletinBoardException(ErrorCode.BoxNet, null, uploadResult.ToString());
             }
-            IsElementDirty = true;
+            SetElementDirty();
         }
 
         public void CreateDirectory(string dir) {
@@ -193,7 +207,7 @@ namespace BulletinBoard.BoxNet {
             if(status != "create_ok" && status != "s_folder_exists") {
                 throw new BulletinBoardException(ErrorCode.BoxNet, null, result.ToString());
             }
-            IsElementDirty = true;
+            SetElementDirty();
         }
 
         public void DeleteFile(string file) {
@@ -209,7 +223,7 @@ namespace BulletinBoard.BoxNet {
             if(status !=  "s_delete_node") {
                 throw new BulletinBoardException(ErrorCode.BoxNet, null, result.ToString());
             }
-            IsElementDirty = true;
+            SetElementDirty();
         }
 
         /// <summary>
@@ -232,7 +246,7 @@ namespace BulletinBoard.BoxNet {
                 throw new BulletinBoardException(ErrorCode.BoxNet, null, "directory not found: " + directory);
             }
             DeleteDirectoryById(folderId);
-            IsElementDirty = true;
+            SetElementDirty();
         }
 
         public void CopyToLocalPath(string fileName, string localPath) {
@@ -327,7 +341,7 @@ namespace BulletinBoard.BoxNet {
                     if(directory == fn) {
                         var fi = XmlHelper.GetAttribute(folderElm, "id");
                         // The child inherits the token and reuses this node as its listing.
-                        var bs = new BoxNetStorage(_boxNet.AuthToken, fi, folderElm);
+                        var bs = new BoxNetStorage(_boxNet.AuthToken, fi, folderElm, this);
                         return bs;
                     }
                 }
@@ -392,7 +406,7 @@ namespace BulletinBoard.BoxNet {
             if(status !=  "s_delete_node") {
                 throw new BulletinBoardException(ErrorCode.BoxNet, null, result.ToString());
             }
-            IsElementDirty = true;
+            SetElementDirty();
         }
 
         /// <summary>

@@ -27,13 +27,15 @@ namespace BulletinBoard.BoxNet {
         public static string AuthToken { get; set; }
 
         private static string _settingPath;
-        private static BulletinBoardMain _main;
+        // The main object's SaveXml, not the main object, so that StorageFactories loads without WPF
+        // (Mono tests).
+        private static System.Action<string, XDocument, bool> _saveXml;
         /// <summary>
         /// With no settings file AuthToken is left as it was. The main object and path are kept for
         /// SaveStorageSettings.
         /// </summary>
         public static void LoadStorageSettings(BulletinBoardMain main, string settingDir) {
-            _main = main;
+            _saveXml = main.SaveXml;
             _settingPath = Path.Combine(settingDir, "BoxNetStorage.xml");
             if(!File.Exists(_settingPath)) {
                 return;
@@ -58,7 +60,7 @@ namespace BulletinBoard.BoxNet {
                     )
                 );
 
-                _main.SaveXml(_settingPath, xml, true);
+                _saveXml(_settingPath, xml, true);
             }
         }
     }
