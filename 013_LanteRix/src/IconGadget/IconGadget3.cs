@@ -79,7 +79,7 @@ public partial class IconGadget3 : UserControl,IGadget{
 	private void OnClick(object sender,RoutedEventArgs e){
 		// Unlike the error path below, this line assumes the board is already pinned.
 		if(_bulletinboard.isShowToolTipOneClick(this)){
-			_bulletinboard.showTextToolTip("test",this);
+			_bulletinboard.showTextToolTip(_global.__tooltip,this);
 			return;
 			}
 		// An error is shown only when OnAction reports failure and a board is present.

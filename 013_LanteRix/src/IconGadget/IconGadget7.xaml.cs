@@ -45,7 +45,7 @@ namespace IconGadget
         public string GetGadgetClassName()
         {
             //自クラスの完全名前空間名を返す。
-            return typeof(IconGadget6).FullName;
+            return typeof(IconGadget7).FullName;
         }
 
         public void OnDoubleClick(MouseButtonEventArgs e)

@@ -9,6 +9,10 @@ using System.Runtime.InteropServices;
 
 namespace LanteRix {
 	public class Functions {
+		/// <summary>
+		/// Fixed culture for text that must read the same under any user locale.
+		/// </summary>
+		internal static readonly System.Globalization.CultureInfo enUSCulture = new System.Globalization.CultureInfo("en-US");
 
         /// <summary>
         /// True only when GetSystemInfo reports AMD64; IA64 and Intel both give false.

@@ -49,15 +49,20 @@ namespace LanteRix
 
             gridToolTip.Visibility = withToolTip ? Visibility.Visible : Visibility.Collapsed;
             gridLaunchItem.Visibility = withLaunchItem ? Visibility.Visible : Visibility.Collapsed;
+            gridLaunchItem64.Visibility = gridLaunchItem.Visibility;
             gridImageFile.Visibility = withImageFile ? Visibility.Visible : Visibility.Collapsed;
             gridFillBackground.Visibility = withBackground ? Visibility.Visible : Visibility.Collapsed;
 
             _notify = notify;
         }
 
+        /// <summary>
+        /// Copies the fields into data only when the dialog was closed with OK.
+        /// </summary>
         public void Do(ref Data data)
         {
-            this.ShowDialog();
+            if (this.ShowDialog() != true)
+                return;
             data.content = textContent.Text;
             data.imagefile = textImageFile.Text;
             data.launchitem = textLaunchItem.Text;
@@ -86,7 +91,7 @@ namespace LanteRix
             data.fillbackground = checkFillBackground.IsChecked == true;
 
             _notify.Changed(data);
-            Close();
+            DialogResult = true;
         }
 
         private void buttonCancel_Click(object sender, RoutedEventArgs e)

@@ -277,9 +277,8 @@ namespace LaptopCenterGadget
                     }
                     else
                     {
-                        // Ends the whole loop, so every IconData after the first hidden one is
-                        // skipped too.
-                        break;
+                        // A hidden icon is skipped; the IconData after it are still read.
+                        continue;
                     }
 
                     item.caption = contentElement.InnerText;

@@ -5,8 +5,6 @@ using System.Windows.Interop;
 using System.Windows;
 using System.Runtime.InteropServices;
 
-using LaptopCenterCore;
-
 namespace MessageCenterGadget
 {
     /// <summary>
@@ -114,6 +112,35 @@ namespace MessageCenterGadget
         TNC_FLAG_CRITICAL       = 0x00000008,   /* make head-up comment but is not added to the message list  */
         TNC_FLAG_TRANSIENT      = 0x00000010    /* is shown only Baloon */
     }
+    /// <summary>
+    /// The flags TNCNotifyPacket tests in dwFlag, on the same bits as TNC_FLAG_ENUM.
+    /// </summary>
+    public enum TNC_NOTIFY_FLAGS : uint
+    {
+        TNC_NOTIFY_IMMEDIATE    = (uint)TNC_FLAG_ENUM.TNC_FLAG_IMMEDIATE,
+        TNC_NOTIFY_STATIC       = (uint)TNC_FLAG_ENUM.TNC_FLAG_STATIC,
+        TNC_NOTIFY_CLOSE_ON_RES = (uint)TNC_FLAG_ENUM.TNC_FLAG_CLOSEWINDOW,
+        TNC_NOTIFY_CRITICAL     = (uint)TNC_FLAG_ENUM.TNC_FLAG_CRITICAL,
+        /* shown only as a balloon, so not kept in the message list */
+        TNC_NOTIFY_NOT_QUEUED   = (uint)TNC_FLAG_ENUM.TNC_FLAG_TRANSIENT
+    }
+
+    /// <summary>
+    /// The Win32 SYSTEMTIME, as the service writes it into the packet header.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct SYSTEMTIME
+    {
+        public ushort wYear;
+        public ushort wMonth;
+        public ushort wDayOfWeek;
+        public ushort wDay;
+        public ushort wHour;
+        public ushort wMinute;
+        public ushort wSecond;
+        public ushort wMilliseconds;
+    }
+
     /// <summary>
     /// Fourteen uint fields (56 bytes) in a fixed order. Each cb field is paired with the Offset
     /// field after it, so keep every pair together.

@@ -25,9 +25,6 @@ using BackPanelGadget;
 using GettingStarted;
 using LanteRix.RenlaNia;
 using LanteRix.Others;
-using BulletinBoard.GadgetUtility;
-
-using Logit;
 
 
 namespace RenlaNia
@@ -294,7 +291,7 @@ namespace RenlaNia
 				
 				string asmPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
 				string xmlPath = System.IO.Path.Combine(asmPath, "SOLVIMEXGadgetInfo.xml");
-				string muiXmlPath = LanteRix.MuiHelper.GetMUIPath(xmlPath);
+				string muiXmlPath = LanteRix.Functions.GetMUIPath(xmlPath);
 
 		        if (!string.IsNullOrEmpty(muiXmlPath))
 		        {
@@ -621,6 +618,9 @@ namespace RenlaNia
 
 		public void Serialize(System.Xml.Linq.XElement xmlElement, IGadgetStorage storage)
 		{
+			// Read back by RenlaNiaFactory.Deserialize.
+			if (!string.IsNullOrEmpty(XmlFilePath))
+				xmlElement.Add(new System.Xml.Linq.XElement("XmlPath", XmlFilePath));
 		}
 
 		public void SetSize(System.Windows.Size size, ResizeEdge edge) 

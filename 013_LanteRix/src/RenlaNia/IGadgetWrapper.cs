@@ -71,9 +71,12 @@ namespace RenlaNia
             return false;
         }
 
+        /// <summary>
+        /// The two ResizeType enums number None, Resiable and Scalable alike.
+        /// </summary>
         public BulletinBoard.Gadget.ResizeType IsResizable()
         {
-            throw new NotImplementedException();
+            return (BulletinBoard.Gadget.ResizeType)_gadget.IsResizable();
         }
 
         public bool IsRotatable()

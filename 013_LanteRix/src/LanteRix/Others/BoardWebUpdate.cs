@@ -45,7 +45,7 @@ namespace LanteRix.Others
         private bool hasWebAccess;
 
         //RenlaNia
-        private RenlaNia.GarlaLin_Gadget _garlaLin;
+        private global::RenlaNia.GarlaLin_Gadget _garlaLin;
         #endregion
 
         #region init
@@ -55,7 +55,7 @@ namespace LanteRix.Others
         /// <param name="garlaLin"></param>
         /// <param name="userPath"></param>
         /// <param name="defaultXmlPath"></param>
-        public BoardWebUpdate(RenlaNia.GarlaLin_Gadget garlaLin, string userPath, string defaultXmlPath)
+        public BoardWebUpdate(global::RenlaNia.GarlaLin_Gadget garlaLin, string userPath, string defaultXmlPath)
         {
             //TBoardGadget
             _garlaLin = garlaLin;
@@ -443,7 +443,14 @@ namespace LanteRix.Others
                         }
 
 
-                        zipExctructPathOnTemp = Path.Combine(_userBoardDirectory, newRev);
+                        // The revision names a folder under GarlaLin; one that leads out of it is refused
+                        // before anything is created or deleted there.
+                        string revFolder = Path.Combine(_userBoardDirectory, newRev);
+                        if (!IsInsideDirectory(_userBoardDirectory, revFolder))
+                        {
+                            throw new Exception("Summary.xml has invalid revision (" + newRev + ")");
+                        }
+                        zipExctructPathOnTemp = revFolder;
                         if (!Directory.Exists(zipExctructPathOnTemp))
                         {
                             Directory.CreateDirectory(zipExctructPathOnTemp);
@@ -508,6 +515,13 @@ namespace LanteRix.Others
 
             }
             return UpdateResult.SuccessUpdated;
+        }
+        // pathがbaseDirの配下にあるかを判定
+        private static bool IsInsideDirectory(string baseDir, string path)
+        {
+            string root = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(path);
+            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
         /// <summary>
         /// get summary file
