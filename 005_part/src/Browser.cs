@@ -159,7 +159,7 @@ partial class Browser
                     Debug.WriteLine(ex);
                 }
             }
-            descriptionNode = doc.SelectSingleNode("rss/channel/item/description");
+            descriptionNode = SelectRssDescription(doc);
             if (null != descriptionNode)
             {
                 Debug.WriteLine("Navigated: descriptionNode");
@@ -179,7 +179,7 @@ partial class Browser
                     strScale = "zoom:";
                     strScale += _scale.ToString();
                     strScale += "%";
-                    _webBrowser.Document.Body.Style += strScale;
+                    _webBrowser.Document.Body.Style = AppendStyle(_webBrowser.Document.Body.Style, strScale);
                     IsScalingSuccess = true;
                     Debug.WriteLine(String.Format("Navigated: scale {0}", strScale));
                 }
@@ -207,7 +207,7 @@ partial class Browser
 
     public void DisposeBrowser()
     {
-        IDisposable disposable = _browser as IDisposable;
+        IDisposable disposable = _webBrowser as IDisposable;
         if (disposable != null)
         {
             disposable.Dispose();
@@ -282,7 +282,7 @@ partial class Browser
         }
 
         public event EventHandler BeforeNavigate;
-        protected  void OnBeforeNavigate(string url, string frame, bool cancel)
+        protected  void OnBeforeNavigate(string url, string frame, ref bool cancel)
         {
             WebBrowserExtendedNavigatingEventArgs e = new WebBrowserExtendedNavigatingEventArgs(
                 url, frame);
@@ -297,7 +297,7 @@ partial class Browser
         }
 
         public event EventHandler BeforeNewWindow;
-        protected  void OnBeforeNewWindow(string url, bool cancel)
+        protected  void OnBeforeNewWindow(string url, ref bool cancel)
         {
             WebBrowserExtendedNavigatingEventArgs e = new WebBrowserExtendedNavigatingEventArgs(
                 url, null);
@@ -321,14 +321,14 @@ partial class Browser
             }
 
             #region DWebBrowserEvents2 Members
-            public virtual void BeforeNavigate2(object pDisp, object URL, object flags, object targetFrameName, object postData, object headers, bool cancel)
+            public virtual void BeforeNavigate2(object pDisp, object URL, object flags, object targetFrameName, object postData, object headers, ref bool cancel)
             {
-                _Browser.OnBeforeNavigate((string)URL, (string)targetFrameName, cancel);
+                _Browser.OnBeforeNavigate((string)URL, (string)targetFrameName, ref cancel);
             }
 
-            public virtual void NewWindow3(object pDisp, bool cancel, object flags, object URLContext, object URL)
+            public virtual void NewWindow3(object pDisp, ref bool cancel, object flags, object URLContext, object URL)
             {
-                _Browser.OnBeforeNewWindow((string)URL, cancel);
+                _Browser.OnBeforeNewWindow((string)URL, ref cancel);
             }
             #endregion
         }
@@ -346,12 +346,12 @@ partial class Browser
                 [In] object targetFrameName,
                 [In] object postData,
                 [In] object headers,
-                [In, Out, MarshalAs(UnmanagedType.U1)] bool cancel);
+                [In, Out] ref bool cancel);
 
             [DispId(273)]
             void NewWindow3(
                 [In, MarshalAs(UnmanagedType.IDispatch)] object pDisp,
-                [In, Out, MarshalAs(UnmanagedType.U1)] bool cancel,
+                [In, Out] ref bool cancel,
                 [In] object flags,
                 [In] object URLContext,
                 [In] object URL);
