@@ -186,19 +186,19 @@ public class TNCNotifyPacket {
     // and callers must expect null rather than an empty string.
     if(m_packet.cbMessageOwner > 0)
       m_MessageOwner = Marshal.PtrToStringUni(
-                                 new IntPtr(m_packet_ptr.ToInt32() + (int)m_packet.dwMessageOwnerOffset));
+                                 new IntPtr(m_packet_ptr.ToInt64() + m_packet.dwMessageOwnerOffset));
     if(m_packet.cbWndMessage > 0)
       m_WndMessage = Marshal.PtrToStringUni(
-                                 new IntPtr(m_packet_ptr.ToInt32() + (int)m_packet.dwWndMessageOffset));
+                                 new IntPtr(m_packet_ptr.ToInt64() + m_packet.dwWndMessageOffset));
     if(m_packet.cbCompoName > 0)
       m_CompoName = Marshal.PtrToStringUni(
-                                 new IntPtr(m_packet_ptr.ToInt32() + (int)m_packet.dwCompoNameOffset));
+                                 new IntPtr(m_packet_ptr.ToInt64() + m_packet.dwCompoNameOffset));
     if(m_packet.cbMessage > 0)
       m_Message = Marshal.PtrToStringUni(
-                                 new IntPtr(m_packet_ptr.ToInt32() + (int)m_packet.dwMessageOffset));
+                                 new IntPtr(m_packet_ptr.ToInt64() + m_packet.dwMessageOffset));
     if(m_packet.cbExtraXml > 0)
       m_ExtraXml = Marshal.PtrToStringUni(
-                                 new IntPtr(m_packet_ptr.ToInt32() + (int)m_packet.dwExtraXmlOffset));
+                                 new IntPtr(m_packet_ptr.ToInt64() + m_packet.dwExtraXmlOffset));
   }
   //【通知解析初期化】パケットポインタから通知情報取得
   public TNCNotifyPacket(IntPtr packet,uint size) {

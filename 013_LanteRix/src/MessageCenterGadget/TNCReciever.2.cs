@@ -197,7 +197,7 @@ namespace MessageCenterGadget
                 }
 
                 TNC_NOTIFY_PACKET_HEADER header = (TNC_NOTIFY_PACKET_HEADER)Marshal.PtrToStructure(lpData, typeof(TNC_NOTIFY_PACKET_HEADER));
-                lpData = new IntPtr((uint)lpData + (uint)Marshal.SizeOf(header));
+                lpData = new IntPtr(lpData.ToInt64() + Marshal.SizeOf(header));
                 int total_size = cds.cbData;
                 uint cbsize = (uint)header.cbSize;
                 SYSTEMTIME sys_time = header.date;
@@ -232,7 +232,7 @@ namespace MessageCenterGadget
                     }
 
                     TNC_NOTIFY_PACKET_HEADER header = (TNC_NOTIFY_PACKET_HEADER)Marshal.PtrToStructure(lpData, typeof(TNC_NOTIFY_PACKET_HEADER));
-                    lpData = new IntPtr((uint)lpData + (uint)Marshal.SizeOf(header));
+                    lpData = new IntPtr(lpData.ToInt64() + Marshal.SizeOf(header));
                     total_size -= Marshal.SizeOf(header);
                     int _id = (int)header.ID;
                     uint cbsize = (uint)header.cbSize;
@@ -250,7 +250,7 @@ namespace MessageCenterGadget
                     {
                         MessageList.Add(packet);
                     }
-                    lpData = new IntPtr((long)(uint)((int)lpData + (int)cbsize));
+                    lpData = new IntPtr(lpData.ToInt64() + cbsize);
                     total_size -= (int)cbsize;
                     packet_counter++;
                 }

@@ -32,7 +32,7 @@ namespace RenlaNia
 	/// <summary>
 	/// Interaction logic for RenlaNia.xaml
 	/// </summary>
-	public partial class GarlaLin_Gadget : UserControl, IGadget, IGadgetTNC, IGadgetLabel, BulletinBoard.GadgetV1.IBulletinBoard, BulletinBoard.GadgetV1.IBulletinBoardInternal
+	public partial class GarlaLin_Gadget : UserControl, IGadget, IGadgetTNC, IGadgetLabel, BulletinBoard.GadgetV1.IBulletinBoard, BulletinBoard.GadgetV1.IBulletinBoardInternal, IWebUpdateTarget
 	{
 		private IBulletinBoard _IBulletinBoard;
 		private IBulletinBoardInternal _IBulletinBoardInternal;

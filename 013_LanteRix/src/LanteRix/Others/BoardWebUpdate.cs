@@ -45,7 +45,7 @@ namespace LanteRix.Others
         private bool hasWebAccess;
 
         //RenlaNia
-        private global::RenlaNia.GarlaLin_Gadget _garlaLin;
+        private IWebUpdateTarget _garlaLin;
         #endregion
 
         #region init
@@ -55,7 +55,7 @@ namespace LanteRix.Others
         /// <param name="garlaLin"></param>
         /// <param name="userPath"></param>
         /// <param name="defaultXmlPath"></param>
-        public BoardWebUpdate(global::RenlaNia.GarlaLin_Gadget garlaLin, string userPath, string defaultXmlPath)
+        public BoardWebUpdate(IWebUpdateTarget garlaLin, string userPath, string defaultXmlPath)
         {
             //TBoardGadget
             _garlaLin = garlaLin;
