@@ -539,8 +539,6 @@ namespace BulletinBoard.Input {
 			}
 
 			_selectedGadget.OnMouseUp();
-			// Cleared before the undo step, so the log line below always prints NONE.
-			_selectedEdge = ResizeEdge.NONE;
 			// One undo command covers all moved or resized gadgets, pairing the state saved at
 			// DoMouseDown with the current state. Grid layouts record no undo.
 			if (isEdgeDragged && null != _draggingGadgets && !_board.IsGridLayout()) {
@@ -553,6 +551,7 @@ namespace BulletinBoard.Input {
 				MyDebug.WriteLine("Finish drag edge {0} Items {1}", _selectedEdge, nextStates.Count);
 				_board.PushUndoCommand(new GadgetStateUndoCommand(_board, prevStates, nextStates));
 			}
+			_selectedEdge = ResizeEdge.NONE;
 			if (null != _timer) {
 				if (_timer.Enabled) {
 					_timer.Stop();
