@@ -147,8 +147,10 @@ namespace BulletinBoard
 			pinTransform.X = 0;
 			pinTransform.Y = 0;
 
-			Size size = GetSize();
-			if (pin.X < 0 || pin.Y < 0 || size.Width < pin.X || size.Height < pin.Y)
+			// Off the gadget means farther out than the pin's own size, so a slip does not unpin.
+			Rect frame = new Rect(GetSize());
+			frame.Inflate(pinImage.Width, pinImage.Height);
+			if (!frame.Contains(pin))
 			{
 				MyDebug.WriteLine("GadgetBase: pin pulled out [{0}]", _gadget);
 				_board.UnpinGadget(_gadget);
