@@ -1,167 +1,396 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Xml.Linq;
 using BulletinBoard.Gadget;
+using BulletinBoard.Input;
+using BulletinBoard.Share;
+using BulletinBoard.Vega;
+using BulletinBoard.XmlSpec;
 
 namespace BulletinBoard
 {
 	/// <summary>
 	/// A board: the canvas that holds the pinned gadgets, its ink, its storage and share state.
-	/// SCAFFOLDING: declarations only, to be written for real (issue 5).
+	/// The tree is Board > BoardBorder > GadgetsCanvas, which holds one GadgetBase per pinned
+	/// gadget and the InkBoard, kept above them. The board paints no background of its own: the
+	/// main window shows BorderBackground behind it.
 	/// </summary>
 	public partial class Board : Canvas, IBulletinBoard, IBulletinBoardInternal
 	{
 		public class AddGadgetParam { public double Angle; public double Scale; public int ZIndex; }
 
-		public BulletinBoardMain Main { get { throw new NotImplementedException("scaffold"); } }
-		public Guid Guid { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public string FileName { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public bool IsHidden { get { throw new NotImplementedException("scaffold"); } }
-		public bool IsEditableBoard { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public bool IsEvernoteGridLayoutDummyBoard { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public bool CanAddGadget { get { throw new NotImplementedException("scaffold"); } }
-		public bool CanUntile { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public bool EnableDrop { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public bool IsCaptureChanged { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public bool IsPreviewChanged { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public bool IsSkipAutoSync { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public bool IsDeserializeDelaying { get { throw new NotImplementedException("scaffold"); } }
-		public int BoardIndex { get { throw new NotImplementedException("scaffold"); } }
-		public int LastDoubleClickTimestamp { get { throw new NotImplementedException("scaffold"); } }
-		public long ChangeLogTime { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
+		/// <summary>
+		/// Size given to a gadget that is created without one (drops, notes, restored layouts
+		/// without a size).
+		/// </summary>
+		const double DEFAULT_GADGET_WIDTH = 150;
+		const double DEFAULT_GADGET_HEIGHT = 150;
+		const string GARLALIN_CLASS_NAME = "RenlaNia.GarlaLin_Gadget";
 
-		public Size DefaultGadgetSize { get { throw new NotImplementedException("scaffold"); } }
-		public Size CacheBitmapSize { get { throw new NotImplementedException("scaffold"); } }
-		public Brush BorderBackground { get { throw new NotImplementedException("scaffold"); } }
-		public string BorderBackgroundResourceName { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public string BrushNameBeforeDeserializeDelayed { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		public Border BoardBorder { get { throw new NotImplementedException("scaffold"); } }
-		public Canvas GadgetsCanvas { get { throw new NotImplementedException("scaffold"); } }
-		public InkBoard InkBoard { get { throw new NotImplementedException("scaffold"); } }
-		public Dictionary<FrameworkElement, GadgetBase> GadgetBases { get { throw new NotImplementedException("scaffold"); } }
-		public Dictionary<string, IGadgetFactory> GadgetFacories { get { throw new NotImplementedException("scaffold"); } }
+		BulletinBoardMain _main;
+		GadgetFactories _gadgetFactories;
+		BoardDragDrop _dragDrop;
+		string _borderBackgroundResourceName;
+		Brush _borderBackground;
+		bool _isEditableBoard = true;
+		bool _isHidden;
+		double _topMargin;
+		/// <summary>
+		/// Guids handed out before a gadget is pinned (AddReservedGuid, and the gadget being added
+		/// while GadgetAdding runs), so that GetStorage(IGadget) finds its storage.
+		/// </summary>
+		Dictionary<IGadget, Guid> _reservedGuids = new Dictionary<IGadget, Guid>();
+		/// <summary>
+		/// Gadgets that asked for the notify mark through ShowNotify.
+		/// </summary>
+		List<IGadget> _notifyingGadgets = new List<IGadget>();
 
-		public Share.IBoardStorage LocalStorage { get { throw new NotImplementedException("scaffold"); } }
-		public Share.IBoardStorage RemoteStorage { get { throw new NotImplementedException("scaffold"); } }
-		public Share.IBoardStorage BoardLocalStorage { get { throw new NotImplementedException("scaffold"); } }
-		internal Share.BoardModifyInfo LastModifyInfo { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		internal Share.BoardStorageInfo LocalStorageInfo { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		internal Share.BoardStorageInfo RemoteStorageInfo { get { throw new NotImplementedException("scaffold"); } set { throw new NotImplementedException("scaffold"); } }
-		internal Share.LocalCopy LocalCopy { get { throw new NotImplementedException("scaffold"); } }
+		internal Board(BulletinBoardMain main, GadgetFactories gadgetFactories)
+		{
+			_main = main;
+			_gadgetFactories = gadgetFactories;
+			GadgetFacories = gadgetFactories.GetGadgetFactories();
+			GadgetBases = new Dictionary<FrameworkElement, GadgetBase>();
+			LocalCopy = new LocalCopy(this);
+			EnableDrop = true;
+			Focusable = true;
+			FocusVisualStyle = null;
 
-		public GadgetBase AddGadget(IGadget gadget, Point pt, bool canUndo, GadgetAddSource source, Guid guid, AddGadgetParam param) { throw new NotImplementedException("scaffold"); }
-		public GadgetBase AddGadget(IGadget gadget, Point pt, bool canUndo, GadgetAddSource source, Guid guid) { throw new NotImplementedException("scaffold"); }
-		public GadgetBase AddFile(IShellFile file, Point pt) { throw new NotImplementedException("scaffold"); }
-		public GadgetBase AddUrl(string url, Point pt) { throw new NotImplementedException("scaffold"); }
-		internal void AddClip(Clipping.ClippingGadgetCreateParam param, Point pt, Size size) { throw new NotImplementedException("scaffold"); }
-		public void AddReservedGuid(IGadget gadget, Guid guid) { throw new NotImplementedException("scaffold"); }
-		public bool CheckAddGadget() { throw new NotImplementedException("scaffold"); }
-		public bool CheckAddGadgetAsync() { throw new NotImplementedException("scaffold"); }
-		public void RemoveGadget(IGadget gadget, bool b1, bool b2) { throw new NotImplementedException("scaffold"); }
-		public void UnpinGadgetWithoutGadgetUnpinned(IGadget gadget) { throw new NotImplementedException("scaffold"); }
-		public void UnpinSelectedGadgets(object param) { throw new NotImplementedException("scaffold"); }
+			// The transparent brush makes the whole border a drop and hit-test target.
+			BoardBorder = new Border();
+			BoardBorder.Background = Brushes.Transparent;
+			GadgetsCanvas = new Canvas();
+			GadgetsCanvas.ClipToBounds = true;
+			BoardBorder.Child = GadgetsCanvas;
+			Children.Add(BoardBorder);
 
-		public DeserializeResult Deserialize(XDocument doc) { throw new NotImplementedException("scaffold"); }
-		public GadgetBase DeserializeGadget(XElement gadgetElm, Guid guid, bool canUndo, GadgetAddSource source) { throw new NotImplementedException("scaffold"); }
-		public bool DeserializeGadgetLayout(XElement layout, IGadget gadget, Guid guid, GadgetAddSource source) { throw new NotImplementedException("scaffold"); }
-		public void DeserializeDelayed() { throw new NotImplementedException("scaffold"); }
-		public XDocument Serialize() { throw new NotImplementedException("scaffold"); }
-		internal XDocument Serialize(Share.BoardModifyInfo newModifyInfo) { throw new NotImplementedException("scaffold"); }
-		public void SerializeGadgetLayout(XElement layout, GadgetBase gadget) { throw new NotImplementedException("scaffold"); }
-		public void AddDeserializeFailedSettings(string xml) { throw new NotImplementedException("scaffold"); }
-		public void ClearDeserializeFailedGadgetSettings() { throw new NotImplementedException("scaffold"); }
-		public string GetBoardXmlPath() { throw new NotImplementedException("scaffold"); }
+			InkBoard = new InkBoard();
+			GadgetsCanvas.Children.Add(InkBoard);
 
-		public string GetInk() { throw new NotImplementedException("scaffold"); }
-		public void SetInk(string ink) { throw new NotImplementedException("scaffold"); }
-		public void SetInkIsf(string isf) { throw new NotImplementedException("scaffold"); }
-		public void SetInkStrokes(System.Windows.Ink.StrokeCollection strokes) { throw new NotImplementedException("scaffold"); }
-		public void OnInkChanged() { throw new NotImplementedException("scaffold"); }
+			SizeChanged += new SizeChangedEventHandler(Board_SizeChanged);
+			PreviewMouseLeftButtonDown += new MouseButtonEventHandler(Board_PreviewMouseLeftButtonDown);
+			KeyDown += new KeyEventHandler(Board_KeyDown);
 
-		public List<GadgetBase> GetSelectedGadgets() { throw new NotImplementedException("scaffold"); }
-		public void SelectItem(FrameworkElement element, bool addToSelection) { throw new NotImplementedException("scaffold"); }
-		public void DeselectItem() { throw new NotImplementedException("scaffold"); }
-		public void FocusBoard() { throw new NotImplementedException("scaffold"); }
-		public void SetTop(GadgetBase gadget) { throw new NotImplementedException("scaffold"); }
-		public void SetTopElement(UIElement element) { throw new NotImplementedException("scaffold"); }
-		public void SetTopMargin(double margin) { throw new NotImplementedException("scaffold"); }
-		public void MoveGadgets(List<GadgetBase> gadgets, Vector offset, bool b1, bool b2) { throw new NotImplementedException("scaffold"); }
-		public void ChangeGadgetSize(GadgetBase gadget, double width, double height, ResizeEdge edge) { throw new NotImplementedException("scaffold"); }
-		public void ChangeGadgetSizeWheel(GadgetBase gadget, double width, double height, ResizeEdge edge) { throw new NotImplementedException("scaffold"); }
-		public void ChangePositionToFitInWindow(GadgetBase gadget) { throw new NotImplementedException("scaffold"); }
-		public bool IsGadgetPositionValid(GadgetBase gadget) { throw new NotImplementedException("scaffold"); }
-		public void TileGadgets() { throw new NotImplementedException("scaffold"); }
-		public bool IsGridLayout() { throw new NotImplementedException("scaffold"); }
-		public bool IsRunningEdittable() { throw new NotImplementedException("scaffold"); }
-		public bool CanArchive() { throw new NotImplementedException("scaffold"); }
-		public Point GetRandomAddPoint() { throw new NotImplementedException("scaffold"); }
+			SetBorderBackgroundResourceName(Configuration.DefaultBackgroundBrushName, false);
 
-		public GadgetBase HitTest(Point pointOnBoard) { throw new NotImplementedException("scaffold"); }
-		public bool HitTestGadget(object source, Point pointOnBoard, bool isTouch, out GadgetBase gadget,
-		                          out ResizeEdge edge, out bool isOnPin, out bool isDragItem) { throw new NotImplementedException("scaffold"); }
-		public GadgetBase GetGadgetBase(FrameworkElement element) { throw new NotImplementedException("scaffold"); }
-		public GadgetBase GetGadgetFromGuid(Guid guid) { throw new NotImplementedException("scaffold"); }
-		public Share.GadgetStorage GetStorage(Guid guid) { throw new NotImplementedException("scaffold"); }
+			_dragDrop = new BoardDragDrop(this);
+			_dragDrop.DropTargetElement = GadgetsCanvas;
+			_dragDrop.EnableDrop(BoardBorder);
+		}
 
-		public void PushUndoCommand(Undo.IUndoCommand command) { throw new NotImplementedException("scaffold"); }
-		public void ClearUndoStack() { throw new NotImplementedException("scaffold"); }
-		public void LoadGadgetsState(List<GadgetBase.State> states) { throw new NotImplementedException("scaffold"); }
-		internal void CopySelectedGadgets(GadgetClipboard cb) { throw new NotImplementedException("scaffold"); }
-		internal void CutSelectedGadgets(GadgetClipboard cb) { throw new NotImplementedException("scaffold"); }
+		void Board_SizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			// Canvas children are not stretched: the parts follow the board's size by hand.
+			BoardBorder.Width = e.NewSize.Width;
+			BoardBorder.Height = e.NewSize.Height;
+			InkBoard.Width = e.NewSize.Width;
+			InkBoard.Height = e.NewSize.Height;
+			MarkChanged();
+		}
 
-		public BitmapSource GetCacheBitmapSource() { throw new NotImplementedException("scaffold"); }
-		public BitmapSource GetPreviewBitmapSource(int width, int height) { throw new NotImplementedException("scaffold"); }
-		public FrameworkElement GetPreviewElement(double width, double height, bool isCache) { throw new NotImplementedException("scaffold"); }
-		public void SaveCacheBitmap() { throw new NotImplementedException("scaffold"); }
-		public void SaveThumbnail() { throw new NotImplementedException("scaffold"); }
+		#region State
 
-		public void OnBoardDragEntering(DragDropEventArg arg) { throw new NotImplementedException("scaffold"); }
-		public void OnBoardDropping(DragDropEventArg arg) { throw new NotImplementedException("scaffold"); }
-		public void OnBoardUpdated() { throw new NotImplementedException("scaffold"); }
-		public void OnBoardShared(Share.IBoardStorage remote) { throw new NotImplementedException("scaffold"); }
-		public void SetStorage(Share.IBoardStorage local, Share.IBoardStorage remote) { throw new NotImplementedException("scaffold"); }
-		public void InitializeShareLastModifyInfo() { throw new NotImplementedException("scaffold"); }
-		internal void AfterSync(bool b, Share.BoardModifyInfo info, long changeLogTime, string log) { throw new NotImplementedException("scaffold"); }
-		public void SetBorderBackgroundResourceName(string name, bool b) { throw new NotImplementedException("scaffold"); }
-		public void Delete() { throw new NotImplementedException("scaffold"); }
-		public string GetLabel() { throw new NotImplementedException("scaffold"); }
+		public BulletinBoardMain Main { get { return _main; } }
+		public Guid Guid { get; set; }
+		public string FileName { get; set; }
 
-		public FrameworkElement GetBoard() { throw new NotImplementedException("scaffold"); }
-		public void OnGadgetSettingUpdated(IGadget gadget) { throw new NotImplementedException("scaffold"); }
-		public void OnGadgetUpdated(IGadget gadget) { throw new NotImplementedException("scaffold"); }
-		public void OnGadgetSizeChanged(IGadget gadget) { throw new NotImplementedException("scaffold"); }
-		public int GetClassGadgetCountOnBoard(string gadgetClassName) { throw new NotImplementedException("scaffold"); }
-		public int GetClassGadgetCountOnAllBoard(string gadgetClassName) { throw new NotImplementedException("scaffold"); }
-		public void RemoveGadget(IGadget gadget) { throw new NotImplementedException("scaffold"); }
-		public void UnpinGadget(IGadget gadget) { throw new NotImplementedException("scaffold"); }
-		public IGadgetStorage GetStorage(IGadget gadget) { throw new NotImplementedException("scaffold"); }
-		public bool HasLabel() { throw new NotImplementedException("scaffold"); }
-		public void AddGadget(IGadget gadget, Point pt) { throw new NotImplementedException("scaffold"); }
-		public Size GetBoardSize() { throw new NotImplementedException("scaffold"); }
-		public Thickness GetTransparentArea() { throw new NotImplementedException("scaffold"); }
-		public void ShowErrorMessage(string text, string errorInfo, Exception ex) { throw new NotImplementedException("scaffold"); }
-		public string GetTempDirectory() { throw new NotImplementedException("scaffold"); }
-		public bool IsGadgetOnBoard(IGadget gadget) { throw new NotImplementedException("scaffold"); }
-		public FrameworkElement GetParentOfFactoryImage(IGadgetFactory factory) { throw new NotImplementedException("scaffold"); }
-		public Canvas GetBoardCanvas() { throw new NotImplementedException("scaffold"); }
-		public IBulletinBoardChildWindowHost GetChildWindowHost() { throw new NotImplementedException("scaffold"); }
-		public bool IsSharedBoard() { throw new NotImplementedException("scaffold"); }
-		public string GetLocalCopyPath(IGadgetStorage storage, string fileName) { throw new NotImplementedException("scaffold"); }
-		public string CreateLocalCopy(IGadgetStorage storage, string fileName) { throw new NotImplementedException("scaffold"); }
-		public void SetLocalCopyPath(IGadgetStorage storage, string fileName, string localCopyPath) { throw new NotImplementedException("scaffold"); }
-		public void ShowNotify(IGadget gadget, bool show) { throw new NotImplementedException("scaffold"); }
-		public void ShowGadgetPopupWindow(Window popupWindow, FrameworkElement gadgetElement, double timeout,
-		                                  Action closeAction, bool allowShift) { throw new NotImplementedException("scaffold"); }
-		public void WriteErrorLog(IGadget gadget, string text, Exception ex) { throw new NotImplementedException("scaffold"); }
-		public void LeaveCurrentBoard() { throw new NotImplementedException("scaffold"); }
-		public void ShowToolOnToolbar(FrameworkElement tool) { throw new NotImplementedException("scaffold"); }
-		public void HideToolOnToolbar(FrameworkElement tool) { throw new NotImplementedException("scaffold"); }
-		public Size GetDefaultGadgetSize() { throw new NotImplementedException("scaffold"); }
-		public bool IsEvernoteBoard() { throw new NotImplementedException("scaffold"); }
+		/// <summary>
+		/// A hidden board is kept but shown only as a placeholder in the boards list.
+		/// </summary>
+		public bool IsHidden
+		{
+			get { return _isHidden; }
+			set
+			{
+				_isHidden = value;
+				IsPreviewChanged = true;
+			}
+		}
+
+		public bool IsEditableBoard
+		{
+			get { return _isEditableBoard; }
+			set
+			{
+				_isEditableBoard = value;
+				bool editable = IsRunningEdittable();
+				foreach (GadgetBase gadgetBase in GadgetBases.Values)
+				{
+					gadgetBase.IsEditable = editable;
+				}
+			}
+		}
+
+		public bool IsEvernoteGridLayoutDummyBoard { get; set; }
+
+		public bool CanAddGadget
+		{
+			get { return GadgetBases.Count < Globals.MAX_GADGETS; }
+		}
+
+		public bool CanUntile { get; set; }
+		public bool EnableDrop { get; set; }
+
+		/// <summary>
+		/// True when the cache bitmap no longer shows the board; GetCacheBitmapSource clears it.
+		/// </summary>
+		public bool IsCaptureChanged { get; set; }
+
+		/// <summary>
+		/// True when the board's previews should be redrawn; the one who redraws them clears it.
+		/// </summary>
+		public bool IsPreviewChanged { get; set; }
+		public bool IsSkipAutoSync { get; set; }
+		public int BoardIndex { get { return _main.Boards.IndexOf(this); } }
+		public int LastDoubleClickTimestamp { get; private set; }
+		public long ChangeLogTime { get; set; }
+
+		/// <summary>
+		/// Name, relative to LocalStorage, of the PNG that SaveCacheBitmap writes and a board not
+		/// yet loaded shows.
+		/// </summary>
+		public string CacheFileName { get; set; }
+
+		#endregion
+
+		#region Look and parts
+
+		public Size DefaultGadgetSize
+		{
+			get { return new Size(DEFAULT_GADGET_WIDTH, DEFAULT_GADGET_HEIGHT); }
+		}
+
+		public Size CacheBitmapSize
+		{
+			get { return GetBoardSize(); }
+		}
+
+		public Brush BorderBackground { get { return _borderBackground; } }
+
+		public string BorderBackgroundResourceName
+		{
+			get { return _borderBackgroundResourceName; }
+			set { SetBorderBackgroundResourceName(value, true); }
+		}
+
+		/// <summary>
+		/// The background set while the board's own XML waits to be read; it is applied again
+		/// after DeserializeDelayed unless someone clears it first.
+		/// </summary>
+		public string BrushNameBeforeDeserializeDelayed { get; set; }
+
+		public Border BoardBorder { get; private set; }
+		public Canvas GadgetsCanvas { get; private set; }
+		public InkBoard InkBoard { get; private set; }
+		public Dictionary<FrameworkElement, GadgetBase> GadgetBases { get; private set; }
+		public Dictionary<string, IGadgetFactory> GadgetFacories { get; private set; }
+
+		/// <summary>
+		/// The name is a brush resource (bg_color_N) or a colour string (#AARRGGBB). An empty name
+		/// keeps the default brush. With updateMain, the main window's border follows at once when
+		/// this is the current board.
+		/// </summary>
+		public void SetBorderBackgroundResourceName(string name, bool updateMain)
+		{
+			_borderBackgroundResourceName = name;
+			_borderBackground = FindBackgroundBrush(name);
+			if (_borderBackground == null)
+			{
+				_borderBackground = FindBackgroundBrush(Configuration.DefaultBackgroundBrushName);
+			}
+			if (IsDeserializeDelaying)
+			{
+				BrushNameBeforeDeserializeDelayed = name;
+			}
+			if (updateMain && _main.CurrentBoard == this && _borderBackground != null)
+			{
+				_main.SetBoardBackgroundBrush(_borderBackground);
+			}
+			MarkChanged();
+		}
+
+		static Brush FindBackgroundBrush(string name)
+		{
+			if (string.IsNullOrEmpty(name))
+			{
+				return null;
+			}
+			try
+			{
+				if (Application.Current != null)
+				{
+					Brush brush = Application.Current.TryFindResource(name) as Brush;
+					if (brush != null)
+					{
+						return brush;
+					}
+				}
+				return (Brush)new BrushConverter().ConvertFromString(name);
+			}
+			catch (Exception e)
+			{
+				MyDebug.WriteLine(e);
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Keeps the gadgets below the given distance from the top (the Evernote label strip).
+		/// </summary>
+		public void SetTopMargin(double margin)
+		{
+			_topMargin = margin;
+		}
+
+		public bool IsRunningEdittable()
+		{
+			return IsEditableBoard || App.IsEditting;
+		}
+
+		public bool CanArchive()
+		{
+			// The archive is read from the saved board file, which Evernote boards and shared
+			// boards keep elsewhere.
+			return IsRunningEdittable() && !IsEvernoteBoard() && !IsSharedBoard() && !IsHidden;
+		}
+
+		public bool IsGridLayout()
+		{
+			return IsEvernoteBoard() && EvernoteBoardGadget != null && EvernoteBoardGadget.IsGridLayout;
+		}
+
+		public string GetLabel()
+		{
+			IGadgetLabel label = FindLabelGadget();
+			if (label != null)
+			{
+				return label.GetLabel();
+			}
+			return string.Empty;
+		}
+
+		IGadgetLabel FindLabelGadget()
+		{
+			foreach (GadgetBase gadgetBase in GadgetBases.Values)
+			{
+				IGadgetLabel label = gadgetBase.Gadget as IGadgetLabel;
+				if (label != null && label.HasLabel())
+				{
+					return label;
+				}
+			}
+			return null;
+		}
+
+		#endregion
+
+		#region Events to the program
+
+		/// <summary>
+		/// Raised whenever what the board holds or shows changes (gadgets, layout, ink, background),
+		/// so that the program saves it and redraws its previews.
+		/// </summary>
+		public event BoardEvent BoardUpdated;
+
+		/// <summary>
+		/// Raised when the first gadget asks for the notify mark or the last one drops it; the
+		/// parameter is the new state (bool).
+		/// </summary>
+		public event BoardEvent NotifyChanged;
+
+		public bool IsNotifying
+		{
+			get { return 0 < _notifyingGadgets.Count; }
+		}
+
+		/// <summary>
+		/// Records a change: the cache bitmap and the previews are stale and the board must be
+		/// saved. Changes made while the board is being read are part of the load.
+		/// </summary>
+		void MarkChanged()
+		{
+			if (_isDeserializing)
+			{
+				return;
+			}
+			IsCaptureChanged = true;
+			IsPreviewChanged = true;
+			if (BoardUpdated != null)
+			{
+				BoardUpdated(this, null);
+			}
+		}
+
+		public void OnBoardUpdated()
+		{
+			IsCaptureChanged = true;
+			IsPreviewChanged = true;
+			if (BoardUpdated != null)
+			{
+				BoardUpdated(this, null);
+			}
+		}
+
+		/// <summary>
+		/// The program calls this when the board becomes the current one.
+		/// </summary>
+		public void OnBoardSelected(object param)
+		{
+			if (BoardSelected != null)
+			{
+				BoardSelected(this, param);
+			}
+		}
+
+		/// <summary>
+		/// The program calls this when another board becomes the current one.
+		/// </summary>
+		public void OnBoardDeselected(object param)
+		{
+			DeselectItem();
+			if (BoardDeselected != null)
+			{
+				BoardDeselected(this, param);
+			}
+		}
+
+		/// <summary>
+		/// The program calls this on every board when it is about to close.
+		/// </summary>
+		public void OnBulletinBoardClosing()
+		{
+			if (BulletinBoardClosing != null)
+			{
+				BulletinBoardClosing(this, null);
+			}
+		}
+
+		public void OnBoardDragEntering(DragDropEventArg arg)
+		{
+			if (BoardDragEntering != null)
+			{
+				BoardDragEntering(this, arg);
+			}
+		}
+
+		public void OnBoardDropping(DragDropEventArg arg)
+		{
+			if (BoardDropping != null)
+			{
+				BoardDropping(this, arg);
+			}
+		}
+
+		#endregion
+
+		#region IBulletinBoard
+
 		public event BoardEventHandler BoardSelected;
 		public event BoardEventHandler BoardDeselected;
 		public event BoardEventHandler BulletinBoardClosing;
@@ -172,17 +401,303 @@ namespace BulletinBoard
 		public event EventHandler<GadgetsUnpinningEventArgs> GadgetsUnpinning;
 		public event EventHandler<GadgetsUnpinnedEventArgs> GadgetsUnpinned;
 
-		public bool IsEditting() { throw new NotImplementedException("scaffold"); }
-		public void SetTopMost(bool topMost) { throw new NotImplementedException("scaffold"); }
-		public void ShowGarlaLin() { throw new NotImplementedException("scaffold"); }
-		public void SetForegroundWindow() { throw new NotImplementedException("scaffold"); }
-		public string GetUserSettingsDirectory() { throw new NotImplementedException("scaffold"); }
-		public void ShowPinOnGadget(IGadget gadget, bool show) { throw new NotImplementedException("scaffold"); }
-		public void ShowHelp() { throw new NotImplementedException("scaffold"); }
-		public bool IsVega() { throw new NotImplementedException("scaffold"); }
-		public bool IsVegaHome() { throw new NotImplementedException("scaffold"); }
-		public void LoadResourceString(object target, string resourceId) { throw new NotImplementedException("scaffold"); }
-		public void PinItLoaded(object richTextBox) { throw new NotImplementedException("scaffold"); }
-		public void AddMarketPlaceBoard(string name, BitmapSource buttonIcon, IGadget gadget) { throw new NotImplementedException("scaffold"); }
+		public FrameworkElement GetBoard()
+		{
+			return this;
+		}
+
+		public void OnGadgetSettingUpdated(IGadget gadget)
+		{
+			MarkChanged();
+		}
+
+		public void OnGadgetUpdated(IGadget gadget)
+		{
+			MarkChanged();
+		}
+
+		public void OnGadgetSizeChanged(IGadget gadget)
+		{
+			GadgetBase gadgetBase = FindGadgetBase(gadget);
+			if (gadgetBase != null)
+			{
+				gadgetBase.UpdateLayout();
+				gadgetBase.UpdateResizeEdge();
+			}
+			MarkChanged();
+		}
+
+		public int GetClassGadgetCountOnBoard(string gadgetClassName)
+		{
+			int count = 0;
+			foreach (GadgetBase gadgetBase in GadgetBases.Values)
+			{
+				if (gadgetBase.Gadget.GetGadgetClassName() == gadgetClassName)
+				{
+					count++;
+				}
+			}
+			return count;
+		}
+
+		public int GetClassGadgetCountOnAllBoard(string gadgetClassName)
+		{
+			int count = 0;
+			foreach (Board board in _main.Boards)
+			{
+				count += board.GetClassGadgetCountOnBoard(gadgetClassName);
+			}
+			return count;
+		}
+
+		public bool HasLabel()
+		{
+			return FindLabelGadget() != null;
+		}
+
+		public Size GetBoardSize()
+		{
+			if (0 < ActualWidth && 0 < ActualHeight)
+			{
+				return new Size(ActualWidth, ActualHeight);
+			}
+			if (!double.IsNaN(Width) && !double.IsNaN(Height) && 0 < Width && 0 < Height)
+			{
+				return new Size(Width, Height);
+			}
+			return _main.BoardSize;
+		}
+
+		/// <summary>
+		/// The margin of the main window around the board, where the desktop shows through.
+		/// </summary>
+		public Thickness GetTransparentArea()
+		{
+			return _main.MainFrameMargin;
+		}
+
+		public void ShowErrorMessage(string text, string errorInfo, Exception ex)
+		{
+			ErrorMessage.ShowAppErrorMessage(text, errorInfo, ex);
+		}
+
+		public string GetTempDirectory()
+		{
+			string dir = Path.Combine(_main.UserSettingsStorage.RootDir, FileSpec.TEMP_DIR);
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		public bool IsGadgetOnBoard(IGadget gadget)
+		{
+			return FindGadgetBase(gadget) != null;
+		}
+
+		/// <summary>
+		/// The item of the gadget list that shows the factory's image, if the list is open.
+		/// </summary>
+		public FrameworkElement GetParentOfFactoryImage(IGadgetFactory factory)
+		{
+			foreach (DependencyObject obj in WpfUtility.Descendants(LocalApp.GetMainWindow()))
+			{
+				GadgetsListItem item = obj as GadgetsListItem;
+				if (item != null && item.GetFactory() == factory)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
+
+		public Canvas GetBoardCanvas()
+		{
+			return GadgetsCanvas;
+		}
+
+		public IBulletinBoardChildWindowHost GetChildWindowHost()
+		{
+			return _main.GetChildWindowHost();
+		}
+
+		public void ShowNotify(IGadget gadget, bool show)
+		{
+			bool before = IsNotifying;
+			if (show)
+			{
+				if (!_notifyingGadgets.Contains(gadget))
+				{
+					_notifyingGadgets.Add(gadget);
+				}
+			}
+			else
+			{
+				_notifyingGadgets.Remove(gadget);
+			}
+			if (before != IsNotifying && NotifyChanged != null)
+			{
+				NotifyChanged(this, IsNotifying);
+			}
+		}
+
+		public void ShowGadgetPopupWindow(Window popupWindow, FrameworkElement gadgetElement, double timeout,
+		                                  Action closeAction, bool allowShift)
+		{
+			FileGadgetPreview.ShowGadgetPopupWindow(popupWindow, gadgetElement, timeout, closeAction, allowShift);
+		}
+
+		public void WriteErrorLog(IGadget gadget, string text, Exception ex)
+		{
+			string info = null;
+			if (gadget != null)
+			{
+				info = gadget.GetGadgetClassName();
+			}
+			ErrorMessage.WriteErrorLog(text, info, ex);
+		}
+
+		/// <summary>
+		/// A gadget asks to leave its board: the next board is shown if this one is current.
+		/// </summary>
+		public void LeaveCurrentBoard()
+		{
+			if (_main.CurrentBoard == this)
+			{
+				_main.SwitchToNextBoard();
+			}
+		}
+
+		public void ShowToolOnToolbar(FrameworkElement tool)
+		{
+			_main.ShowToolOnToolbar(tool);
+		}
+
+		public void HideToolOnToolbar(FrameworkElement tool)
+		{
+			_main.HideToolOnToolbar(tool);
+		}
+
+		public Size GetDefaultGadgetSize()
+		{
+			return DefaultGadgetSize;
+		}
+
+		public bool IsEvernoteBoard()
+		{
+			return EvernoteBoardInfo != null;
+		}
+
+		#endregion
+
+		#region IBulletinBoardInternal
+
+		public bool IsEditting()
+		{
+			return App.IsEditting;
+		}
+
+		public void SetTopMost(bool topMost)
+		{
+			LocalApp.SetTopMost(topMost);
+		}
+
+		/// <summary>
+		/// Shows the board that holds the GarlaLin gadget.
+		/// </summary>
+		public void ShowGarlaLin()
+		{
+			foreach (Board board in _main.Boards)
+			{
+				if (0 < board.GetClassGadgetCountOnBoard(GARLALIN_CLASS_NAME))
+				{
+					_main.SetCurrentBoard(board);
+					return;
+				}
+			}
+		}
+
+		public void SetForegroundWindow()
+		{
+			_main.SetForegroundWindow();
+		}
+
+		public string GetUserSettingsDirectory()
+		{
+			return _main.UserSettingsStorage.RootDir;
+		}
+
+		public void ShowPinOnGadget(IGadget gadget, bool show)
+		{
+			GadgetBase gadgetBase = FindGadgetBase(gadget);
+			if (gadgetBase != null)
+			{
+				gadgetBase.IsPinVisible = show;
+			}
+		}
+
+		public void ShowHelp()
+		{
+			LibrettoHome.ShowHelp();
+		}
+
+		public bool IsVega()
+		{
+			return VegaSettings.IsVega;
+		}
+
+		public bool IsVegaHome()
+		{
+			return VegaSettings.IsHome;
+		}
+
+		/// <summary>
+		/// Puts the program's string into a text element or a content element.
+		/// </summary>
+		public void LoadResourceString(object target, string resourceId)
+		{
+			string text = App.GetResourceString(resourceId);
+			if (target is TextBlock)
+			{
+				((TextBlock)target).Text = text;
+			}
+			else if (target is TextBox)
+			{
+				((TextBox)target).Text = text;
+			}
+			else if (target is HeaderedItemsControl)
+			{
+				((HeaderedItemsControl)target).Header = text;
+			}
+			else if (target is ContentControl)
+			{
+				((ContentControl)target).Content = text;
+			}
+		}
+
+		/// <summary>
+		/// A PinIt note's text box is ready: in Vega mode its menu gets the finger-sized items.
+		/// </summary>
+		public void PinItLoaded(object richTextBox)
+		{
+			RichTextBox box = richTextBox as RichTextBox;
+			if (box != null && box.ContextMenu != null)
+			{
+				VegaSettings.SetupContextMenu(box.ContextMenu);
+			}
+		}
+
+		/// <summary>
+		/// Adds a new board that holds the given gadget.
+		/// </summary>
+		public void AddMarketPlaceBoard(string name, BitmapSource buttonIcon, IGadget gadget)
+		{
+			Board board = _main.AddNewBoard();
+			if (board != null)
+			{
+				Size size = board.GetBoardSize();
+				board.AddGadget(gadget, new Point(size.Width / 2, size.Height / 2), false, GadgetAddSource.API, Guid.Empty);
+			}
+		}
+
+		#endregion
 	}
 }
