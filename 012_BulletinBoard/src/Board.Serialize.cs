@@ -316,22 +316,10 @@ namespace BulletinBoard
 
 		void MarkModified(XElement element, ModifyInfo recorded, bool isMarked, bool compareContent, long time)
 		{
-			if (!isMarked)
+			if (isMarked)
 			{
-				return;
+				ModifyMark.Mark(element, recorded, compareContent, _main.UserGuid, time);
 			}
-			Guid user = _main.UserGuid;
-			long modifiedTime = time;
-			if (recorded != null)
-			{
-				if (!compareContent || !recorded.IsContentModified(new ModifyInfo(element)))
-				{
-					user = recorded.ModifiedUserGuid;
-					modifiedTime = recorded.ModifiedTime;
-				}
-			}
-			element.SetAttribute(BoardXml.MODIFIED_USER_GUID, user.ToString());
-			element.SetAttribute(BoardXml.MODIFIED_TIME, modifiedTime.ToString());
 		}
 
 		/// <summary>

@@ -13,12 +13,7 @@ namespace BulletinBoard
 	/// </summary>
 	public partial class Board
 	{
-		/// <summary>
-		/// Newest command last. At most Globals.UNDO_STACK_SIZE commands are kept: the oldest one
-		/// is dropped, with DeleteFromUndoStack, to make room.
-		/// </summary>
-		List<IUndoCommand> _undoStack = new List<IUndoCommand>();
-		List<IUndoCommand> _redoStack = new List<IUndoCommand>();
+		UndoStack _undoStack = new UndoStack(Globals.UNDO_STACK_SIZE);
 
 		/// <summary>
 		/// The last keyboard step and the gadgets it moved: further steps on the same gadgets
@@ -30,73 +25,33 @@ namespace BulletinBoard
 		#region Undo
 
 		/// <summary>
-		/// Records a command that was just carried out; whatever could be redone is dropped.
+		/// Records a command that was just carried out; whatever could be redone is dropped. At
+		/// most Globals.UNDO_STACK_SIZE commands are kept.
 		/// </summary>
 		public void PushUndoCommand(IUndoCommand command)
 		{
-			ClearRedoStack();
-			_undoStack.Add(command);
-			while (Globals.UNDO_STACK_SIZE < _undoStack.Count)
-			{
-				IUndoCommand oldest = _undoStack[0];
-				_undoStack.RemoveAt(0);
-				DeleteFromUndoStack(oldest);
-			}
+			_undoStack.Push(command);
 		}
 
 		IUndoCommand PeekUndoCommand()
 		{
-			return 0 < _undoStack.Count ? _undoStack[_undoStack.Count - 1] : null;
-		}
-
-		public bool CanUndo
-		{
-			get { return 0 < _undoStack.Count; }
-		}
-
-		public bool CanRedo
-		{
-			get { return 0 < _redoStack.Count; }
+			return _undoStack.Peek();
 		}
 
 		public void Undo()
 		{
-			if (!CanUndo)
+			if (_undoStack.Undo())
 			{
-				return;
+				MarkChanged();
 			}
-			IUndoCommand command = _undoStack[_undoStack.Count - 1];
-			_undoStack.RemoveAt(_undoStack.Count - 1);
-			try
-			{
-				command.Undo();
-			}
-			catch (Exception e)
-			{
-				MyDebug.WriteLine(e);
-			}
-			_redoStack.Add(command);
-			MarkChanged();
 		}
 
 		public void Redo()
 		{
-			if (!CanRedo)
+			if (_undoStack.Redo())
 			{
-				return;
+				MarkChanged();
 			}
-			IUndoCommand command = _redoStack[_redoStack.Count - 1];
-			_redoStack.RemoveAt(_redoStack.Count - 1);
-			try
-			{
-				command.Redo();
-			}
-			catch (Exception e)
-			{
-				MyDebug.WriteLine(e);
-			}
-			_undoStack.Add(command);
-			MarkChanged();
 		}
 
 		/// <summary>
@@ -104,40 +59,7 @@ namespace BulletinBoard
 		/// </summary>
 		public void ClearUndoStack()
 		{
-			foreach (IUndoCommand command in _undoStack)
-			{
-				DeleteFromUndoStack(command);
-			}
 			_undoStack.Clear();
-			ClearRedoStack();
-		}
-
-		void ClearRedoStack()
-		{
-			foreach (IUndoCommand command in _redoStack)
-			{
-				try
-				{
-					command.DeleteFromRedoStack();
-				}
-				catch (Exception e)
-				{
-					MyDebug.WriteLine(e);
-				}
-			}
-			_redoStack.Clear();
-		}
-
-		static void DeleteFromUndoStack(IUndoCommand command)
-		{
-			try
-			{
-				command.DeleteFromUndoStack();
-			}
-			catch (Exception e)
-			{
-				MyDebug.WriteLine(e);
-			}
 		}
 
 		#endregion
