@@ -453,6 +453,7 @@ namespace BulletinBoard
 			gadgetBase.IsSelected = true;
 			SetTop(gadgetBase);
 			FocusBoard();
+			IsCaptureChanged = true;
 		}
 
 		public void DeselectItem()
@@ -462,6 +463,7 @@ namespace BulletinBoard
 				if (gadgetBase.IsSelected)
 				{
 					gadgetBase.IsSelected = false;
+					IsCaptureChanged = true;
 				}
 			}
 			if (IsGridLayout())
