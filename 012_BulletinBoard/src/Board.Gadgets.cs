@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using System.Windows.Shapes;
 using BulletinBoard.Clipping;
 using BulletinBoard.EvernoteBoard;
 using BulletinBoard.Gadget;
@@ -20,13 +19,6 @@ namespace BulletinBoard
 	/// </summary>
 	public partial class Board
 	{
-		/// <summary>
-		/// Width of the grip along a selected gadget's edges, in gadget units, for the mouse and
-		/// for touch.
-		/// </summary>
-		const double MOUSE_EDGE_THICKNESS = 10.0;
-		const double TOUCH_EDGE_THICKNESS = GadgetResizeEdges.DEFAULT_TOUCH_HIDDEN_PATH_THICKNESS;
-
 		static Random _random = new Random();
 
 		#region Adding
@@ -554,8 +546,8 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// Resizes a gadget from the given edge. A size the board cannot hold is refused and the
-		/// old size stays.
+		/// Resizes a gadget from the given edge (the gadget's own size, before Scale). A size the
+		/// board cannot hold is refused and the old size stays.
 		/// </summary>
 		public void ChangeGadgetSize(GadgetBase gadget, double width, double height, ResizeEdge edge)
 		{
@@ -563,7 +555,7 @@ namespace BulletinBoard
 			{
 				return;
 			}
-			Size oldSize = gadget.GetSize();
+			Size oldSize = gadget.GetGadgetSize();
 			gadget.SetSize(new Size(width, height), edge);
 			gadget.UpdateLayout();
 			if (!IsGadgetPositionValid(gadget))
@@ -790,9 +782,9 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// Finds the gadget that source (or, without one, the point) belongs to, and which part of
-		/// it was hit: a resize edge of a selected gadget, its pin, or a part that drags the
-		/// gadget. On a grid layout the note grid answers for its items.
+		/// Finds the gadget that source (or, without one, the point) belongs to; the gadget tells
+		/// which part of it was hit: a resize edge, its pin, or a part that drags it. On a grid
+		/// layout the note grid answers for its items.
 		/// </summary>
 		public bool HitTestGadget(object source, Point pointOnBoard, bool isTouch, out GadgetBase gadget,
 		                          out ResizeEdge edge, out bool isOnPin, out bool isDragItem)
@@ -818,79 +810,8 @@ namespace BulletinBoard
 				return false;
 			}
 
-			FrameworkElement element = gadget.GadgetElement;
-			Point pointOnGadget = GadgetsCanvas.TranslatePoint(pointOnBoard, element);
-			DependencyObject sourceObject = source as DependencyObject;
-			bool onGadgetElement = sourceObject == null || sourceObject == element || element.IsAncestorOf(sourceObject);
-
-			if (!onGadgetElement)
-			{
-				// A part of the frame: a resize grip (a path) or the pin.
-				Size size = WpfUtility.GetSafeSize(element);
-				if (source is Path && gadget.IsSelected)
-				{
-					edge = GetEdge(gadget, pointOnGadget, size, isTouch, out isOnPin);
-				}
-				else
-				{
-					isOnPin = IsOnPin(gadget, pointOnGadget, size, isTouch);
-				}
-				if (edge == ResizeEdge.None && !isOnPin)
-				{
-					isDragItem = true;
-				}
-			}
-			else
-			{
-				isDragItem = gadget.Gadget.IsDraggable(pointOnGadget);
-			}
+			edge = gadget.GetResizeEdge(source, pointOnBoard, isTouch, out isOnPin, out isDragItem);
 			return true;
-		}
-
-		/// <summary>
-		/// Which grip of a selected gadget the point (in gadget units) is on; the strip along the
-		/// top edge holds the pin.
-		/// </summary>
-		ResizeEdge GetEdge(GadgetBase gadget, Point pt, Size size, bool isTouch, out bool isOnPin)
-		{
-			isOnPin = false;
-			double thickness = (isTouch ? TOUCH_EDGE_THICKNESS : MOUSE_EDGE_THICKNESS) / Math.Max(gadget.Scale, 0.01);
-			IGadget g = gadget.Gadget;
-			bool resizable = g.IsResizable() != ResizeType.None;
-
-			if (pt.Y < thickness)
-			{
-				isOnPin = true;
-				return ResizeEdge.None;
-			}
-			if (resizable && size.Width - thickness < pt.X && size.Height - thickness < pt.Y)
-			{
-				return ResizeEdge.Corner;
-			}
-			if (g.IsWidthResizable() && pt.X < thickness)
-			{
-				return ResizeEdge.Left;
-			}
-			if (g.IsWidthResizable() && size.Width - thickness < pt.X)
-			{
-				return ResizeEdge.Right;
-			}
-			if (g.IsHeightResizable() && size.Height - thickness < pt.Y)
-			{
-				return ResizeEdge.Bottom;
-			}
-			return resizable ? ResizeEdge.Corner : ResizeEdge.None;
-		}
-
-		bool IsOnPin(GadgetBase gadget, Point pt, Size size, bool isTouch)
-		{
-			if (!gadget.IsPinVisible)
-			{
-				return false;
-			}
-			double thickness = (isTouch ? TOUCH_EDGE_THICKNESS : MOUSE_EDGE_THICKNESS) / Math.Max(gadget.Scale, 0.01);
-			Point pin = GadgetBase.GetPinPosition(size);
-			return (pt - pin).Length < thickness * 2;
 		}
 
 		/// <summary>

@@ -116,7 +116,7 @@ namespace BulletinBoard
 				return false;
 			}
 			GadgetBase gadgetBase = FindGadgetBase(gadget);
-			Size size = (gadgetBase != null) ? gadgetBase.GetSize() : gadget.GetSize();
+			Size size = (gadgetBase != null) ? gadgetBase.GetGadgetSize() : gadget.GetSize();
 			if (size.Width == 0 || size.Height == 0)
 			{
 				size = DefaultGadgetSize;
@@ -323,11 +323,12 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// The Layout element of a gadget: pin position, z order, size, angle and scale.
+		/// The Layout element of a gadget: pin position, z order, its own size (before Scale, as
+		/// the factory gets it back), angle and scale.
 		/// </summary>
 		public void SerializeGadgetLayout(XElement layout, GadgetBase gadget)
 		{
-			Size size = gadget.GetSize();
+			Size size = gadget.GetGadgetSize();
 			layout.WriteElement(BoardXml.GADGET_X_ATTRIBUTE, gadget.Position.X);
 			layout.WriteElement(BoardXml.GADGET_Y_ATTRIBUTE, gadget.Position.Y);
 			layout.WriteElement(BoardXml.GADGET_Z_ELEMENT, Panel.GetZIndex(gadget));

@@ -82,6 +82,7 @@ namespace BulletinBoard
 			_dragDrop = new BoardDragDrop(this);
 			_dragDrop.DropTargetElement = GadgetsCanvas;
 			_dragDrop.EnableDrop(BoardBorder);
+			BoardInputHandler.Attach(this);
 		}
 
 		void Board_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -630,7 +631,7 @@ namespace BulletinBoard
 			GadgetBase gadgetBase = FindGadgetBase(gadget);
 			if (gadgetBase != null)
 			{
-				gadgetBase.IsPinVisible = show;
+				gadgetBase.ShowPin(show);
 			}
 		}
 
