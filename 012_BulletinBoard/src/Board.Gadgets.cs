@@ -80,25 +80,34 @@ namespace BulletinBoard
 				gadgetBase.Guid = guid;
 				GadgetBases.Add(gadgetBase.GadgetElement, gadgetBase);
 				GadgetsCanvas.Children.Add(gadgetBase);
+				try
+				{
+					if (param != null)
+					{
+						gadgetBase.Angle = param.Angle;
+						gadgetBase.Scale = param.Scale;
+						Panel.SetZIndex(gadgetBase, param.ZIndex);
+					}
+					else
+					{
+						SetTop(gadgetBase);
+					}
+					if (IsBottomMost(gadget))
+					{
+						SetBottom(gadgetBase);
+					}
+					gadgetBase.Position = pt;
+					gadgetBase.IsEditable = IsRunningEdittable();
 
-				if (param != null)
-				{
-					gadgetBase.Angle = param.Angle;
-					gadgetBase.Scale = param.Scale;
-					Panel.SetZIndex(gadgetBase, param.ZIndex);
+					gadget.OnPinned(this);
 				}
-				else
+				catch
 				{
-					SetTop(gadgetBase);
+					// A gadget that fails to pin is not left half on the board.
+					GadgetBases.Remove(gadgetBase.GadgetElement);
+					GadgetsCanvas.Children.Remove(gadgetBase);
+					throw;
 				}
-				if (IsBottomMost(gadget))
-				{
-					SetBottom(gadgetBase);
-				}
-				gadgetBase.Position = pt;
-				gadgetBase.IsEditable = IsRunningEdittable();
-
-				gadget.OnPinned(this);
 				RaiseInkBoard();
 
 				if (canUndo)

@@ -254,11 +254,12 @@ namespace BulletinBoard
 			return IsEditableBoard || App.IsEditting;
 		}
 
+		/// <summary>
+		/// The gadgets of an Evernote board are notes kept by the Evernote cache, not by the board.
+		/// </summary>
 		public bool CanArchive()
 		{
-			// The archive is read from the saved board file, which Evernote boards and shared
-			// boards keep elsewhere.
-			return IsRunningEdittable() && !IsEvernoteBoard() && !IsSharedBoard() && !IsHidden;
+			return !IsEvernoteBoard();
 		}
 
 		public bool IsGridLayout()
@@ -499,7 +500,12 @@ namespace BulletinBoard
 		/// </summary>
 		public FrameworkElement GetParentOfFactoryImage(IGadgetFactory factory)
 		{
-			foreach (DependencyObject obj in WpfUtility.Descendants(LocalApp.GetMainWindow()))
+			Window window = LocalApp.GetMainWindow();
+			if (window == null)
+			{
+				return null;
+			}
+			foreach (DependencyObject obj in WpfUtility.Descendants(window))
 			{
 				GadgetsListItem item = obj as GadgetsListItem;
 				if (item != null && item.GetFactory() == factory)
