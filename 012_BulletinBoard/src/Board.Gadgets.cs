@@ -25,8 +25,9 @@ namespace BulletinBoard
 
 		/// <summary>
 		/// Pins a gadget: pt is its pin position. GadgetAdding may cancel the add or swap the
-		/// gadget for another one (whose guid may have been reserved). Returns null when the board
-		/// is full or the add is cancelled.
+		/// gadget for another one (whose guid may have been reserved), and a GadgetAdded handler
+		/// may take it off again at once (a note grid shows its notes itself). Returns null when
+		/// the board is full or the add is cancelled.
 		/// </summary>
 		public GadgetBase AddGadget(IGadget gadget, Point pt, bool canUndo, GadgetAddSource source, Guid guid, AddGadgetParam param)
 		{
@@ -110,11 +111,6 @@ namespace BulletinBoard
 				}
 				RaiseInkBoard();
 
-				if (canUndo)
-				{
-					PushUndoCommand(new AddGadgetsUndoCommand(this, gadget, gadgetBase.SaveState()));
-				}
-
 				if (GadgetAdded != null)
 				{
 					GadgetAddedEventArgs added = new GadgetAddedEventArgs();
@@ -122,10 +118,12 @@ namespace BulletinBoard
 					added.GadgetAddSource = source;
 					GadgetAdded(this, added);
 				}
+				if (canUndo && GadgetBases.ContainsValue(gadgetBase))
+				{
+					PushUndoCommand(new AddGadgetsUndoCommand(this, gadget, gadgetBase.SaveState()));
+				}
 				MarkChanged();
-
-				// A GadgetAdded handler may have taken the gadget off again.
-				return GadgetBases.ContainsValue(gadgetBase) ? gadgetBase : null;
+				return gadgetBase;
 			}
 			finally
 			{
@@ -167,6 +165,10 @@ namespace BulletinBoard
 			{
 				ChangePositionToFitInWindow(added);
 			}
+			else
+			{
+				storage.DeleteStorage();
+			}
 			return added;
 		}
 
@@ -198,6 +200,10 @@ namespace BulletinBoard
 			if (added != null)
 			{
 				ChangePositionToFitInWindow(added);
+			}
+			else
+			{
+				storage.DeleteStorage();
 			}
 			return added;
 		}
