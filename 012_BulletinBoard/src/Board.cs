@@ -58,6 +58,7 @@ namespace BulletinBoard
 			GadgetFacories = gadgetFactories.GetGadgetFactories();
 			GadgetBases = new Dictionary<FrameworkElement, GadgetBase>();
 			LocalCopy = new LocalCopy(this);
+			FileName = BoardXml.BOARD_FILE_NAME;
 			EnableDrop = true;
 			Focusable = true;
 			FocusVisualStyle = null;
@@ -99,6 +100,9 @@ namespace BulletinBoard
 
 		public BulletinBoardMain Main { get { return _main; } }
 		public Guid Guid { get; set; }
+		/// <summary>
+		/// Name of the board XML in LocalStorage; Board.xml unless the program sets another.
+		/// </summary>
 		public string FileName { get; set; }
 
 		/// <summary>
