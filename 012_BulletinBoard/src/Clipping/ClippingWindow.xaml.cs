@@ -921,6 +921,7 @@ namespace BulletinBoard.Clipping
 
 		public void CloseCaptureWindow()
 		{
+			_clippingTool.CloseTool();
 			this.ShowMainWindow();
 			this.Close();
 		}
