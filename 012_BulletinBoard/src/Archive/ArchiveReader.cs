@@ -25,12 +25,7 @@ namespace BulletinBoard.Archive
         private Dictionary<Guid,Guid> _guidChangeDic = new Dictionary<Guid,Guid>();
         private string RestoreUriText(string uri)
         {
-            Uri tmp = new Uri( "pack://dummy" + uri, UriKind.Absolute );
-            if ( tmp.LocalPath != uri )
-            {
-                MyDebug.WriteLine( "Restore [{0}] to [{1}]", uri, tmp.LocalPath );
-            }
-            return tmp.LocalPath;
+            return PackageHelper.UrlPathToPath( uri );
         }
 
         public bool IsSucceeded { get; private set; }

@@ -35,13 +35,14 @@ namespace BulletinBoard.Archive
             return uriPath;
         }
 
+        /// <summary>
+        /// The path a part was written under, from its part URI: every escape is undone at once,
+        /// those of PathToUriPath and those .NET's packaging adds (Mono's keeps the name as
+        /// given). E.g. "a%2523b" becomes "a%23b".
+        /// </summary>
         internal static string UrlPathToPath(string uriPath)
         {
-            string path = uriPath;
-            foreach (var item in _replaceChar)
-            {
-                path = path.Replace(item.Value, item.Key);
-            }
+            string path = System.Uri.UnescapeDataString(uriPath);
             if (uriPath != path)
             {
                 MyDebug.WriteLine("Restore [{0}] to [{1}]", uriPath, path); ;
