@@ -37,7 +37,8 @@ namespace BulletinBoard.Gadget
 		bool _isIcon;
 		bool _isFolder;
 		/// <summary>
-		/// The image shown (thumbnail or icon), the icon, and the name a thumbnail is saved under.
+		/// The image shown (thumbnail or icon), the icon, and the name a thumbnail is saved under
+		/// (for a gadget read back as an icon, chosen when a preview is captured).
 		/// </summary>
 		string _cachePath;
 		string _cacheIconPath;
@@ -76,10 +77,20 @@ namespace BulletinBoard.Gadget
 			ImageSource source = null;
 			if (isImage)
 			{
-				_thumbnailBuilder = new ImageThumbnailBuilder(_shellFile.FilePath, true);
-				source = _thumbnailBuilder.GetThumbnailBitmapSource(width, height);
-				SaveThumbnailCache();
-				thumbnailSaved = true;
+				try
+				{
+					_thumbnailBuilder = new ImageThumbnailBuilder(_shellFile.FilePath, true);
+					source = _thumbnailBuilder.GetThumbnailBitmapSource(width, height);
+					SaveThumbnailCache();
+					thumbnailSaved = true;
+				}
+				catch (Exception ex)
+				{
+					// An image GDI+ cannot read is shown by its icon.
+					MyDebug.WriteLine(ex);
+					_thumbnailBuilder = null;
+					source = null;
+				}
 			}
 
 			if (thumbnailSaved)
@@ -125,7 +136,7 @@ namespace BulletinBoard.Gadget
 			_displayName = displayName;
 			_isIcon = isIcon;
 			_isFolder = isFolder;
-			_thumbnailPath = isIcon ? file.FileName + FileGadgetFactory.THUMBNAIL_EXT : cachePath;
+			_thumbnailPath = isIcon ? null : cachePath;
 
 			if (!isIcon && file.IsFilePath && IsImageFileExtension(file.FilePath))
 			{
@@ -311,6 +322,10 @@ namespace BulletinBoard.Gadget
 		/// </summary>
 		public void UpdateImage(ImageSource source)
 		{
+			if (_thumbnailPath == null)
+			{
+				_thumbnailPath = _shellFile.FileName + FileGadgetFactory.THUMBNAIL_EXT;
+			}
 			SaveBitmapSource((BitmapSource)source, _thumbnailPath, _storage);
 			if (_isIcon)
 			{
