@@ -29,6 +29,7 @@ namespace BulletinBoard
 		private Point _currentPoint;
 		private bool _isDragging;
 		private bool _isCaptured;
+		private AdornerLayer _layer;
 		private DragAdorner _adorner;
 
 		/// <param name="parent">The element whose coordinates the points are given in.</param>
@@ -100,8 +101,8 @@ namespace BulletinBoard
 				_isCaptured = true;
 			}
 
-			AdornerLayer layer = AdornerLayer.GetAdornerLayer(_parent);
-			if (layer != null)
+			_layer = AdornerLayer.GetAdornerLayer(_parent);
+			if (_layer != null)
 			{
 				Rect? clip = null;
 				if (_area != null)
@@ -110,7 +111,7 @@ namespace BulletinBoard
 				}
 				_adorner = new DragAdorner(_parent, elements, clip);
 				_adorner.SetOffset(_currentPoint - _mouseDownPoint);
-				layer.Add(_adorner);
+				_layer.Add(_adorner);
 			}
 		}
 
@@ -122,11 +123,7 @@ namespace BulletinBoard
 			_isDragging = false;
 			if (_adorner != null)
 			{
-				AdornerLayer layer = AdornerLayer.GetAdornerLayer(_parent);
-				if (layer != null)
-				{
-					layer.Remove(_adorner);
-				}
+				_layer.Remove(_adorner);
 				_adorner = null;
 			}
 		}
