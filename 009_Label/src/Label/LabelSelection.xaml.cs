@@ -26,6 +26,9 @@ namespace Label
 
 		public void OnDisplay(FrameworkElement parent)
 		{
+			// Removed first, so that showing the list again does not attach it twice.
+			parent.MouseMove -= parent_MouseMove;
+			parent.MouseMove += parent_MouseMove;
 		}
 
 		void parent_MouseMove(object sender, MouseEventArgs e)
