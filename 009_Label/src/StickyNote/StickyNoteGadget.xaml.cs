@@ -125,7 +125,7 @@ namespace StickyNote
 		{
 			// Focus moving to the panel's buttons or to a menu (the panel's colour menus) keeps
 			// the panel up.
-			DependencyObject newFocus = e.NewFocus as DependencyObject;
+			Visual newFocus = e.NewFocus as Visual;
 			if (null != newFocus && null != _formatPanel &&
 				(_formatPanel.IsAncestorOf(newFocus) || newFocus is MenuItem || newFocus is ContextMenu))
 			{
