@@ -204,7 +204,7 @@ namespace IconGadget
 				} catch {
 					ret = false;
 				}
-			} else if(this._launchitem == "bulletin_help") {
+			} else if(string.Compare(this._launchitem, "bulletin_help", true) == 0) {
 				((IBulletinBoardInternal)this._board).ShowHelp();
 				return true;
 			} else if(this._launchitem == "timeline_help") {

@@ -347,14 +347,14 @@ namespace LanteRix
 						foreach (System.Management.PropertyData prop in pc.Properties) {
 							if (prop.Name == wmi_property) {
 								// OEM tokens use the first OEMStringArray entry up to its first
-								// comma. OEM1 is that whole part, OEM2 is its first six
+								// comma, or all of it when it has none. OEM1 is that whole part, OEM2 is its first six
 								// characters, and OEM3 is everything after its seventh. Example:
 								// "ABCDEF-GHIJ,x" gives "ABCDEF-GHIJ", "ABCDEF" and "GHIJ".
 								if (index > 0) {
 									object[] obj = (object[])prop.Value;
 									replace_str = obj[0].ToString();
 									int commaindex = replace_str.IndexOf(",");
-									replace_str = replace_str.Substring(0,commaindex);
+									if (0 < commaindex) replace_str = replace_str.Substring(0,commaindex);
 
 									if (index == 2) {
 										replace_str = replace_str.Substring(0,6);
