@@ -347,8 +347,9 @@ namespace LanteRix
 						foreach (System.Management.PropertyData prop in pc.Properties) {
 							if (prop.Name == wmi_property) {
 								// OEM tokens use the first OEMStringArray entry up to its first
-								// comma, or all of it when it has none. OEM1 is that whole part, OEM2 is its first six
-								// characters, and OEM3 is everything after its seventh. Example:
+								// comma (all of it when it has none). OEM1 is that whole part,
+								// OEM2 is its first six characters, and OEM3 is everything after
+								// its seventh. Example:
 								// "ABCDEF-GHIJ,x" gives "ABCDEF-GHIJ", "ABCDEF" and "GHIJ".
 								if (index > 0) {
 									object[] obj = (object[])prop.Value;
