@@ -4,10 +4,25 @@ namespace BulletinBoard
 {
 	/// <summary>
 	/// The members of BulletinBoardMain that concern Evernote boards.
-	/// SCAFFOLDING: declarations only, to be written for real (issue 6).
 	/// </summary>
 	public partial class BulletinBoardMain
 	{
-		internal EvernoteBoard.EvernoteBoardMain EvernoteBoardMain { get { throw new NotImplementedException("scaffold"); } }
+		EvernoteBoard.EvernoteBoardMain _evernoteBoardMain;
+
+		/// <summary>
+		/// Null until InitializeEvernoteBoardMain has run.
+		/// </summary>
+		internal EvernoteBoard.EvernoteBoardMain EvernoteBoardMain { get { return _evernoteBoardMain; } }
+
+		/// <summary>
+		/// Sets up the Evernote part: the Evernote button's menu, EvernoteSettings.xml, the saved
+		/// sign-in and cache, and the auto-sync timer. It needs buttonEvernote and the settings
+		/// storage, and must run before the boards are deserialized (BoardInfoDeserialized and the
+		/// board gadget factory look up the caches it loads).
+		/// </summary>
+		internal void InitializeEvernoteBoardMain(bool sandbox)
+		{
+			_evernoteBoardMain = new EvernoteBoard.EvernoteBoardMain(this, sandbox);
+		}
 	}
 }
