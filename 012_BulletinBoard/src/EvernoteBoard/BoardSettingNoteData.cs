@@ -24,9 +24,9 @@ namespace BulletinBoard.EvernoteBoard {
 
         public void Deserialize(XElement rootElm) {
 
-            // 1162 x 473 is used when the element is absent.
-            BoardWidth = XmlHelper.ReadElementInt(rootElm, "Width", 1162);
-            BoardHeight = XmlHelper.ReadElementInt(rootElm, "Height", 473);
+            // Serialize writes the size as attributes; 1162 x 473 is used when they are absent.
+            BoardWidth = (int?)rootElm.Attribute("Width") ?? 1162;
+            BoardHeight = (int?)rootElm.Attribute("Height") ?? 473;
 
             var boardSettingElm = XmlHelper.SelectSingleNode(rootElm, "BoardSettings");
             if(boardSettingElm != null) {
@@ -67,8 +67,7 @@ namespace BulletinBoard.EvernoteBoard {
         }
 
         /// <summary>
-        /// Width and Height are written as attributes, while Deserialize reads them through
-        /// ReadElementInt.
+        /// Width and Height are written as attributes of the root element.
         /// </summary>
         public XElement Serialize() {
             var rootElm = new XElement("EvernoteBoardInfo");

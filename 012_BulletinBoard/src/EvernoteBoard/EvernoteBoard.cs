@@ -415,7 +415,6 @@ namespace BulletinBoard.EvernoteBoard
                 todoItems.Add(e);
 
             }
-            root.Add(todoItems);
             return root;
         }
 

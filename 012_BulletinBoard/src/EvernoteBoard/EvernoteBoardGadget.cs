@@ -50,6 +50,8 @@ namespace BulletinBoard.EvernoteBoard
         private void Initialize(EvernoteBoardInfo info)
         {
             _cache = info.Cache;
+            // Note gadgets read from this board's saved layout belong to its cache.
+            NoteGadgetFactory.CurrentEvernoteCache = _cache;
 
             _info = info;
             _info.SetEvernoteBoardGadget(this);
@@ -761,6 +763,8 @@ namespace BulletinBoard.EvernoteBoard
         public void OnPinned(BulletinBoard.Gadget.IBulletinBoard board)
         {
             _board = board as Board;
+            // Makes the board an Evernote board and pins this label bar to its top.
+            _board.Main.EvernoteBoardMain.EvernoteBoardGadgetAdded(_board, this);
 
             if (!_board.GetBoardCanvas().Children.Contains(_label))
             {
@@ -838,6 +842,8 @@ namespace BulletinBoard.EvernoteBoard
         void board_BoardSelected(IBulletinBoard board, object param)
         {
             MyDebug.WriteLine("board_BoardSelected: " + GetLabel());
+            // Note gadgets restored on this board (undo of an unpin) belong to its cache.
+            NoteGadgetFactory.CurrentEvernoteCache = _cache;
             UpdateShareButton();
         }
 

@@ -53,7 +53,7 @@ namespace BulletinBoard.EvernoteBoard {
                 // TryLoadCache
                 if (!string.IsNullOrEmpty(EvernoteSettings.Instance.CacheDir)) {
                     // Deserialize Evernote logon information and set to EvernoteCache
-                    string cacheDir = System.IO.Path.Combine(_main.DataStore.UserSettingsStorage.RootDir, EvernoteSettings.Instance.CacheDir);
+                    string cacheDir = System.IO.Path.Combine(_main.UserSettingsStorage.RootDir, EvernoteSettings.Instance.CacheDir);
                     MyDebug.WriteLine("CacheDir: " + cacheDir);
                     EvernoteCache cache = new EvernoteCache(cacheDir, _sandbox);
 
@@ -75,7 +75,7 @@ namespace BulletinBoard.EvernoteBoard {
                 MyDebug.WriteLine(ex);
 
                 if (_cache != null) {
-                    _cache.NotebookChanged += cache_NotebookChanged;
+                    _cache.NotebookChanged -= cache_NotebookChanged;
                     _cache = null;
                 }
             }
@@ -514,19 +514,30 @@ namespace BulletinBoard.EvernoteBoard {
                 // what gets uploaded.
                 _main.CurrentBoard.Serialize();
 
-                // An interrupted initial download must finish before an incremental sync. If it is
-                // still incomplete afterwards, this sync is abandoned.
+                // An interrupted initial download must finish before an incremental sync. The
+                // download runs on its own thread; only when it completes are the boards built
+                // and the incremental sync started, otherwise this sync is abandoned.
                 if (_cache != null && !_cache.IsDownloadCompleted) {
                     MyDebug.WriteLine("Sync: Not initialized");
                     SyncFullWithProgress syncFull = new SyncFullWithProgress();
                     syncFull.SyncFullCompleted = true;
-                    syncFull.StartSyncWithProgress(_cache, null, InitializeEvernoteBoards);
-                    if (!syncFull.SyncCompleted) {
-                        MyDebug.WriteLine("Sync not completed");
-                        return;
-                    }
+                    syncFull.StartSyncWithProgress(_cache, null, () => {
+                        InitializeEvernoteBoards();
+                        SyncIncremental(autoSync);
+                    });
+                    return;
                 }
 
+                SyncIncremental(autoSync);
+            }
+            catch (Exception ex) {
+                EvernoteBoardCommon.ShowEvernoteErrorMessage("EVERNOTE_SYNC_ERROR", ErrorCode.Evernote, ex, null);
+            }
+        }
+
+        void SyncIncremental(bool autoSync)
+        {
+            try {
                 List<SyncEvernoteCache> syncCaches = new List<SyncEvernoteCache>();
                 if (_cache != null) {
                     // The personal cache syncs every board info, including shared ones, which are
@@ -770,7 +781,7 @@ namespace BulletinBoard.EvernoteBoard {
                         return;
                     }
                     EvernoteCache matchingCache = null;
-                    foreach (string dir in System.IO.Directory.GetDirectories(_main.DataStore.UserSettingsStorage.RootDir)) {
+                    foreach (string dir in System.IO.Directory.GetDirectories(_main.UserSettingsStorage.RootDir)) {
                         string dirName = System.IO.Path.GetFileName(dir);
                         // Only personal cache directories are probed. Shared-board caches use the
                         // "EvernoteShare" prefix, and the same user name can appear in several of
@@ -809,13 +820,13 @@ namespace BulletinBoard.EvernoteBoard {
                     }
                     if (matchingCache == null) {
                         // Create new cache
-                        string cacheDir = System.IO.Path.Combine(_main.DataStore.UserSettingsStorage.RootDir, EVERNOTE_CACHE_DIR);
+                        string cacheDir = System.IO.Path.Combine(_main.UserSettingsStorage.RootDir, EVERNOTE_CACHE_DIR);
                         int index = 0;
                         // Picks the first unused directory name. The plain name is tried first,
                         // then a number is appended starting at 0: "Evernote", then "Evernote0",
                         // "Evernote1", and so on.
                         while (System.IO.Directory.Exists(cacheDir)) {
-                            cacheDir = System.IO.Path.Combine(_main.DataStore.UserSettingsStorage.RootDir, EVERNOTE_CACHE_DIR) + index;
+                            cacheDir = System.IO.Path.Combine(_main.UserSettingsStorage.RootDir, EVERNOTE_CACHE_DIR) + index;
                             index++;
                         }
                         MyDebug.WriteLine("Create cache dir [{0}]", cacheDir);
@@ -1251,7 +1262,68 @@ namespace BulletinBoard.EvernoteBoard {
             return _boardInfos.ContainsKey(info.ComparableString);
         }
         
+        /// <summary>
+        /// Set while a URL dropped on an Evernote board is being clipped (UrlClip); the clip comes
+        /// back as /webclip and goes to ImportWebClip. Set it to null when the clip failed
+        /// (/urldropfailed), or no further URL can be dropped.
+        /// </summary>
         public URLDropInfo URLDropInfo { get; set; }
+
+        /// <summary>
+        /// Makes a note of a web clip (the /webclip file and its page URL). The note of a pending
+        /// URL drop goes to the dropped board at the dropped point, and the drop is done; any
+        /// other clip goes to the Evernote board shown, or, when the board shown is not an
+        /// Evernote board, into the default notebook (its board adds it where there is room).
+        /// </summary>
+        public void ImportWebClip(string file, string url)
+        {
+            URLDropInfo drop = URLDropInfo;
+            URLDropInfo = null;
+            EvernoteCache cache = _cache;
+            try {
+                MyDebug.WriteLine("ImportWebClip [{0}] [{1}] drop [{2}]", file, url, drop != null);
+                EvernoteBoardGadget gadget = null;
+                Point point = new Point();
+                Size size = Size.Empty;
+                if (drop != null) {
+                    gadget = drop.EvernoteBoardGadgetInstance;
+                    point = drop.droppedPoint;
+                    size = drop.droppedSize;
+                }
+                else if (_main.CurrentBoard.IsEvernoteBoard()) {
+                    gadget = _main.CurrentBoard.EvernoteBoardGadget;
+                    point = _main.CurrentBoard.GetRandomAddPoint();
+                }
+
+                if (gadget == null) {
+                    if (!IsLoggedOn) {
+                        AppMessage.AppMessageBox("EVERNOTE_REQUIRE_LOGON", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        return;
+                    }
+                    new WebClip.ImportWebClip().Import(file, url, this, _cache, _cache.DefaultNotebook.CacheGuid);
+                    return;
+                }
+
+                cache = gadget.EvernoteCache;
+                if (!gadget.CheckAddNote()) {
+                    return;
+                }
+                if (size.IsEmpty || size.Width == 0 || size.Height == 0) {
+                    size = gadget.Board.DefaultGadgetSize;
+                }
+                NoteCache note = new WebClip.ImportWebClip().Import(file, url, gadget, cache, gadget.NewNoteNotebookCacheGuid);
+                gadget.AddNoteGadget(note, size, point, GadgetAddSource.Clipping, true);
+            }
+            catch (Exception ex) {
+                if (cache != null) {
+                    // Note size and quota errors get their own messages.
+                    EvernoteBoardCommon.AddNoteErrorMessage(cache, ex);
+                }
+                else {
+                    EvernoteBoardCommon.ShowEvernoteErrorMessage("ERROR_ADD_NOTE", ErrorCode.ImportWebClip, ex, url);
+                }
+            }
+        }
         internal EvernoteMenuList EvernoteMenuList { get { return _evernoteMenuList; } }
 
         public void UpdateAutoSyncTimer()

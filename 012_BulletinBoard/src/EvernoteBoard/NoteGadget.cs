@@ -849,7 +849,8 @@ namespace BulletinBoard.EvernoteBoard
     class NoteGadgetFactory : IGadgetFactory
     {
         /// <summary>
-        /// Has to be set before any board load; Deserialize asserts it.
+        /// The cache of the Evernote board being loaded or shown: each EvernoteBoardGadget sets it
+        /// when it is made and when its board is selected. Deserialize asserts it.
         /// </summary>
         public static EvernoteLib.EvernoteCache CurrentEvernoteCache { get; set; }
 

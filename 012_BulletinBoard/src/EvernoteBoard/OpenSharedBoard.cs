@@ -34,8 +34,8 @@ namespace BulletinBoard.EvernoteBoard
 		{
 			EvernoteBoardShareFile shareFile = EvernoteBoardShareFile.LoadEvernoteBoardShareFile(path);
 			// The logon check comes before the confirmation prompt, so a share that needs logon is
-			// refused without asking.
-			if (shareFile.RequireLogon && !cache.IsLoggedOn)
+			// refused without asking. cache is null while no account is logged on.
+			if (shareFile.RequireLogon && (cache == null || !cache.IsLoggedOn))
 			{
 				AppMessage.AppMessageBox("EVERNOTE_REQUIRE_LOGON", MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;

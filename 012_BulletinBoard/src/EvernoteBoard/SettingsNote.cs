@@ -373,7 +373,7 @@ namespace BulletinBoard.EvernoteBoard
                             else
                             {
                                 MyDebug.WriteLine("* Ink local changed. merge");
-                                var mergedInk = InkBoard.MergeIfs(remoteData.Ink, currentData.Ink);
+                                var mergedInk = MergeInk(remoteData.Ink, currentData.Ink);
                                 currentData.Ink = mergedInk;
                                 ret = true;
                             }
@@ -491,6 +491,15 @@ namespace BulletinBoard.EvernoteBoard
             }
 
             return ret;
+        }
+
+        /// <summary>
+        /// Kept apart from MergeSettingsNote so that the ink board, a WPF type, is loaded only when
+        /// ink changed on both sides.
+        /// </summary>
+        static string MergeInk(string remoteInk, string localInk)
+        {
+            return InkBoard.MergeIfs(remoteInk, localInk);
         }
     }
 }

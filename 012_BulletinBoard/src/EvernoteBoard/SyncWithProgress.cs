@@ -30,6 +30,18 @@ namespace BulletinBoard.EvernoteBoard
             Current = current;
         }
 
+        /// <summary>
+        /// Clears Current only while it is this flow, so a flow started from this one's
+        /// completion callback stays current when this one ends.
+        /// </summary>
+        protected void ClearCurrent()
+        {
+            if (Current == this)
+            {
+                SetCurrent(null);
+            }
+        }
+
         protected Thread _fullSyncThread;
 
         protected void Start(ThreadStart proc)
@@ -55,7 +67,7 @@ namespace BulletinBoard.EvernoteBoard
         {
             // Current is cleared before the subclass hook runs. Code in OnPregressWindowClosed
             // therefore already sees IsSynchronizing as false.
-            SetCurrent(null);
+            ClearCurrent();
             OnPregressWindowClosed(sender, e);
             this._progressWindow = null;
         }
@@ -349,7 +361,7 @@ namespace BulletinBoard.EvernoteBoard
             {
                 // Current is cleared before the window closes. The Closed handler clears it again,
                 // and that does no harm.
-                SyncWithProgress.SetCurrent(null);
+                ClearCurrent();
                 if (null != _progressWindow)
                 {
                     App.InvokeUiThread(_progressWindow.Close);
@@ -458,7 +470,7 @@ namespace BulletinBoard.EvernoteBoard
             }
             finally
             {
-                SyncWithProgress.SetCurrent(null);
+                ClearCurrent();
                 if (null != _afterSync)
                 {
                     App.InvokeUiThread(_afterSync);
@@ -608,7 +620,7 @@ namespace BulletinBoard.EvernoteBoard
             }
             finally
             {
-                SyncWithProgress.SetCurrent(null);
+                ClearCurrent();
                 _cache.SyncCallback -= new SyncCallback(this.SyncCallback);
                 // This lets the window close without the confirmation prompt once the thread is
                 // done.
@@ -670,12 +682,12 @@ namespace BulletinBoard.EvernoteBoard
                 {
                     MyDebug.WriteLine("Sync fail");
 
-                    // If the full sync did not finish, the saved authentication is discarded. The
-                    // stored exception is rethrown only so that it gets logged below.
+                    // If the full sync did not finish, the saved authentication is discarded and
+                    // the user is told why.
                     _cache.DeleteAuthInfo();
                     if (null != _exception)
                     {
-                        throw _exception;
+                        EvernoteBoardCommon.ShowEvernoteErrorMessage("EVERNOTE_SYNC_ERROR", ErrorCode.EvernoteFullSync, _exception, null);
                     }
                 }
             }
