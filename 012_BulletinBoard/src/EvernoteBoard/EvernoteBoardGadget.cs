@@ -849,8 +849,7 @@ namespace BulletinBoard.EvernoteBoard
 
         /// <summary>
         /// Removing a card from this board deletes its note from the cache when the note belongs to
-        /// this board's notebook. Notebook is read without a null check, so this path expects a
-        /// notebook board.
+        /// this board's notebook; a board without a notebook (tags, search) deletes nothing.
         /// </summary>
         void board_GadgetsUnpinned(object sender, GadgetsUnpinnedEventArgs e)
         {
@@ -865,7 +864,7 @@ namespace BulletinBoard.EvernoteBoard
 
                         MyDebug.WriteLine("Note unpinned [{0}]", noteGadget.Note);
                         
-                        if (noteGadget.Note.NotebookCacheGuid == Notebook.CacheGuid)
+                        if (null != Notebook && noteGadget.Note.NotebookCacheGuid == Notebook.CacheGuid)
                         {
                             MyDebug.WriteLine(" deleteNote");
                             // Delete the notes in this notebook.

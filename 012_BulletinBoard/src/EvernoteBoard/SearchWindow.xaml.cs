@@ -86,6 +86,8 @@ namespace BulletinBoard.EvernoteBoard {
 
         bool _closed;
         string _searchQuery = "";
+        // _searchQuery itself is reassigned inside the lock, so the lock is this object.
+        readonly object _searchQueryLock = new object();
         string _savSearchQuery = "";
         ManualResetEvent _searchStartEvent;
         System.Threading.Thread sThread;
@@ -803,7 +805,7 @@ namespace BulletinBoard.EvernoteBoard {
                 // _searchQuery hands the pending query from the UI thread to this thread; it is
                 // taken and emptied in one step, so several Set calls before the wake-up run only
                 // the latest query once.
-                lock (_searchQuery) {
+                lock (_searchQueryLock) {
                     query = _searchQuery;
                     _searchQuery = "";
                 }
@@ -845,7 +847,7 @@ namespace BulletinBoard.EvernoteBoard {
             // In every other case the current results are filtered again locally by notebook and
             // tag.
             if (!query.IsNullOrEmpty() && !this._savSearchQuery.Equals(query)) {
-                lock (_searchQuery) {
+                lock (_searchQueryLock) {
                     _searchQuery = query;
                     // 別スレッドでクエリ処理をしてもらう
                     _searchStartEvent.Set();
