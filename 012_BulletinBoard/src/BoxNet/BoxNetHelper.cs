@@ -24,7 +24,8 @@ namespace BulletinBoard.BoxNet
 
             public string Format()
             {
-                return string.Format("&{0}={1}", this.Key, this.Value);
+                // Escaped, so that a name holding &, #, + or % reaches the server whole.
+                return string.Format("&{0}={1}", this.Key, Uri.EscapeDataString(this.Value ?? ""));
             }
 
             public string Key
@@ -55,6 +56,12 @@ namespace BulletinBoard.BoxNet
 
         private string ConvertProtocol(string url)
         {
+            string server = Configuration.BoxNetServer;
+            if (!string.IsNullOrEmpty(server) && url.StartsWith("https://"))
+            {
+                url = server.TrimEnd('/') + url.Substring(url.IndexOf('/', "https://".Length));
+            }
+
             if (ConvertToHttp)
             {
                 return "http:" + url.Substring("https:".Length);
@@ -87,8 +94,7 @@ namespace BulletinBoard.BoxNet
             {
                 if (e.InnerException is AuthenticationException && !ConvertToHttp)
                 {
-                    var result = AppMessage.AppMessageBoxUiThread("BOX_NET_ASK_USE_HTTP", MessageBoxButton.YesNo, MessageBoxImage.Question);
-                    if (result == MessageBoxResult.Yes)
+                    if (AskUseHttp())
                     {
                         ConvertToHttp = true;
                         request = ConvertProtocol(request);
@@ -113,6 +119,13 @@ namespace BulletinBoard.BoxNet
             }
 
             return null;
+        }
+
+        // Apart from RestRequest, so that it runs without WPF until the question is asked.
+        private static bool AskUseHttp()
+        {
+            var result = AppMessage.AppMessageBoxUiThread("BOX_NET_ASK_USE_HTTP", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            return result == MessageBoxResult.Yes;
         }
 
         private XDocument LoadXml(string url)
