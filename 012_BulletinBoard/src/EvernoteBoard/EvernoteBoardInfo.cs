@@ -26,7 +26,7 @@ namespace BulletinBoard.EvernoteBoard
 		bool _isUpdated;
 		EvernoteBoardGadget _gadget;
 		HashSet<string> _filteredNotes = new HashSet<string>();
-		SynchronizationContext _context = SynchronizationContext.Current;
+		int _threadId = Thread.CurrentThread.ManagedThreadId;
 
 		public EvernoteBoardInfo(EvernoteCache cache, string notebookCacheGuid, List<string> tagsCacheGuid, string searchCacheGuid)
 		{
@@ -357,7 +357,7 @@ namespace BulletinBoard.EvernoteBoard
 			{
 				return;
 			}
-			SendOrPostCallback callback = state =>
+			Action action = () =>
 			{
 				try
 				{
@@ -371,29 +371,41 @@ namespace BulletinBoard.EvernoteBoard
 					MyDebug.WriteLine(ex);
 				}
 			};
-			if (_context != null)
+			if (Thread.CurrentThread.ManagedThreadId == _threadId)
 			{
-				_context.Post(callback, null);
+				action();
 			}
 			else
 			{
-				callback(null);
+				BeginInvokeUiThread(action);
 			}
 		}
 
 		/// <summary>
-		/// Runs the action on the thread that made this info and waits for it.
+		/// Runs the action on the thread that made this info, the UI thread, and waits for it.
 		/// </summary>
 		void Send(Action action)
 		{
-			if (_context != null)
-			{
-				_context.Send(state => action(), null);
-			}
-			else
+			if (Thread.CurrentThread.ManagedThreadId == _threadId)
 			{
 				action();
 			}
+			else
+			{
+				InvokeUiThread(action);
+			}
+		}
+
+		// Kept apart so that App, a WPF type, is loaded only when a change comes from another
+		// thread (the sync, the thumbnail writer).
+		static void InvokeUiThread(Action action)
+		{
+			App.InvokeUiThread(action);
+		}
+
+		static void BeginInvokeUiThread(Action action)
+		{
+			App.BeginInvokeUiThread(action);
 		}
 	}
 }
