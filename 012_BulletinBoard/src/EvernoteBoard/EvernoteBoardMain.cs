@@ -1305,7 +1305,7 @@ namespace BulletinBoard.EvernoteBoard {
                 }
 
                 cache = gadget.EvernoteCache;
-                if (!gadget.CheckAddNote()) {
+                if (!gadget.Board.CheckAddGadgetAsync()) {
                     return;
                 }
                 if (size.IsEmpty || size.Width == 0 || size.Height == 0) {
