@@ -175,7 +175,7 @@ public class EvernoteBoardTests : EvernoteTestBase
         undo.Undo();
         Assert.Equal(new[] { "Local", "Synced" }, a.Notes.Where(n => n.IsActive).Select(n => n.Title).OrderBy(t => t));
         undo.Redo();
-        Assert.Empty(a.Notes.Where(n => n.IsActive));
+        Assert.DoesNotContain(a.Notes, n => n.IsActive);
         new GridAddNotesUndoCommand(a, notes).Redo();
         Assert.Equal(2, a.Notes.Count(n => n.IsActive));
     }
