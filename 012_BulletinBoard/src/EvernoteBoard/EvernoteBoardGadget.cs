@@ -50,6 +50,8 @@ namespace BulletinBoard.EvernoteBoard
         private void Initialize(EvernoteBoardInfo info)
         {
             _cache = info.Cache;
+            // Note gadgets read from this board's saved layout belong to its cache.
+            NoteGadgetFactory.CurrentEvernoteCache = _cache;
 
             _info = info;
             _info.SetEvernoteBoardGadget(this);
@@ -761,6 +763,8 @@ namespace BulletinBoard.EvernoteBoard
         public void OnPinned(BulletinBoard.Gadget.IBulletinBoard board)
         {
             _board = board as Board;
+            // Makes the board an Evernote board and pins this label bar to its top.
+            _board.Main.EvernoteBoardMain.EvernoteBoardGadgetAdded(_board, this);
 
             if (!_board.GetBoardCanvas().Children.Contains(_label))
             {
@@ -838,13 +842,14 @@ namespace BulletinBoard.EvernoteBoard
         void board_BoardSelected(IBulletinBoard board, object param)
         {
             MyDebug.WriteLine("board_BoardSelected: " + GetLabel());
+            // Note gadgets restored on this board (undo of an unpin) belong to its cache.
+            NoteGadgetFactory.CurrentEvernoteCache = _cache;
             UpdateShareButton();
         }
 
         /// <summary>
         /// Removing a card from this board deletes its note from the cache when the note belongs to
-        /// this board's notebook. Notebook is read without a null check, so this path expects a
-        /// notebook board.
+        /// this board's notebook; a board without a notebook (tags, search) deletes nothing.
         /// </summary>
         void board_GadgetsUnpinned(object sender, GadgetsUnpinnedEventArgs e)
         {
@@ -859,7 +864,7 @@ namespace BulletinBoard.EvernoteBoard
 
                         MyDebug.WriteLine("Note unpinned [{0}]", noteGadget.Note);
                         
-                        if (noteGadget.Note.NotebookCacheGuid == Notebook.CacheGuid)
+                        if (null != Notebook && noteGadget.Note.NotebookCacheGuid == Notebook.CacheGuid)
                         {
                             MyDebug.WriteLine(" deleteNote");
                             // Delete the notes in this notebook.
