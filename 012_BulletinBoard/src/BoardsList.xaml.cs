@@ -177,6 +177,16 @@ namespace BulletinBoard
         private void Construct()
         {
             this._previewPanel = new PreviewPanel(this._main, this._panel);
+            // A new board (from the panel's new-board buttons) closes the list.
+            this._previewPanel.NewBoardClicked += (board) =>
+            {
+                if (board != null)
+                {
+                    this._main.HideToolList();
+                }
+            };
+            // Sharing is offered in the tool list only.
+            this.buttonOpenSharedBoard.Visibility = (this.IsBoardsTool && Configuration.EnableShare) ? Visibility.Visible : Visibility.Collapsed;
 
             this._main.BoardColorChanged += this.boardColorChanged;
             this._main.BoardRemoved += this.boardRemoved;

@@ -1,7 +1,6 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Animation;
 
 namespace BulletinBoard
 {
@@ -90,6 +89,132 @@ namespace BulletinBoard
         }
 
         /// <summary>
+        /// The /edit switch's language folder (its value), or DEFAULT_DEFAULT_BOARDS_DIR, the
+        /// shipped defaults, when no value follows it.
+        /// </summary>
+        public static string GetEditLanguage(string[] args)
+        {
+            string lang = GetArgValue(args, CMDLINE_EDIT);
+            if (string.IsNullOrEmpty(lang) || IsSwitch(lang))
+            {
+                return DEFAULT_DEFAULT_BOARDS_DIR;
+            }
+            return lang;
+        }
+
+        static bool IsSwitch(string arg)
+        {
+            return arg.StartsWith("/");
+        }
+
+        /// <summary>
+        /// Switches read once at start-up, each followed by a value, which is not a command.
+        /// </summary>
+        static readonly string[] StartupSwitchesWithValue = { CMDLINE_PROFILE, CMDLINE_VEGA_RECT, CMDLINE_VEGA_RECT2 };
+
+        /// <summary>
+        /// The commands of a command line, in order: what the running program does for it (the
+        /// start-up switches /edit, /profile, /clearuserdata, /nolaunch, /home, /rect and /rect2
+        /// are read at start-up and lead to none). A file of Globals.EVERNOTE_SHARE_KEY_EXT,
+        /// which the file association opens with the program, opens that share key.
+        /// </summary>
+        public static List<CmdLineCommand> GetCommands(string[] args)
+        {
+            var commands = new List<CmdLineCommand>();
+            for (int i = 0; i < args.Length; i++)
+            {
+                string arg = args[i];
+                string value = (i + 1 < args.Length) ? args[i + 1] : null;
+                CmdLineAction action;
+                if (Is(arg, CMDLINE_EDIT))
+                {
+                    // The language is optional.
+                    if (value != null && !IsSwitch(value)) i++;
+                    continue;
+                }
+                if (StartupSwitchesWithValue.Any(s => Is(arg, s)))
+                {
+                    i++;
+                    continue;
+                }
+                if (ValueSwitches.TryGetValue(arg.ToLowerInvariant(), out action))
+                {
+                    if (value != null)
+                    {
+                        commands.Add(new CmdLineCommand(action, value));
+                        i++;
+                    }
+                    continue;
+                }
+                if (Is(arg, CMDLINE_WEBCLIP))
+                {
+                    // /webclip "<file>" "<url>": the URL may be missing.
+                    if (value != null)
+                    {
+                        string url = (i + 2 < args.Length) ? args[i + 2] : "";
+                        commands.Add(new CmdLineCommand(CmdLineAction.WebClip, value, url));
+                        i += (i + 2 < args.Length) ? 2 : 1;
+                    }
+                    continue;
+                }
+                if (Is(arg, CMDLINE_SENDTO))
+                {
+                    // Every file after it, up to the next switch.
+                    var files = new List<string>();
+                    while (i + 1 < args.Length && !IsSwitch(args[i + 1]))
+                    {
+                        files.Add(args[++i]);
+                    }
+                    commands.Add(new CmdLineCommand(CmdLineAction.SendTo, files.ToArray()));
+                    continue;
+                }
+                if (SimpleSwitches.TryGetValue(arg.ToLowerInvariant(), out action))
+                {
+                    commands.Add(new CmdLineCommand(action));
+                    continue;
+                }
+                if (!IsSwitch(arg) && arg.EndsWith(Globals.EVERNOTE_SHARE_KEY_EXT, StringComparison.OrdinalIgnoreCase))
+                {
+                    commands.Add(new CmdLineCommand(CmdLineAction.OpenShareFile, arg));
+                }
+            }
+            return commands;
+        }
+
+        static bool Is(string arg, string cmd)
+        {
+            return string.Compare(arg, cmd, true) == 0;
+        }
+
+        /// <summary>
+        /// The switches followed by one value, given to the command.
+        /// </summary>
+        static readonly Dictionary<string, CmdLineAction> ValueSwitches = new Dictionary<string, CmdLineAction>
+        {
+            { CMDLINE_ADD_FILE, CmdLineAction.AddFile },
+            { CMDLINE_DELETE_FILE, CmdLineAction.DeleteFile },
+            { CMDLINE_URLDROP_FAILED, CmdLineAction.UrlDropFailed },
+            { CMDLINE_NAVIGATE_BROWSE, CmdLineAction.Navigate },
+        };
+
+        /// <summary>
+        /// The switches without a value that lead to a command (the start-up ones lead to none).
+        /// </summary>
+        static readonly Dictionary<string, CmdLineAction> SimpleSwitches = new Dictionary<string, CmdLineAction>
+        {
+            { CMDLINE_SHOW, CmdLineAction.Show },
+            { CMDLINE_HIDE, CmdLineAction.Hide },
+            { CMDLINE_CLOSE, CmdLineAction.Close },
+            { CMDLINE_SHOWANIMATION, CmdLineAction.ShowAnimation },
+            { CMDLINE_HIDEANIMATION, CmdLineAction.HideAnimation },
+            { CMDLINE_KILL, CmdLineAction.Kill },
+            { CMDLINE_NEXT_BOARD, CmdLineAction.NextBoard },
+            { CMDLINE_PREV_BOARD, CmdLineAction.PrevBoard },
+            { CMDLINE_HW_BUTTON, CmdLineAction.HwButton },
+            { CMDLINE_GARLALIN, CmdLineAction.GarlaLin },
+        };
+
+        /// <summary>
         /// Joins with single spaces and no quoting, so {"a b","c"} becomes "a b c" and the original
         /// split is lost.
         /// </summary>
@@ -105,6 +230,51 @@ namespace BulletinBoard
                 }
             }
             return str;
+        }
+    }
+
+    /// <summary>
+    /// What a command-line switch has the running program do.
+    /// </summary>
+    public enum CmdLineAction
+    {
+        /// <summary>Show, hide or close the main window, with or without a fade.</summary>
+        Show, Hide, Close, ShowAnimation, HideAnimation,
+        /// <summary>End the running program.</summary>
+        Kill,
+        NextBoard, PrevBoard,
+        /// <summary>The device's hardware button: bring the program to the front, or, when it is
+        /// in front already, go to the next board.</summary>
+        HwButton,
+        /// <summary>Pin a file (Values[0]) on the current board, or unpin the gadgets of it.</summary>
+        AddFile, DeleteFile,
+        /// <summary>Pin the files of the shell's Send To menu (Values) on the current board.</summary>
+        SendTo,
+        GarlaLin,
+        /// <summary>Import a web clip (Values[0], the page's URL Values[1]) as a note.</summary>
+        WebClip,
+        /// <summary>A URL dropped on an Evernote board (Values[0]) could not be clipped.</summary>
+        UrlDropFailed,
+        /// <summary>Show a web page (Values[0]) in the embedded browser.</summary>
+        Navigate,
+        /// <summary>Open an Evernote share key file (Values[0]).</summary>
+        OpenShareFile,
+    }
+
+    public class CmdLineCommand
+    {
+        public CmdLineCommand(CmdLineAction action, params string[] values)
+        {
+            Action = action;
+            Values = values;
+        }
+
+        public CmdLineAction Action { get; private set; }
+        public string[] Values { get; private set; }
+
+        public override string ToString()
+        {
+            return Action + " " + string.Join(" ", Values);
         }
     }
 }

@@ -51,7 +51,6 @@ namespace BulletinBoard
             this.Activated += (sender, e) => bulletinBoardMain.BulletinBoardMain_Activated(sender, e);
             this.Deactivated += (sender, e) => bulletinBoardMain.BulletinBoardMain_Deactivated(sender, e);
 
-            this.Loaded += new RoutedEventHandler(BulletinBoardMain_Loaded);
             this.SourceInitialized += new EventHandler(BulletinBoardMain_SourceInitialized);
 
             if (VegaSettings.IsVega)
@@ -60,6 +59,11 @@ namespace BulletinBoard
                 // constant like the others.
                 uiCYTERO_BeginRotation = (uint)ApiHelper.RegisterBeginRotationMessage();
             }
+        }
+
+        internal BulletinBoardMain BulletinBoardMain
+        {
+            get { return bulletinBoardMain; }
         }
 
         private void BulletinBoardMain_SourceInitialized(object sender, EventArgs e)
@@ -76,14 +80,12 @@ namespace BulletinBoard
                 // SourceInitialized has fired.
                 ApiHelper.SetForegroundWindowAbsolute(new WindowInteropHelper(this).Handle);
             }
-        }
 
-        private void BulletinBoardMain_Loaded(object sender, RoutedEventArgs e)
-        {
             try
             {
-                // The hook is added on Loaded; a failure is only logged, and the window then runs
-                // without any of the message handling below.
+                // The hook is added as soon as the handle exists, so that a window started hidden
+                // (/hide) already takes a second instance's command line; a failure is only
+                // logged, and the window then runs without any of the message handling below.
                 global::Interop.DisableFlick(this);
 
                 var helper = new WindowInteropHelper(this);

@@ -22,6 +22,7 @@ namespace BulletinBoard
 
             _previewPanel = new PreviewPanel(main, panel);
             _previewPanel.NewBoardClicked += OnClickNewBoard;
+            _previewPanel.BoardClicked += OnClickBoard;
             
             // The new-board size result is not used here.
             Size newBoardSize = new Size();
@@ -48,6 +49,7 @@ namespace BulletinBoard
 
         private void buttonMinimize_Click(object sender, RoutedEventArgs e)
         {
+            this.WindowState = WindowState.Minimized;
         }
 
         private void buttonMaximize_Click(object sender, RoutedEventArgs e)

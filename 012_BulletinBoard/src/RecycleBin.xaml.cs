@@ -187,10 +187,10 @@ namespace BulletinBoard
             //必要ないのですが、ダミーを削除しないと忘れたGadgetがリソースを
             //解放しないので削除します
 
-            foreach (UIElement element in panel.Children)
+            foreach (Board board in _boards)
             {
                 // Only the dummy board entries are released. _boards and _boardsInfo are kept.
-                _main.RemoveFromDummyBoard(element);
+                _main.RemoveFromDummyBoard(board);
             }
         }
 

@@ -72,7 +72,11 @@ namespace BulletinBoard
                     _taskbarThumbnailManagers = new Dictionary<Board, BoardThumbnailManager>();
                     foreach (var board in _main.Boards)
                     {
-                        AddBoardToTaskbarThumbnail(board);
+                        // A hidden board has no thumbnail, as in ChangeBoardOrder.
+                        if (!board.IsHidden)
+                        {
+                            AddBoardToTaskbarThumbnail(board);
+                        }
                     }
 
                     UpdateTaskbarThumbnailOrder();
