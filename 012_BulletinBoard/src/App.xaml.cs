@@ -91,6 +91,8 @@ namespace BulletinBoard
 				}
 				else
 				{
+					// /nolaunch: shown without taking the foreground.
+					window.ShowActivated = IsLaunchForeground;
 					window.Show();
 				}
 				// The other commands run once the boards are up.

@@ -108,14 +108,16 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// An empty board with a guid, a folder and a file of its own, not yet added.
+		/// An empty board with a guid, a folder and a file of its own, not yet added. A board of
+		/// the defaults (/edit) has no guid: each user's copy gets one of its own when it is read.
 		/// </summary>
 		public Board CreateNewBoard()
 		{
 			Board board = CreateBoard();
-			board.Guid = Guid.NewGuid();
+			Guid guid = Guid.NewGuid();
+			board.Guid = App.IsEditting ? Guid.Empty : guid;
 			board.FileName = BoardXml.BOARD_FILE_NAME;
-			board.SetStorage(new LocalStorage(GetBoardDirectory(board.Guid)), null);
+			board.SetStorage(new LocalStorage(GetBoardDirectory(guid)), null);
 			return board;
 		}
 
@@ -198,7 +200,7 @@ namespace BulletinBoard
 			DeserializeResult result = board.Deserialize(doc);
 			BoardDeserialize.DefaultDeserializeResultHandler(board, result);
 			// A board of the defaults comes without a guid: it gets one of its own.
-			if (board.Guid == Guid.Empty)
+			if (board.Guid == Guid.Empty && !App.IsEditting)
 			{
 				board.Guid = Guid.NewGuid();
 			}

@@ -436,7 +436,8 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// The user's guid from Share.xml, made and saved the first time.
+		/// The user's guid from Share.xml, made and saved the first time (not into the defaults,
+		/// which every new user copies).
 		/// </summary>
 		Guid ReadUserGuid()
 		{
@@ -457,6 +458,10 @@ namespace BulletinBoard
 				ErrorMessage.WriteErrorLog("Share.xml cannot be read", path, ex);
 			}
 			Guid userGuid = Guid.NewGuid();
+			if (App.IsEditting)
+			{
+				return userGuid;
+			}
 			try
 			{
 				SaveXml(path, new XDocument(new XElement(SHARE_ROOT, new XElement(SHARE_USER_GUID, userGuid.ToString()))), true);
