@@ -84,9 +84,7 @@ namespace BulletinBoard
 			DeserializeBoards(currentBoardGuid);
 
 			window.SourceInitialized += (sender, e) => _appBarNotify.Register(window);
-			// The previews of the file gadgets run on a thread of their own; Alt shows the one
-			// under the pointer at once.
-			FileGadgetPreview.StartDispatchThread(window);
+			// Alt shows the preview of the file gadget under the pointer at once.
 			window.PreviewKeyDown += (sender, e) =>
 			{
 				if (e.Key == System.Windows.Input.Key.System && (e.SystemKey == System.Windows.Input.Key.LeftAlt || e.SystemKey == System.Windows.Input.Key.RightAlt))
@@ -100,6 +98,8 @@ namespace BulletinBoard
 		void BulletinBoardMain_Loaded(object sender, RoutedEventArgs e)
 		{
 			Loaded -= BulletinBoardMain_Loaded;
+			// The previews of the file gadgets run on a thread of their own, over the shown window.
+			FileGadgetPreview.StartDispatchThread(LocalApp.GetMainWindow());
 			_taskbarThumbnails.InitializeTaskbarThumbnail();
 			UpdateShareButtonState();
 		}
