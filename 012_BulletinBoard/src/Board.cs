@@ -704,6 +704,7 @@ namespace BulletinBoard
 			Board board = _main.AddNewBoard();
 			if (board != null)
 			{
+				_main.MarketPlaceBoard = board;
 				Size size = board.GetBoardSize();
 				board.AddGadget(gadget, new Point(size.Width / 2, size.Height / 2), false, GadgetAddSource.API, Guid.Empty);
 			}

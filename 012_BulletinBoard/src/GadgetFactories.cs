@@ -132,11 +132,6 @@ namespace BulletinBoard
                                             if (className == "StickyNote.StickyNoteGadgetFactory")
                                             {
                                                 AddEvernoteGadgetFactoryWrapper(new EvernoteBoard.TextNoteGadgetFactoryWrapper(factoryObj), factoryObj);
-
-                                                // The label (the board's name) is a sticky note of its own look.
-                                                LabelGadgetFactory labelFactory = new LabelGadgetFactory();
-                                                labelFactory.SetStickyNoteGadgetFactory(factoryObj);
-                                                AddGadgetFactory(labelFactory, true, true);
                                             }
                                             else if (className == "ToDoList.ToDoListGadgetFactory")
                                             {
