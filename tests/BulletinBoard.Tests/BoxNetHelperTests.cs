@@ -11,6 +11,8 @@ using Xunit;
 
 // BoxNetHelper's calls against the Box.net stand-in (stubs/BoxNet), which the BoxNetServer setting
 // of Configuration.xml points the helper at.
+// Configuration (the BoxNetServer setting) is the program's: one class at a time.
+[Collection("ProgramState")]
 public class BoxNetHelperTests : IDisposable
 {
     readonly string _dir = Path.Combine(Path.GetTempPath(), "bbboxnet-" + Guid.NewGuid().ToString("N"));

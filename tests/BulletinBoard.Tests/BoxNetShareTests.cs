@@ -12,6 +12,7 @@ using Xunit;
 
 // Sharing, opening and syncing a board through a Box.net folder (BoxNetStorage), against the
 // stand-in server (stubs/BoxNet) that the BoxNetServer setting points the program at.
+[Collection("ProgramState")]
 public class BoxNetShareTests : IDisposable
 {
     readonly string _dir = Path.Combine(Path.GetTempPath(), "bbboxshare-" + Guid.NewGuid().ToString("N"));

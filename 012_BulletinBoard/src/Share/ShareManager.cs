@@ -1,4 +1,3 @@
-using BulletinBoard.BoxNet;
 using BulletinBoard.Gadget;
 using System;
 using System.Windows;
@@ -18,9 +17,6 @@ namespace BulletinBoard.Share
         /// <param name="board">共有するボード。</param>
         public static void ShareBoard(Board board)
         {
-            // The Box.net token the user logged on with before (BoxNetStorage.xml), and where a new
-            // logon saves it.
-            BoxNetStorageFactory.LoadStorageSettings(board.Main, board.Main.UserSettingsStorage.RootDir);
             IBulletinBoardChildWindowHost host = board.GetChildWindowHost();
             ShareThisBoardSetting setting = new ShareThisBoardSetting(host);
             host.ShowChildWindow(setting, App.GetResourceString("SHARE_THIS_BOARD_SETTING_TITLE"), ChildWindowButton.OKCancel);
@@ -124,7 +120,6 @@ namespace BulletinBoard.Share
         /// <param name="main"></param>
         public static void OpenSharedBoard(BulletinBoardMain main)
         {
-            BoxNetStorageFactory.LoadStorageSettings(main, main.UserSettingsStorage.RootDir);
             IBulletinBoardChildWindowHost host = main.GetChildWindowHost();
             OpenSharedBoardSetting setting = new OpenSharedBoardSetting(host);
             host.ShowChildWindow(setting, App.GetResourceString("OPEN_SHARED_BOARD_SETTING_TITLE"), ChildWindowButton.OKCancel);
