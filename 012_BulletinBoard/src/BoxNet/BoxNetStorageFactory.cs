@@ -31,7 +31,7 @@ namespace BulletinBoard.BoxNet {
         // (Mono tests).
         private static System.Action<string, XDocument, bool> _saveXml;
         /// <summary>
-        /// With no settings file AuthToken is left as it was. The main object and path are kept for
+        /// With no settings file AuthToken is left as it was. Main's SaveXml and the path are kept for
         /// SaveStorageSettings.
         /// </summary>
         public static void LoadStorageSettings(BulletinBoardMain main, string settingDir) {
