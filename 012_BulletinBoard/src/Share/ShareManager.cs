@@ -60,7 +60,7 @@ namespace BulletinBoard.Share
                 board.SaveCacheBitmap();
                 board.SaveThumbnail();
 
-                IBoardStorage storageFrom = board.BoardLocalStorage;
+                IBoardStorage storageFrom = board.LocalStorage;
                 IBoardStorage storageTo = remoteStorage;
                 // The callback runs after the copy, so the .tbbs file and change log are written
                 // into the remote storage only once the board files are there.
