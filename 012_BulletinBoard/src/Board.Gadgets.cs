@@ -561,8 +561,8 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// Resizes a gadget from the given edge (the gadget's own size, before Scale). A size the
-		/// board cannot hold is refused and the old size stays.
+		/// Resizes a gadget from the given edge (the size on the board, as GadgetBase.GetSize gives
+		/// it). A size the board cannot hold is refused and the old size stays.
 		/// </summary>
 		public void ChangeGadgetSize(GadgetBase gadget, double width, double height, ResizeEdge edge)
 		{
@@ -570,7 +570,7 @@ namespace BulletinBoard
 			{
 				return;
 			}
-			Size oldSize = gadget.GetGadgetSize();
+			Size oldSize = gadget.GetSize();
 			gadget.SetSize(new Size(width, height), edge);
 			gadget.UpdateLayout();
 			if (!IsGadgetPositionValid(gadget))

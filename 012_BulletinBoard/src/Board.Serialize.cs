@@ -142,7 +142,7 @@ namespace BulletinBoard
 				{
 					return false;
 				}
-				gadgetBase.SetSize(new Size(width, height));
+				gadgetBase.SetSize(new Size(width * scale, height * scale));
 				return true;
 			}
 
@@ -151,9 +151,9 @@ namespace BulletinBoard
 			if (changed)
 			{
 				gadgetBase.Position = new Point(x, y);
-				gadgetBase.SetSize(new Size(width, height));
-				gadgetBase.Angle = angle;
 				gadgetBase.Scale = scale;
+				gadgetBase.SetSize(new Size(width * scale, height * scale));
+				gadgetBase.Angle = angle;
 				Panel.SetZIndex(gadgetBase, z);
 				RaiseInkBoard();
 				MarkChanged();

@@ -198,7 +198,7 @@ namespace BulletinBoard
 				}
 				if (scale != 1 && gadgetBase.Gadget.IsResizable() != ResizeType.None)
 				{
-					Size size = gadgetBase.GetGadgetSize();
+					Size size = gadgetBase.GetSize();
 					ChangeGadgetSize(gadgetBase, size.Width * scale, size.Height * scale, ResizeEdge.SCALE);
 				}
 				ChangePositionToFitInWindow(gadgetBase);

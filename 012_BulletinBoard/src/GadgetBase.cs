@@ -10,8 +10,9 @@ namespace BulletinBoard
 	/// The frame of one pinned gadget on a board: position, size, angle, scale, selection, pin.
 	/// Position is the pin, in the coordinates of the board's GadgetsCanvas. rotateCanvas turns
 	/// about the pin by Angle (degrees) and holds the resize edges and the pin; scaleCanvas inside
-	/// it holds the gadget's element at Scale. The gadget's own size (IGadget.GetSize/SetSize) is
-	/// the unscaled one; GetSize is the size on the board.
+	/// it holds the gadget's element at Scale. The gadget's own size (IGadget.GetSize/SetSize,
+	/// GetGadgetSize, State.size) is the unscaled one; GetSize and SetSize speak the size on the
+	/// board.
 	/// </summary>
 	public partial class GadgetBase : UserControl
 	{
@@ -243,7 +244,7 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// Sets the gadget's own size (before Scale).
+		/// Sets the size on the board (as GetSize gives it): the gadget gets it divided by Scale.
 		/// </summary>
 		public void SetSize(Size size)
 		{
@@ -252,7 +253,7 @@ namespace BulletinBoard
 
 		public void SetSize(Size size, ResizeEdge edge)
 		{
-			_gadget.SetSize(size, edge);
+			_gadget.SetSize(new Size(size.Width / Scale, size.Height / Scale), edge);
 			UpdateFrame();
 		}
 
@@ -268,7 +269,7 @@ namespace BulletinBoard
 			{
 				if (ResizeType.None != _gadget.IsResizable())
 				{
-					Size size = GetGadgetSize();
+					Size size = GetSize();
 					SetSize(new Size(size.Width * ratio, size.Height * ratio), ResizeEdge.Corner);
 				}
 				else
@@ -296,7 +297,7 @@ namespace BulletinBoard
 		/// </summary>
 		public void LoadState(State state)
 		{
-			SetSize(state.size);
+			_gadget.SetSize(state.size, ResizeEdge.None);
 			Angle = state.angle;
 			Scale = state.scale;
 			Position = state.position;

@@ -83,7 +83,7 @@ namespace BulletinBoard
 				storage.DeleteStorage();
 				return null;
 			}
-			added.SetSize(_state.size);
+			added.LoadState(_state);
 			board.SetTop(added);
 			return added;
 		}
