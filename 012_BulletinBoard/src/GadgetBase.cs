@@ -312,11 +312,13 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// Called after a resize, move or turn: lays the frame out again for the current size.
+		/// Called after a resize, move or turn: lays the frame out again for the current size, and
+		/// the board is to be saved.
 		/// </summary>
 		public void UpdateResizeEdge()
 		{
 			UpdateFrame();
+			_board.OnGadgetUpdated(_gadget);
 		}
 
 		/// <summary>
