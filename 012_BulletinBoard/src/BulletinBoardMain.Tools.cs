@@ -199,7 +199,6 @@ namespace BulletinBoard
 			{
 				try
 				{
-					factory.OnDisplay(_currentBoard);
 					GadgetsListItem item = new GadgetsListItem();
 					item.SetFactory(factory);
 					item.OnDisplay(_currentBoard);
@@ -214,6 +213,18 @@ namespace BulletinBoard
 				}
 			}
 			ShowToolList(panel, buttonGadgets);
+			// Told once their items are in the list, which GetParentOfFactoryImage looks for.
+			foreach (GadgetsListItem item in panel.Children)
+			{
+				try
+				{
+					item.GetFactory().OnDisplay(_currentBoard);
+				}
+				catch (Exception ex)
+				{
+					ErrorMessage.ShowErrorMessage(null, ErrorCode.FailedToLoadGadgetFactory, ex, item.GetFactory().GetGadgetClassName());
+				}
+			}
 		}
 
 		/// <summary>
