@@ -61,6 +61,36 @@ namespace BulletinBoard
 			MessageBoxWithDoNotShowAgainWindow.SettingPath = UserSettingsStorage.GetPath(MessageBoxWithDoNotShowAgainWindow.FILE_NAME);
 
 			_gadgetFactories = new GadgetFactories();
+			_autoSave = new AutoSave(Serialize, Configuration.AutoSaveDelay);
+			_taskbarThumbnails = new TaskbarThumbnails(this);
+			_appBarNotify.AppBarPosChanged += () => _resizeBoard.WorkareaChanged();
+			_wheelZoomHandler = new WheelZoomHandler(this);
+			InitializeToolbar();
+
+			window.SourceInitialized += (sender, e) =>
+			{
+				Load();
+				_appBarNotify.Register(window);
+			};
+			// Alt shows the preview of the file gadget under the pointer at once.
+			window.PreviewKeyDown += (sender, e) =>
+			{
+				if (e.Key == System.Windows.Input.Key.System && (e.SystemKey == System.Windows.Input.Key.LeftAlt || e.SystemKey == System.Windows.Input.Key.RightAlt))
+				{
+					FileGadgetPreview.ShowPreviewNow();
+				}
+			};
+			Loaded += BulletinBoardMain_Loaded;
+		}
+
+		/// <summary>
+		/// The gadget factories, the settings and the boards are read once the window has its
+		/// handle (before it is shown, or at /hide): the messages of what cannot be read are
+		/// child windows owned by it (BulletinBoardChildWindow), which a window without a handle
+		/// cannot own.
+		/// </summary>
+		void Load()
+		{
 			try
 			{
 				_gadgetFactories.InitializeGadgetFactories();
@@ -71,28 +101,11 @@ namespace BulletinBoard
 			}
 			BoxNet.BoxNetStorageFactory.LoadStorageSettings(this, UserSettingsStorage.RootDir);
 
-			_autoSave = new AutoSave(Serialize, Configuration.AutoSaveDelay);
-			_taskbarThumbnails = new TaskbarThumbnails(this);
-			_appBarNotify.AppBarPosChanged += () => _resizeBoard.WorkareaChanged();
-			_wheelZoomHandler = new WheelZoomHandler(this);
-
 			// Before the boards: the Evernote boards look up its caches.
 			InitializeEvernoteBoardMain(false);
-			InitializeToolbar();
 
 			Guid currentBoardGuid = DeserializeSettings();
 			DeserializeBoards(currentBoardGuid);
-
-			window.SourceInitialized += (sender, e) => _appBarNotify.Register(window);
-			// Alt shows the preview of the file gadget under the pointer at once.
-			window.PreviewKeyDown += (sender, e) =>
-			{
-				if (e.Key == System.Windows.Input.Key.System && (e.SystemKey == System.Windows.Input.Key.LeftAlt || e.SystemKey == System.Windows.Input.Key.RightAlt))
-				{
-					FileGadgetPreview.ShowPreviewNow();
-				}
-			};
-			Loaded += BulletinBoardMain_Loaded;
 		}
 
 		void BulletinBoardMain_Loaded(object sender, RoutedEventArgs e)
