@@ -162,6 +162,10 @@ namespace BulletinBoard.EvernoteBoard
             else
             {
                 string text = XmlHelper.ReadElementText(xmlElement, TEXT_ELEMENT, null);
+                if (text != null)
+                {
+                    new TextRange(document.ContentStart, document.ContentEnd).Text = text;
+                }
             }
             backgroundBrushName = DEFAULT_BRUSH_NAME;
             string color = XmlHelper.ReadElementText(xmlElement, COLOR_ELEMENT, null);
