@@ -58,16 +58,16 @@ namespace ClockGadget
             switch (clockFaceNo)
             {
                 case 2:
-                    clockPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ClockGadget;component/Clock2.png", UriKind.Relative));
+                    clockPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ClockGadget;component/src/Clock2.png", UriKind.Relative));
                     break;
                 case 3:
-                    clockPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ClockGadget;component/Clock3.png", UriKind.Relative));
+                    clockPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ClockGadget;component/src/Clock3.png", UriKind.Relative));
                     break;
                 case 4:
-                    clockPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ClockGadget;component/Clock4.png", UriKind.Relative));
+                    clockPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ClockGadget;component/src/Clock4.png", UriKind.Relative));
                     break;
                 default:
-                    clockPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ClockGadget;component/Clock1.png", UriKind.Relative));
+                    clockPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ClockGadget;component/src/Clock1.png", UriKind.Relative));
                     break;
             }
         }
