@@ -245,7 +245,9 @@ namespace BulletinBoard
 			foreach (GadgetBase gadgetBase in GadgetBases.Values)
 			{
 				IGadget gadget = gadgetBase.Gadget;
-				if (!IsSavedGadget(gadget))
+				// The notes of an Evernote board are kept by its settings note: its board gadget
+				// pins them again when it is read.
+				if (!IsSavedGadget(gadget) || (IsEvernoteBoard() && gadget is EvernoteBoard.NoteGadget))
 				{
 					continue;
 				}
