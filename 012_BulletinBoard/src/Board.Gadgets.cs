@@ -151,16 +151,20 @@ namespace BulletinBoard
 				return null;
 			}
 			FileGadgetFactory factory = GadgetFacories[typeof(FileGadget).FullName] as FileGadgetFactory;
+			Size size = DefaultGadgetSize;
+			return AddNewGadget(storage => factory.CreateFileGadget(size.Width, size.Height, storage, file), pt, GadgetAddSource.Drop);
+		}
+
+		/// <summary>
+		/// Creates a gadget in a new storage and pins it at pt, fitted in the window; the storage
+		/// is deleted again when no gadget comes of it.
+		/// </summary>
+		GadgetBase AddNewGadget(Func<GadgetStorage, IGadget> create, Point pt, GadgetAddSource source)
+		{
 			Guid guid = Guid.NewGuid();
 			GadgetStorage storage = GetStorage(guid);
-			Size size = DefaultGadgetSize;
-			FileGadget gadget = factory.CreateFileGadget(size.Width, size.Height, storage, file);
-			if (gadget == null)
-			{
-				storage.DeleteStorage();
-				return null;
-			}
-			GadgetBase added = AddGadget(gadget, pt, true, GadgetAddSource.Drop, guid);
+			IGadget gadget = create(storage);
+			GadgetBase added = (gadget != null) ? AddGadget(gadget, pt, true, source, guid) : null;
 			if (added != null)
 			{
 				ChangePositionToFitInWindow(added);
@@ -187,25 +191,8 @@ namespace BulletinBoard
 			{
 				return null;
 			}
-			Guid guid = Guid.NewGuid();
-			GadgetStorage storage = GetStorage(guid);
 			Size size = DefaultGadgetSize;
-			IGadget gadget = factory.CreateGadget(size.Width, size.Height, storage, url);
-			if (gadget == null)
-			{
-				storage.DeleteStorage();
-				return null;
-			}
-			GadgetBase added = AddGadget(gadget, pt, true, GadgetAddSource.Drop, guid);
-			if (added != null)
-			{
-				ChangePositionToFitInWindow(added);
-			}
-			else
-			{
-				storage.DeleteStorage();
-			}
-			return added;
+			return AddNewGadget(storage => factory.CreateGadget(size.Width, size.Height, storage, url), pt, GadgetAddSource.Drop);
 		}
 
 		/// <summary>
@@ -219,18 +206,7 @@ namespace BulletinBoard
 			}
 			try
 			{
-				Guid guid = Guid.NewGuid();
-				GadgetStorage storage = GetStorage(guid);
-				IGadget gadget = new ClippingGadgetFactory().CreateGadget(size.Width, size.Height, storage, param);
-				GadgetBase added = AddGadget(gadget, pt, true, GadgetAddSource.Clipping, guid);
-				if (added != null)
-				{
-					ChangePositionToFitInWindow(added);
-				}
-				else
-				{
-					storage.DeleteStorage();
-				}
+				AddNewGadget(storage => new ClippingGadgetFactory().CreateGadget(size.Width, size.Height, storage, param), pt, GadgetAddSource.Clipping);
 			}
 			catch (Exception e)
 			{
