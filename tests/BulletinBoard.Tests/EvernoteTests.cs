@@ -291,6 +291,9 @@ public class EvernoteTests : EvernoteTestBase
         File.WriteAllText(copy, "second version");
         File.SetLastWriteTimeUtc(copy, DateTime.UtcNow.AddMinutes(1));
         Assert.False(a.Sync().HasError);
+        string html = File.ReadAllText(note.HtmlPath);
+        string link = html.Substring(html.IndexOf("href=\"") + 6).Split('"')[0];
+        Assert.Equal("second version", File.ReadAllText(Path.Combine(Path.GetDirectoryName(note.HtmlPath), link)));
 
         var b = SignedIn("b");
         var resource = b.Notes.Single().FirstResource;

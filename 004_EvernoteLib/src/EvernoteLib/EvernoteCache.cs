@@ -1573,6 +1573,13 @@ namespace EvernoteLib
                         MyDebug.WriteLine("en-media not found: content\n", doc);
                     }
 
+                    // キャッシュを更新: the edited file gets its own hash folder, which note.html links to
+                    string altFileName = "";
+                    string resPath = "";
+                    CacheResource(GetNoteDir(nc.CacheGuid), res, ref altFileName, ref resPath);
+                    r.Path = FullPathToRelativePath(resPath);
+                    r.Resource = res;
+
                     // contentのハッシュを更新
                     System.Xml.Linq.XElement en_note = XmlHelper.SelectSingleNode(doc, EN_NOTE);
                     nc.UpdateContent(this, XmlHelper.WriteToString(en_note), false, true);
@@ -1590,8 +1597,6 @@ namespace EvernoteLib
                     {
                         MyDebug.WriteLine("Original resource not found");
                     }
-                    // キャッシュを更新
-                    r.Resource = res;
                 }
             }
         }
