@@ -5,8 +5,19 @@ using System.Security.Cryptography;
 
 namespace FormBrowser
 {
+    /// <summary>
+    /// Field order and types follow the Win32 COPYDATASTRUCT layout passed with WM_COPYDATA;
+    /// reordering or resizing fields breaks marshaling across processes.
+    /// </summary>
+    public struct COPYDATASTRUCT
+    {
+        public IntPtr dwData;
+        public int cbData;
+        public IntPtr lpData;
+    }
+
     // The messages exchanged with the owner are EmbeddedBrowser.Req (003), in the order of the
-    // former TMSP_MSG_* codes; their COPYDATASTRUCT is Interop's.
+    // former TMSP_MSG_* codes; webForm reads them with Interop's COPYDATASTRUCT.
     static class Program
     {
         /// <summary>
