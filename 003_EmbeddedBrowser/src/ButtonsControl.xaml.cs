@@ -11,20 +11,19 @@ namespace EmbeddedBrowser
         {
             this.InitializeComponent();
 
-            // The strings come from BrowserStrings.xaml, merged into this control's resources, or
-            // else from the application's. FindResource throws on a missing key, and the Done
-            // lines also throw if the resource is not a string. The first failure skips all later
-            // assignments, which keep their XAML values.
+            // FindResource throws on a missing key, and the Done lines also throw if the resource
+            // is not a string. The first failure skips all later assignments, which keep their
+            // XAML values.
             try
             {
-                buttonDone.Content = (string)FindResource("BUTTON_DONE");
-                buttonDone.ToolTip = (string)FindResource("BUTTON_DONE");
-                buttonBack.ToolTip = FindResource("BUTTON_BACK");
-                buttonNext.ToolTip = FindResource("BUTTON_FORWARD");
-                buttonRefresh.ToolTip = FindResource("BUTTON_REFRESH");
-                buttonHome.ToolTip = FindResource("BUTTON_HOME");
-                buttonFullscreen.ToolTip = FindResource("BUTTON_FULLSCREEN");
-                buttonExitscreen.ToolTip = FindResource("BUTTON_TOOLTIP_RESTORE");
+                buttonDone.Content = (string)Application.Current.FindResource("BUTTON_DONE");
+                buttonDone.ToolTip = (string)Application.Current.FindResource("BUTTON_DONE");
+                buttonBack.ToolTip = Application.Current.FindResource("BUTTON_BACK");
+                buttonNext.ToolTip = Application.Current.FindResource("BUTTON_FORWARD");
+                buttonRefresh.ToolTip = Application.Current.FindResource("BUTTON_REFRESH");
+                buttonHome.ToolTip = Application.Current.FindResource("BUTTON_HOME");
+                buttonFullscreen.ToolTip = Application.Current.FindResource("BUTTON_FULLSCREEN");
+                buttonExitscreen.ToolTip = Application.Current.FindResource("BUTTON_TOOLTIP_RESTORE");
             }
             catch (Exception e)
             {
