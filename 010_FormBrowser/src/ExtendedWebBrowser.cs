@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using ExtendedBrowser;
 
 namespace FormBrowser
 {
@@ -154,28 +155,6 @@ namespace FormBrowser
                 handler(this, args);
             }
             return args.Cancel;
-        }
-    }
-
-    public class WebBrowserExtendedNavigatingEventArgs : CancelEventArgs
-    {
-        private string _Url;
-        private string _Frame;
-
-        public string Url
-        {
-            get { return _Url; }
-        }
-
-        public string Frame
-        {
-            get { return _Frame; }
-        }
-
-        public WebBrowserExtendedNavigatingEventArgs(string url, string frame)
-        {
-            this._Url = url;
-            this._Frame = frame;
         }
     }
 

@@ -12,6 +12,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Threading;
 using EmbeddedBrowser;
+using ExtendedBrowser;
 
 namespace FormBrowser
 {
