@@ -296,24 +296,21 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// Volatile notification gadgets, temporary ones and those that keep nothing are not saved.
+		/// Volatile notification gadgets, temporary ones and those that keep nothing are not saved;
+		/// a TNC gadget that is not volatile (the LanteRix panel) is, as its factory reads it back.
 		/// </summary>
 		static bool IsSavedGadget(IGadget gadget)
 		{
-			if (!gadget.IsSerializable())
-			{
-				return false;
-			}
 			if (HasGadgetProperty(gadget, GadgetProperties.Temporaly))
 			{
 				return false;
 			}
 			IGadgetTNC tnc = gadget as IGadgetTNC;
-			if (tnc != null && tnc.IsTNC() && tnc.IsVolatile())
+			if (tnc != null && tnc.IsTNC())
 			{
-				return false;
+				return !tnc.IsVolatile();
 			}
-			return true;
+			return gadget.IsSerializable();
 		}
 
 		void MarkModified(XElement element, ModifyInfo recorded, bool isMarked, bool compareContent, long time)

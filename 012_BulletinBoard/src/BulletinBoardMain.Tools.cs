@@ -184,7 +184,8 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// The list of the gadgets the user can add; a click adds one to the current board.
+		/// The list of the gadgets the user can add (in /edit, the editor's); a click adds one to
+		/// the current board.
 		/// </summary>
 		void buttonGadgets_Click(object sender, RoutedEventArgs e)
 		{
@@ -195,7 +196,7 @@ namespace BulletinBoard
 			}
 			WrapPanel panel = new WrapPanel();
 			panel.MaxWidth = mainGrid.Width / 2;
-			foreach (IGadgetFactory factory in _gadgetFactories.GetUserGadgetFactories())
+			foreach (IGadgetFactory factory in App.IsEditting ? _gadgetFactories.GetInternalGadgetFactories() : _gadgetFactories.GetUserGadgetFactories())
 			{
 				try
 				{

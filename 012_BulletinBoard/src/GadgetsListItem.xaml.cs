@@ -18,7 +18,8 @@ namespace BulletinBoard
         {
             _factory = factory;
             this.label.Content = _factory.GetDisplayName();
-            _element = _factory.GetGadgetImage();
+            // A factory without an image (the LanteRix panel) gets an empty one.
+            _element = _factory.GetGadgetImage() ?? new Grid();
             _element.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             _element.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             grid.Children.Add(_element);
