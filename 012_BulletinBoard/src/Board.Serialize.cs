@@ -220,7 +220,8 @@ namespace BulletinBoard
 		/// </summary>
 		XDocument SerializeCore(BoardModifyInfo modifyInfo, bool compareContent, long time)
 		{
-			if (Guid == Guid.Empty)
+			// A board of the defaults (/edit) keeps no guid: each user's copy gets its own.
+			if (Guid == Guid.Empty && !App.IsEditting)
 			{
 				Guid = Guid.NewGuid();
 			}
@@ -536,11 +537,12 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// A shared board syncs every Configuration.AutoSyncInterval (none when it is 0).
+		/// A shared board of the board list syncs every Configuration.AutoSyncInterval (none when
+		/// it is 0); the main window calls this as a board comes in or leaves the list.
 		/// </summary>
-		void UpdateAutoSyncTimer()
+		internal void UpdateAutoSyncTimer()
 		{
-			if (IsSharedBoard() && 0 < Configuration.AutoSyncInterval && !IsEvernoteGridLayoutDummyBoard)
+			if (IsSharedBoard() && 0 < Configuration.AutoSyncInterval && !IsEvernoteGridLayoutDummyBoard && _main.Boards.Contains(this))
 			{
 				if (_autoSyncTimer == null)
 				{

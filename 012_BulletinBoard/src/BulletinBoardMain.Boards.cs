@@ -153,7 +153,7 @@ namespace BulletinBoard
 			{
 				return Path.Combine(UserBoardsStorage.RootDir, folder);
 			}
-			return info.Guid == Guid.Empty ? UserBoardsStorage.RootDir : GetBoardDirectory(info.Guid);
+			return UserBoardsStorage.RootDir;
 		}
 
 		/// <summary>
@@ -295,6 +295,7 @@ namespace BulletinBoard
 				parent.Children.Remove(board);
 			}
 			_boards.Add(board);
+			board.UpdateAutoSyncTimer();
 			dummyCanvas.Children.Add(board);
 
 			BoardContextMenu menu = new BoardContextMenu(this, board, false);
@@ -367,6 +368,7 @@ namespace BulletinBoard
 				SerializeSingleBoard(board, false);
 			}
 			_boards.Remove(board);
+			board.UpdateAutoSyncTimer();
 			_changedBoards.Remove(board);
 			_previewsToUpdate.Remove(board);
 			Panel parent = board.Parent as Panel;

@@ -221,7 +221,7 @@ namespace BulletinBoard
 		}
 
 		/// <summary>
-		/// Unpins every gadget of the file (/delete) from the boards.
+		/// Unpins every gadget of the file (/delete) from the boards, with its folder.
 		/// </summary>
 		void DeleteFileGadgets(string file)
 		{
@@ -237,7 +237,8 @@ namespace BulletinBoard
 					PreviewParam param = previewable.GetPreviewParam();
 					if (param != null && string.Equals(param.FilePath, file, StringComparison.OrdinalIgnoreCase))
 					{
-						board.RemoveGadget(gadgetBase.Gadget);
+						board.RemoveGadget(gadgetBase.Gadget, true, true);
+						board.GetStorage(gadgetBase.Guid).DeleteStorage();
 					}
 				}
 			}

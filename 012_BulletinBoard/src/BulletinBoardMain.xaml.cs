@@ -222,6 +222,8 @@ namespace BulletinBoard
 				foreach (Board board in _boards)
 				{
 					board.OnBulletinBoardClosing();
+					// The folders of the gadgets deleted for good are freed.
+					board.ClearUndoStack();
 				}
 				Serialize();
 				_evernoteBoardMain.Closing();
