@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Interop;
 
@@ -18,6 +19,7 @@ public static partial class Interop
 	public const uint SWP_NOMOVE = 0x0002;
 
 	const int WM_COPYDATA = 0x004A;
+	const string COPYDATA_ESCAPE = "\u001B";
 	const int GWL_STYLE = -16;
 	const int WS_SYSMENU = 0x00080000;
 	const uint GA_PARENT = 1;
@@ -211,17 +213,12 @@ public static partial class Interop
 	public static extern bool PostMessage(IntPtr hwnd, uint msg, IntPtr wParam, IntPtr lParam);
 
 	/// <summary>
-	/// Sends the strings joined by '\n' as one UTF-16 string in WM_COPYDATA, with dwData = code; a
-	/// null string is sent as "". Returns what the receiver's window procedure returned.
+	/// Sends the strings joined by '\n' (JoinCopyDataStrings) as one UTF-16 string in WM_COPYDATA,
+	/// with dwData = code. Returns what the receiver's window procedure returned.
 	/// </summary>
 	public static IntPtr SendCopyDataStrings(IntPtr to, IntPtr from, uint code, string[] strings)
 	{
-		string[] fields = new string[strings.Length];
-		for (int i = 0; i < strings.Length; i++)
-		{
-			fields[i] = strings[i] ?? "";
-		}
-		string text = string.Join("\n", fields);
+		string text = JoinCopyDataStrings(strings);
 		IntPtr data = Marshal.StringToHGlobalUni(text);
 		IntPtr cds = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(COPYDATASTRUCT)));
 		try
@@ -238,6 +235,30 @@ public static partial class Interop
 			Marshal.FreeHGlobal(cds);
 			Marshal.FreeHGlobal(data);
 		}
+	}
+
+	/// <summary>
+	/// The strings joined by '\n', a null string as ""; a '\n' inside a string travels as ESC 'n'
+	/// and an ESC as two, so that SplitCopyDataStrings gives each back as it was, whatever it holds.
+	/// </summary>
+	public static string JoinCopyDataStrings(string[] strings)
+	{
+		string[] fields = new string[strings.Length];
+		for (int i = 0; i < strings.Length; i++)
+		{
+			fields[i] = (strings[i] ?? "").Replace(COPYDATA_ESCAPE, COPYDATA_ESCAPE + COPYDATA_ESCAPE).Replace("\n", COPYDATA_ESCAPE + "n");
+		}
+		return string.Join("\n", fields);
+	}
+
+	public static string[] SplitCopyDataStrings(string text)
+	{
+		string[] fields = text.Split('\n');
+		for (int i = 0; i < fields.Length; i++)
+		{
+			fields[i] = Regex.Replace(fields[i], COPYDATA_ESCAPE + "(.)", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value, RegexOptions.Singleline);
+		}
+		return fields;
 	}
 
 	/// <summary>

@@ -354,14 +354,14 @@ namespace BulletinBoard
         }
 
         /// <summary>
-        /// The code and the '\n'-separated fields of the COPYDATASTRUCT at lParam; empty fields
-        /// keep their place.
+        /// The code and the fields (Interop.SplitCopyDataStrings) of the COPYDATASTRUCT at lParam;
+        /// empty fields keep their place.
         /// </summary>
         public static string[] ReadCopyData(IntPtr lParam, out uint code)
         {
             Interop.COPYDATASTRUCT cd = (Interop.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(Interop.COPYDATASTRUCT));
             code = cd.dwData.ToUInt32();
-            return Marshal.PtrToStringUni(cd.lpData).Split('\n');
+            return Interop.SplitCopyDataStrings(Marshal.PtrToStringUni(cd.lpData));
         }
     }
 }

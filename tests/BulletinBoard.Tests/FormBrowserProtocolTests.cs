@@ -14,10 +14,10 @@ public class FormBrowserProtocolTests
     delegate string[] StringsFromCopyData(IntPtr lParam, out uint msg);
 
     // The COPYDATASTRUCT that Interop.SendCopyDataStrings hands to SendMessage (user32, which
-    // Mono lacks): the fields joined by '\n', null as "", in UTF-16, with the code as dwData.
+    // Mono lacks): the fields as Interop joins them, in UTF-16, with the code as dwData.
     static T WithCopyData<T>(uint code, string[] fields, Func<IntPtr, T> read)
     {
-        string text = string.Join("\n", Array.ConvertAll(fields, f => f ?? ""));
+        string text = Interop.JoinCopyDataStrings(fields);
         Interop.COPYDATASTRUCT cd = new Interop.COPYDATASTRUCT { dwData = new UIntPtr(code), cbData = (text.Length + 1) * 2, lpData = Marshal.StringToHGlobalUni(text) };
         IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(cd));
         try
@@ -57,11 +57,11 @@ public class FormBrowserProtocolTests
         FormBrowserConnection connection = new FormBrowserConnection(new IntPtr(7));
         IntPtr browser = new IntPtr(42);
 
-        // webForm's Exitscreen(null) on Escape, and an alert with no text: the host reads field 1, and fields 1 to 4.
+        // webForm's Exitscreen(null) on Escape, and an alert of two lines: the host reads field 1, and fields 1 to 4.
         string[] exit = WithCopyData(1234, new[] { ((int)Req.Req_ExitWebBrowser).ToString(), null }, p => connection.Receive(browser, p));
         Assert.Equal(new[] { ((int)Req.Req_ExitWebBrowser).ToString(), "" }, exit);
-        string[] alert = WithCopyData(1234, new[] { ((int)Req.Req_ShowMessage).ToString(), "66", "", "Caption", "1" }, p => connection.Receive(browser, p));
-        Assert.Equal(new[] { ((int)Req.Req_ShowMessage).ToString(), "66", "", "Caption", "1" }, alert);
+        string[] alert = WithCopyData(1234, new[] { ((int)Req.Req_ShowMessage).ToString(), "66", "a\nb\u001Bn", "Caption", "1" }, p => connection.Receive(browser, p));
+        Assert.Equal(new[] { ((int)Req.Req_ShowMessage).ToString(), "66", "a\nb\u001Bn", "Caption", "1" }, alert);
         // Commands then go to the window that reported.
         Assert.Equal(browser, connection.BrowserHandle);
 

@@ -15,9 +15,9 @@ namespace StickyNote
 	/// A sticky note. Its text is edited in a RichTextBox; its background is a brush of
 	/// NoteBrushes.xaml, named in the settings (noteBrush1..4 from the colour menu, label_color_0..4
 	/// from the label picker). While the text has the keyboard focus, the FormatPanel floats on the
-	/// board canvas beside the note.
+	/// board canvas beside the note; a note that may not be changed (SetEditable) shows none.
 	/// </summary>
-	public partial class StickyNoteGadget : UserControl, IGadget, IGadgetContextMenu
+	public partial class StickyNoteGadget : UserControl, IGadget, IGadgetContextMenu, IGadgetInternal
 	{
 		// Settings elements, the same names as TextNoteGadgetWrapper reads and writes.
 		public const string TEXT_ELEMENT = "text";
@@ -102,7 +102,7 @@ namespace StickyNote
 
 		private void richTextBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
 		{
-			if (null == _board)
+			if (null == _board || richTextBox.IsReadOnly)
 			{
 				return;
 			}
@@ -251,6 +251,28 @@ namespace StickyNote
 		public string GetDescription()
 		{
 			return FindResource("displayname") as string;
+		}
+
+		#endregion
+
+		#region IGadgetInternal
+
+		/// <summary>
+		/// Not editable (a read-only board, a note of a notebook that may not be changed): the
+		/// text is read-only and the format bar stays hidden.
+		/// </summary>
+		public void SetEditable(bool editable)
+		{
+			richTextBox.IsReadOnly = !editable;
+			if (!editable)
+			{
+				HideFormatPanel();
+			}
+		}
+
+		public bool IsBottomMost()
+		{
+			return false;
 		}
 
 		#endregion

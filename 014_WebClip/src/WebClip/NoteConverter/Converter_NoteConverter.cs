@@ -504,6 +504,10 @@ namespace WebClip.NoteConverter
                     ConvertFrameSet(srcNode, ref dstNode);
                     return null; // if srcNode is <FRAMESET> in <BODY>
                 }
+                if (isImg(srcNode))
+                {
+                    return ConvertResources(srcNode); // if srcNode is <IMG> in <BODY>
+                }
 
                 XmlNode newNode;
                 if (srcNode.NodeType == XmlNodeType.Text)
