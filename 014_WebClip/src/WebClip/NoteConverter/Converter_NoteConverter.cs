@@ -506,7 +506,7 @@ namespace WebClip.NoteConverter
                 }
                 if (isImg(srcNode))
                 {
-                    return ConvertResources(srcNode); // if srcNode is <IMG> in <BODY>
+                    return ConvertResources(srcNode); // if srcNode is <IMG>, in <BODY> or nested
                 }
 
                 XmlNode newNode;
@@ -533,10 +533,6 @@ namespace WebClip.NoteConverter
                         else if (isFrameSet(node))
                         {
                             MyDebug.WriteLine("Specified <FRAMESET> as a childnode in <BODY>.");
-                        }
-                        else if (isImg(node))
-                        {
-                            retnewNode = ConvertResources(node);
                         }
                         else
                         {
