@@ -363,11 +363,10 @@ namespace EvernoteLib
             MyDebug.WriteLine("InitAuth: Username [{0}] AuthToken [{1}] ShardId [{2}] NoteStore [{3}] UserID [{4}] IsPremium [{5}]",
                 UserName, MaskToken(_authToken), _shardId, NoteStoreUrl(_shardId), UserId, IsPremium);
 
-            if (null != authResult.User)
+            if (null != authResult.User && null != authResult.User.Accounting)
             {
                 Accounting acc = authResult.User.Accounting;
-                // Assumes a user returned here always has Accounting filled in; otherwise this
-                // logging line throws.
+                // Logged only when the user has Accounting filled in.
                 MyDebug.WriteLine("Privilege [{0}]  UploadLimit [{1}] UploadLimitNextMonth [{2}]", authResult.User.Privilege, acc.UploadLimit, acc.UploadLimitNextMonth);
             }
 
