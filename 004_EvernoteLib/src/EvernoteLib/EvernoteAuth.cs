@@ -25,11 +25,10 @@ namespace EvernoteLib
                 Evernote.EDAM.UserStore.Constants.EDAM_VERSION_MAJOR,
                 Evernote.EDAM.UserStore.Constants.EDAM_VERSION_MINOR);
             MyDebug.WriteLine("Is my EDAM protocol version up to date?  " + versionOk);
-            // On a version mismatch the method returns without signing in or saving anything, and
-            // the caller gets no exception.
+            // On a version mismatch the method throws without signing in or saving anything.
             if (!versionOk)
             {
-                return;
+                throw new InvalidOperationException("Authenticate: EDAM protocol version is out of date");
             }
 
             // 認証
