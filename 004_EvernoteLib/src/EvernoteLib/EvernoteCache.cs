@@ -122,6 +122,8 @@ namespace EvernoteLib
 
         private bool _cancelSync;
 
+        private bool _downloadDisconnected;
+
         private Exception _lastException;
 
         private string _logFileName;
@@ -2309,6 +2311,7 @@ namespace EvernoteLib
 
         private void SyncDownloadChunk(Evernote.EDAM.NoteStore.SyncChunk chunk)
         {
+            _downloadDisconnected = false;
             // ノートとリソースのサイズが進行状況に使われている。
             // ノートブックとタグは同期時にすべてダウンロードしている
             SyncProgressState state = new SyncProgressState();
@@ -2367,6 +2370,7 @@ namespace EvernoteLib
                     if (!IsNetworkAvailable())
                     {
                         WriteLogTime("DownloadNoteContents: disconnected");
+                        _downloadDisconnected = true;
                         break;
                     }
 
@@ -2583,8 +2587,11 @@ namespace EvernoteLib
 
             SyncDownloadChunk(chunk);
 
-            lastSyncUSN = chunk.ChunkHighUSN;
-            lastSyncTime = chunk.CurrentTime;
+            if (!_downloadDisconnected)
+            {
+                lastSyncUSN = chunk.ChunkHighUSN;
+                lastSyncTime = chunk.CurrentTime;
+            }
 
             WriteLogTime("SyncDownload: End");
         }
