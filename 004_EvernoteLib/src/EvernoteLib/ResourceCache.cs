@@ -101,7 +101,7 @@ namespace EvernoteLib {
             string dir = this.EvernoteCache.ResourceCopyDir;
             Directory.CreateDirectory(dir);
             string srcPath = this.EvernoteCache.FullPathFromRelativePath(this.Path);
-            string copyName = System.IO.Path.GetFileName(FileName);
+            string copyName = System.IO.Path.GetFileName(FileName ?? srcPath);
             string copyPath = System.IO.Path.Combine(dir, copyName);
             if (File.Exists(copyPath))
             {
