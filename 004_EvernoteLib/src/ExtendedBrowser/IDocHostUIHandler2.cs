@@ -10,6 +10,7 @@ namespace ExtendedBrowser
     /// </summary>
     [ComImport()]
     [Guid("3050F6D0-98B5-11CF-BB82-00AA00BDCE0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IDocHostUIHandler2: IDocHostUIHandler
     {
         // ------------------------------------------
