@@ -274,11 +274,11 @@ namespace IconGadget
 
 			if((__content != null) && (__content.Length > 8) && (__content.Substring(0,7) == "string:")) {
 				IconGadget2 icongadget = new IconGadget2(0,0);
-				object oo = icongadget.FindResource(__content.Substring(7));
+				object oo = icongadget.TryFindResource(__content.Substring(7));
 				if (oo is string) {
 					__content = (string)oo;
 				} else {
-					oo = Application.Current.FindResource(__content.Substring(7));
+					oo = Application.Current.TryFindResource(__content.Substring(7));
 					if (oo is string) {
 						__content = (string)oo;
 					}
@@ -289,11 +289,11 @@ namespace IconGadget
 
 			if((__tooltip != null) && (__tooltip.Length > 8) && (__tooltip.Substring(0,7) == "string:")) {
 				IconGadget2 icongadget = new IconGadget2(0,0);
-				object oo = icongadget.FindResource(__tooltip.Substring(7));
+				object oo = icongadget.TryFindResource(__tooltip.Substring(7));
 				if (oo is string) {
 					__tooltip = (string)oo;
 				} else {
-					oo = Application.Current.FindResource(__tooltip.Substring(7));
+					oo = Application.Current.TryFindResource(__tooltip.Substring(7));
 					if (oo is string) {
 						__tooltip = (string)oo;
 					}
