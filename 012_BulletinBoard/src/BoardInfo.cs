@@ -49,9 +49,8 @@ namespace BulletinBoard
 				XmlHelper.AppendChild(emelent, new XElement( "EvernoteBoard", EvernoteBoardSettings ));
 			}
 
-			// Remote storage is written only for editable boards, so a non-editable board loses
-			// its storage link on the next load.
-			if( IsBoardEdittable && null != BoardRemoteStorage )
+			// Remote storage is written for every board that has one, editable or not.
+			if( null != BoardRemoteStorage )
 			{
 				XmlHelper.WriteElement(emelent, "ShareStorageClass", BoardRemoteStorage.GetStorageClassName());
 				XElement sxe = XmlHelper.AppendElement(emelent, "ShareStorageSettings");
