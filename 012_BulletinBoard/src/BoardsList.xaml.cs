@@ -490,7 +490,8 @@ namespace BulletinBoard
                     return;
                 }
 
-                // When BoardDragDrop rejects the data, the last gadget effect is reported.
+                // When BoardDragDrop rejects the data, no drop is allowed.
+                _dragDropEffects = DragDropEffects.None;
                 e.Effects = _dragDropEffects;
                 e.Handled = true;
             }
@@ -705,7 +706,8 @@ namespace BulletinBoard
             }
             else
             {
-                _dragDropEffects = this.GetDragDropEffect(board, e.AllowedEffects);
+                _dragDropEffects = (e.Data.GetDataPresent("BulletinBoardGadgets") || e.Data.GetDataPresent("BulletinBoardNoteGadgets"))
+                                   ? this.GetDragDropEffect(board, e.AllowedEffects) : DragDropEffects.None;
                 MyDebug.WriteLine("preview_DragOver effect {0}", _dragDropEffects);
                 e.Effects = _dragDropEffects;
                 e.Handled = true;
