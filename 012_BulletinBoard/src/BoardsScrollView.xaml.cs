@@ -82,13 +82,14 @@ namespace BulletinBoard
             }
             set {
                 // The clamp order matters: first to 0, then to _scrollSize, then to the last
-                // child. An empty panel ends at -1 and the indexer throws.
+                // child. An empty panel ends at 0 and scrolls to the origin.
                 _scrollPos = value;
                 if( _scrollPos < 0 ) { _scrollPos = 0; }
                 if( _scrollSize < _scrollPos ) { _scrollPos = _scrollSize; }
                 if( _panel.Children.Count <= _scrollPos ) { _scrollPos = _panel.Children.Count - 1; }
+                if( _scrollPos < 0 ) { _scrollPos = 0; }
 
-                var pos = _panel.Children[_scrollPos].TranslatePoint( new Point(0,0), _panel );
+                var pos = 0 < _panel.Children.Count ? _panel.Children[_scrollPos].TranslatePoint( new Point(0,0), _panel ) : new Point(0,0);
 
                 var duration = new TimeSpan( SCROLL_DURATION_TICK );
                 var da = new DoubleAnimation();
