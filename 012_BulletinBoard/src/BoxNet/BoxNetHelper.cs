@@ -243,6 +243,7 @@ namespace BulletinBoard.BoxNet
             request.ContentType = "multipart/form-data; boundary=" + boundary;
 
             byte[] boundaryBytes = encoding.GetBytes("--" + boundary);
+            byte[] closingBoundaryBytes = encoding.GetBytes("--" + boundary + "--");
             byte[] CRLFBytes = encoding.GetBytes("\r\n");
 
 
@@ -281,7 +282,7 @@ namespace BulletinBoard.BoxNet
             request.ContentLength = length +
                                     (boundaryBytes.Length + CRLFBytes.Length + CRLFBytes.Length) * files.Count +
                                     (boundaryBytes.Length + CRLFBytes.Length + CRLFBytes.Length) * parameterBytesList.Count +
-                                    boundaryBytes.Length;
+                                    closingBoundaryBytes.Length;
 
             //WRTIE TO BOXNET
             XElement response = null;
@@ -309,7 +310,7 @@ namespace BulletinBoard.BoxNet
                 }
 
 
-                stream.Write(boundaryBytes, 0, boundaryBytes.Length);
+                stream.Write(closingBoundaryBytes, 0, closingBoundaryBytes.Length);
 
                 WebResponse webResponse = request.GetResponse();
                 StreamReader reader = new StreamReader(webResponse.GetResponseStream());
