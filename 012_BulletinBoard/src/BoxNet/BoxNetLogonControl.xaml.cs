@@ -65,7 +65,7 @@ namespace BulletinBoard.BoxNet
                 BulletinBoard.Gadget.ChildWindowButton.OkCancel
                 );
             // Cancel leaves the displayed state and the token unchanged.
-            if ( BulletinBoard.Gadget.ChildWindowResult.Ok == result ) {
+            if ( BulletinBoard.Gadget.ChildWindowResult.OK == result ) {
                 // OnOk must run before AuthToken and the user name text are read from the dialog.
                 prompt.OnOk();
                 _boxNet.AuthToken = prompt.AuthToken;
