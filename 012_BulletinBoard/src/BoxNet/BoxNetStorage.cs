@@ -251,6 +251,9 @@ namespace BulletinBoard.BoxNet {
 
         public void CopyToLocalPath(string fileName, string localPath) {
             using(var stream = OpenRead(fileName)) {
+                if(stream == null) {
+                    throw new BulletinBoardException(ErrorCode.BoxNet, null, "file not found: " + fileName);
+                }
                 using(var fs = new System.IO.FileStream(localPath, FileMode.Create, FileAccess.Write)) {
                     StorageHelper.CopyStream(stream, fs);
                 }
