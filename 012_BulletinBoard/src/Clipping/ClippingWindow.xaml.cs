@@ -829,7 +829,7 @@ namespace BulletinBoard.Clipping
 			this.Top = _windowRect.Top;
 			this.Width = _windowRect.Width;
 			this.Height = _windowRect.Height;
-            this.gridRoot.Margin = new Thickness(_windowRect.Left - this.CaptureAreaRect.Left, this.CaptureAreaRect.Top - _windowRect.Top, _windowRect.Right - this.CaptureAreaRect.Right, _windowRect.Bottom - this.CaptureAreaRect.Bottom);
+            this.gridRoot.Margin = new Thickness(this.CaptureAreaRect.Left - _windowRect.Left, this.CaptureAreaRect.Top - _windowRect.Top, _windowRect.Right - this.CaptureAreaRect.Right, _windowRect.Bottom - this.CaptureAreaRect.Bottom);
             this.gridRoot.Width = CaptureAreaRect.Width;
             this.gridRoot.Height = CaptureAreaRect.Height;
             this.imageCapture.Width = CaptureAreaRect.Width;
