@@ -454,7 +454,7 @@ namespace BulletinBoard.EvernoteBoard
 						// Run と span の使い分けは不明
 						// 子要素が、Text だけであれば、Run を採用する。
 						// もっとスマートな実装はありそう
-						if (HasSingleDescendant(elm))
+						if (HasSingleDescendant(elm) && !elm.Descendants().Any(d => CompareIgnoreCase(d.Name.LocalName, "span") || CompareIgnoreCase(d.Name.LocalName, "br")))
 						{
 							MyDebug.WriteLine(" add Run");
 							Run run = GetOrAddRun(textElement);
