@@ -761,7 +761,9 @@ namespace BulletinBoard.EvernoteBoard {
             // The main window can close without this window closing first, so the worker thread is
             // released here too.
             _closed = true;
-            _searchStartEvent.Set();
+            if (_searchStartEvent != null) {
+                _searchStartEvent.Set();
+            }
         }
 
         void textKeyword_PreviewKeyDown(object sender, KeyEventArgs e) {
@@ -776,7 +778,9 @@ namespace BulletinBoard.EvernoteBoard {
 
         void SearchWindow_Closing(object sender, CancelEventArgs e) {
             _closed = true;
-            _searchStartEvent.Set();
+            if (_searchStartEvent != null) {
+                _searchStartEvent.Set();
+            }
             // The handler is removed from the main window here, so the closed search window is not
             // kept alive through that event.
             notesViewer.CheckAndUpdateNoteGadgetWrapper(false);
@@ -854,10 +858,12 @@ namespace BulletinBoard.EvernoteBoard {
                 }
             } else {
                 //フィルタが無い場合は、検索等で絞り込まれた結果か、ノートブック検索の結果にする
-                if (_notes.IsNullOrEmpty() ||
-                    (!_savSearchQuery.IsNullOrEmpty() && query.IsNullOrEmpty())) {
-                    _notes.Clear();
-                    _notes.AddRange(_cache.Notes);
+                lock (_notes) {
+                    if (_notes.IsNullOrEmpty() ||
+                        (!_savSearchQuery.IsNullOrEmpty() && query.IsNullOrEmpty())) {
+                        _notes.Clear();
+                        _notes.AddRange(_cache.Notes);
+                    }
                 }
                 UpdateResult();
             }
