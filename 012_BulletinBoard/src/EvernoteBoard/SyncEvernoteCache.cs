@@ -192,7 +192,7 @@ namespace BulletinBoard.EvernoteBoard
 
                 // Shared and premium accounts both get the same information message. Only a free
                 // account is offered the upgrade.
-                if (error.QuotaReached)
+                if (error != null && error.QuotaReached)
                 {
                     if (_cache.IsShared)
                     { 
@@ -239,6 +239,11 @@ namespace BulletinBoard.EvernoteBoard
                         MyDebug.WriteLine(exInner);
                         CheckShareStopped(exInner);
                     }
+                }
+                else
+                {
+                    MyDebug.WriteLine(ex);
+                    throw;
                 }
             }
             catch (Exception ex)
