@@ -341,9 +341,9 @@ namespace BulletinBoard.Gadget
         #region IGadgetFactoryArchive メンバ
 
         /// <summary>
-        /// Matches on the full path first, then on the file name alone, both ignoring case. The
-        /// first entry that matches either way wins, so two files with the same name in different
-        /// folders can map to the same archive entry.
+        /// Matches on the full path first, then on the file name alone, both ignoring case. A full
+        /// path match anywhere wins; otherwise the first name match wins, so two files with the same
+        /// name in different folders can map to the same archive entry.
         /// </summary>
         private bool TryGetArchiveFile(Dictionary<string, string> archivedFiles, 
                                        string fileName, out string archiveFile)
@@ -356,6 +356,9 @@ namespace BulletinBoard.Gadget
                     archiveFile = pair.Value;
                     return true;
                 }
+            }
+            foreach (var pair in archivedFiles)
+            {
                 if (string.Compare(Path.GetFileName(pair.Key), Path.GetFileName(fileName), true) == 0)
                 {
                     archiveFile = pair.Value;
