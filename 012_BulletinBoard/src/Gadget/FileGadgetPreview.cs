@@ -151,8 +151,8 @@ namespace BulletinBoard.Gadget
                 if (gadget != null)
                 {
                     // PreviewThreadDispatcher is null until the dispatch thread has created its
-                    // window. Calling this before then throws, and the error is not caught here.
-                    PreviewThreadDispatcher.BeginInvoke(
+                    // window. Until then the current thread's dispatcher is used instead.
+                    (PreviewThreadDispatcher ?? Dispatcher.CurrentDispatcher).BeginInvoke(
                             new NoArgDelegate(() =>
                             {
                                 ShowPreviewWindow(gadget);
@@ -589,7 +589,7 @@ namespace BulletinBoard.Gadget
                 // real hide is queued on the dispatch thread.
                 _previewWindow.Left = 10000;
                 _previewWindow.Top = 10000;
-                PreviewThreadDispatcher.BeginInvoke(
+                (PreviewThreadDispatcher ?? Dispatcher.CurrentDispatcher).BeginInvoke(
                     new NoArgDelegate(_previewWindow.HidePreviewWindow));
                 _current = null;
             }
