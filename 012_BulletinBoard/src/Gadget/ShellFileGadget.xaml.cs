@@ -256,7 +256,7 @@ namespace BulletinBoard.Gadget
         /// </summary>
         public void GetShellItemInfo(out string displayName, out bool isFolder)
         {
-            using (var shellItem = ApiAccessor.ShellItem.FromPath(_originalPath))
+            using (var shellItem = ApiAccessor.ShellItem.FromPath(_originalPath ?? this.LinkCopyPath))
             {
                 displayName = shellItem.GetDisplayName();
             }
