@@ -107,7 +107,7 @@ namespace BulletinBoard.Input
 
 					// Width grows by exactly the change in finger spread, e.g. a 800 wide board
 					// with spread 100 going to 160 becomes 860.
-					double width = _initialBoardRect.Width + (dis - _initialTouchDistance);
+					double width = Math.Max(0, _initialBoardRect.Width + (dis - _initialTouchDistance));
 					// Height keeps the initial aspect ratio; a zero initial width would divide by
 					// zero here.
 					double height = width * _initialBoardRect.Height / _initialBoardRect.Width;
