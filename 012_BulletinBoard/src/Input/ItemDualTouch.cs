@@ -107,8 +107,8 @@ namespace BulletinBoard.Input
                         // the midpoint shifts when the angle changes. The difference between its
                         // offset at the old angle and at the new angle is taken off the
                         // translation to offset that shift.
-                        var curTP = new Point(-Math.Sin(curAngle) * delta.Y, Math.Cos(curAngle) * delta.X);
-                        var newTP = new Point(-Math.Sin(newAngle) * delta.Y, Math.Cos(newAngle) * delta.X);
+                        var curTP = new Point(Math.Cos(curAngle) * delta.X - Math.Sin(curAngle) * delta.Y, Math.Sin(curAngle) * delta.X + Math.Cos(curAngle) * delta.Y);
+                        var newTP = new Point(Math.Cos(newAngle) * delta.X - Math.Sin(newAngle) * delta.Y, Math.Sin(newAngle) * delta.X + Math.Cos(newAngle) * delta.Y);
                         var ddd = newTP - curTP;
                         _deltaX -= ddd.X;
                         _deltaY -= ddd.Y;
