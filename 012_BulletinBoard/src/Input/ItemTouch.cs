@@ -387,6 +387,10 @@ namespace BulletinBoard.Input {
 		public void OnMouseUp(object sender, InputEventArgs e, Point pointOnBoard, int stylusId, bool canceled) {
 			if (_boardSwipeAnimation != null) {
 				_boardSwipeAnimation.StartAnimation();
+				_selectedGadget.OnMouseUp();
+				if (null != _timer) {
+					_timer.Stop();
+				}
 				if(_isCaptured) {
 					MouseStylusCapture.ReleaseCapture(!IsTouch);
 					_isCaptured = false;
@@ -394,6 +398,10 @@ namespace BulletinBoard.Input {
 				return;
 			} else if (_scrollingGridViewer != null) {
 				_scrollingGridViewer.StopTouchScroll();
+				_selectedGadget.OnMouseUp();
+				if (null != _timer) {
+					_timer.Stop();
+				}
 				if(_isCaptured) {
 					MouseStylusCapture.ReleaseCapture(!IsTouch);
 					_isCaptured = false;
