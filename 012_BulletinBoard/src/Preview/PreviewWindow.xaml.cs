@@ -351,7 +351,7 @@ namespace BulletinBoard.Preview
 
                         MyDebug.WriteLine( "●DoPreview" );
 
-                        this.Dispatcher.Invoke( new NoArgDelegate( () =>
+                        this.Dispatcher.BeginInvoke( new NoArgDelegate( () =>
                         {
                             this.captureButton.IsEnabled = true;
                             this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -423,8 +423,8 @@ namespace BulletinBoard.Preview
                 _orgHeight = this.ActualHeight;
                 _orgMinHeight = this.MinHeight;
 
-                this.formsHost.Visibility = Visibility.Hidden;
-                this.borderImageBk.Visibility = Visibility.Hidden;
+                this.formsHost.Visibility = Visibility.Collapsed;
+                this.borderImageBk.Visibility = Visibility.Collapsed;
 
                 // Cut off ALT and Preview Area.
 
