@@ -85,6 +85,9 @@ namespace BulletinBoard.Share {
 						_actionAfterCopy();
 					});
 				}
+			} catch (Exception ex) {
+				// A failed copy must not end the application; the dialog is closed below.
+				MyDebug.WriteLine(ex);
 			} finally {
 				// Runs even when the copy throws, so the dialog always closes and Start returns.
 				_progressWindow.InvokeUiThread(() => {
