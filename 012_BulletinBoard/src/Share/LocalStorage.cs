@@ -45,11 +45,18 @@ namespace BulletinBoard.Share
 
         public void CopyFile(string source, IBoardStorage destStorage, string dest)
         {
-            // Copying only works between local storages. For any other destination the call
-            // returns without copying and without raising an error.
+            // Between local storages the file is copied directly. For any other destination the
+            // content is written through the destination storage.
             if (destStorage is LocalStorage)
             {
                 File.Copy(GetPath(source), ((LocalStorage)destStorage).GetPath(dest));
+            }
+            else
+            {
+                using (Stream content = new FileStream(GetPath(source), FileMode.Open, FileAccess.Read))
+                {
+                    destStorage.Create(dest, content, null);
+                }
             }
         }
 
