@@ -95,7 +95,7 @@ namespace Utilities
 		/// Remove extension-mimetype association if the extension was associated with the mimetype
 		public static void RemoveAssosiation(string ext, string fileType)
 		{
-			if (HasSubkey(Registry.ClassesRoot, ext) == true)
+			if (IsAssociated(ext, fileType) == true)
 			{
 				Registry.ClassesRoot.DeleteSubKeyTree(ext);
 			}
