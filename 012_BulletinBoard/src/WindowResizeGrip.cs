@@ -103,8 +103,8 @@ namespace BulletinBoard
             if (_isResizing)
             {
                 var delta = e.GetPosition(_window) - _resizeStartPos;
-                _window.Width = _resizeStartSize.Width + delta.X;
-                _window.Height = _resizeStartSize.Height + delta.Y;
+                _window.Width = Math.Max(_window.MinWidth, _resizeStartSize.Width + delta.X);
+                _window.Height = Math.Max(_window.MinHeight, _resizeStartSize.Height + delta.Y);
                 return true;
             }
             else
