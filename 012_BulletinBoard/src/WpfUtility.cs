@@ -91,9 +91,14 @@ static class WpfUtility
         parent.UpdateLayout();
 
         // Starts at the extremes so the first child sets the bounds. With no children the parent
-        // size comes out negative infinity plus the margins.
+        // size comes out as just the margins.
         double left = Double.MaxValue;
         double top = Double.MaxValue;
+        if (panel.Children.Count == 0)
+        {
+            left = 0;
+            top = 0;
+        }
         double right = 0;
         double bottom = 0;
 
@@ -105,7 +110,7 @@ static class WpfUtility
             // Positions are taken in the parent's coordinates so children at different depths can
             // be compared.
             Point topLeft = i.TranslatePoint(new Point(-thickness.Left, -thickness.Top), parent);
-            Point bottomRight = i.TranslatePoint(new Point(size.Width + thickness.Right, size.Height + thickness.Top), parent);
+            Point bottomRight = i.TranslatePoint(new Point(size.Width + thickness.Right, size.Height + thickness.Bottom), parent);
             if (topLeft.X < left)
             {
                 left = topLeft.X;
