@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace BulletinBoard.XmlSpec
@@ -25,10 +26,10 @@ namespace BulletinBoard.XmlSpec
                 var version = XmlHelper.GetAttribute(element, attributeName);
                 if (!string.IsNullOrEmpty(version))
                 {
-                    // double.Parse uses the current culture, so a parse failure is caught below
+                    // double.Parse uses the invariant culture, so a parse failure is caught below
                     // and the result stays Unknown.
-                    var valVersion = double.Parse(version);
-                    var valCurrent = double.Parse(currentVersionString);
+                    var valVersion = double.Parse(version, CultureInfo.InvariantCulture);
+                    var valCurrent = double.Parse(currentVersionString, CultureInfo.InvariantCulture);
                     if (valVersion < valCurrent)
                     {
                         result = CheckVersionResult.Older;
