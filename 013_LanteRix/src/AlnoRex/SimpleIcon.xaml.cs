@@ -126,6 +126,9 @@ namespace AlnoRex
 		{
 			// Web links count as present without a file check; anything else must exist on disk
 			// after the program-files conversion.
+			if(string.IsNullOrEmpty(launchitem)){
+				return false;
+			}
 			String f = Functions.ConvertWithProgramFiles(launchitem);
 			if(launchitem.StartsWith("http:", StringComparison.OrdinalIgnoreCase) ||
 			   launchitem.StartsWith("https:", StringComparison.OrdinalIgnoreCase)
