@@ -103,7 +103,7 @@ namespace GettingStarted{
 				if(this.data[c].conditionofclicked==GettingStarted.Data.ConditionOfClicked.None){
 					this.comboBox1.SelectedIndex=0;
 					}else{
-					this.comboBox1.SelectedIndex=0;
+					this.comboBox1.SelectedIndex=1;
 					}
 				this.doing=false;
 				}
@@ -119,7 +119,7 @@ namespace GettingStarted{
 				this.data[c].launchitem64=this.textLaunchItem64.Text;
 				this.data[c].parameters64=this.textParameters64.Text;
 				if(this.comboBox1.SelectedIndex==0){
-					this.data[c].conditionofclicked=GettingStarted.Data.ConditionOfClicked.AfterLaunch;
+					this.data[c].conditionofclicked=GettingStarted.Data.ConditionOfClicked.None;
 					}else{
 					this.data[c].conditionofclicked=GettingStarted.Data.ConditionOfClicked.AfterLaunch;
 					}
