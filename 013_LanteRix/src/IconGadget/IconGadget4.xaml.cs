@@ -132,7 +132,7 @@ namespace IconGadget
 
         private void OnClick(object sender, RoutedEventArgs e)
         {
-            if (_bulletinboard.isShowToolTipOneClick(this))
+            if (_bulletinboard != null && _bulletinboard.isShowToolTipOneClick(this))
             {
                 object parent = this.Parent;
                 if (parent is Grid)
