@@ -154,7 +154,7 @@ namespace IconGadget
 					path = @"icon:100,mblctr.exe";
 				}
 
-				if (path != null && string.Compare(path.Substring(0, 5), @"icon:", true) == 0)
+				if (path != null && path.Length >= 5 && string.Compare(path.Substring(0, 5), @"icon:", true) == 0)
 				{
 					// Load win32 resource, icon:index,filepath
 					MyDebug.WriteLine("Load win32 resource");
