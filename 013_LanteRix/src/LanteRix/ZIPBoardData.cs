@@ -11,7 +11,7 @@ namespace LanteRix
             System.IO.DirectoryInfo inet_dir = new System.IO.DirectoryInfo(folderPath);
             System.IO.FileInfo[] files = inet_dir.GetFiles();
 
-            using (System.IO.Packaging.Package package = System.IO.Packaging.Package.Open(zipFileName))
+            using (System.IO.Packaging.Package package = System.IO.Packaging.Package.Open(zipFileName, System.IO.FileMode.Create))
             {
                 foreach (System.IO.FileInfo file in files)
                 {
