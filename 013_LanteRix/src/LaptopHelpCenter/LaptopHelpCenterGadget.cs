@@ -877,7 +877,10 @@ namespace LaptopHelpCenter
 			}
 			foreach (BulletinBoard.GadgetV1.IGadget gadget in this.myGadgets)
 			{
-				gadget.OnPinned(this._bulletinboard);
+				if (gadget != null)
+				{
+					gadget.OnPinned(this._bulletinboard);
+				}
 			}
 		}
 
