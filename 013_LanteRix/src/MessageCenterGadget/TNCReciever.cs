@@ -189,7 +189,7 @@ namespace MessageCenterGadget {
 				// packet header parsing
 				TNC_NOTIFY_PACKET_HEADER NotifyHeader = (TNC_NOTIFY_PACKET_HEADER)Marshal.PtrToStructure( p_packet, typeof(TNC_NOTIFY_PACKET_HEADER));
 				// skip header
-				p_packet = new IntPtr((uint)((IntPtr)p_packet) + Marshal.SizeOf(NotifyHeader));
+				p_packet = new IntPtr(p_packet.ToInt64() + Marshal.SizeOf(NotifyHeader));
 
 				int datasize = cds.cbData;
 				uint data = NotifyHeader.cbSize;
@@ -222,7 +222,7 @@ namespace MessageCenterGadget {
                 while (headerSize <= num)
                 {
                     TNC_NOTIFY_PACKET_HEADER NotifyHeader = (TNC_NOTIFY_PACKET_HEADER)Marshal.PtrToStructure(p_packet, typeof(TNC_NOTIFY_PACKET_HEADER));
-                    p_packet = new IntPtr((uint)((IntPtr)p_packet) + Marshal.SizeOf(NotifyHeader));
+                    p_packet = new IntPtr(p_packet.ToInt64() + Marshal.SizeOf(NotifyHeader));
                     num -= Marshal.SizeOf(NotifyHeader);
                     int id = NotifyHeader.ID;
                     uint size = NotifyHeader.cbSize;
@@ -238,7 +238,7 @@ namespace MessageCenterGadget {
                     {
                         MessageList.Add(p);
                     }
-                    p_packet = new IntPtr((Int64)((uint)((IntPtr)p_packet) + size));
+                    p_packet = new IntPtr(p_packet.ToInt64() + size);
                     num -= (int)size;
                     Debug.WriteLine(Convert.ToString(i) + "target" + p.getcontrolName() + "procurtype" +p.GetProcRuleID()  );
                     i++;
