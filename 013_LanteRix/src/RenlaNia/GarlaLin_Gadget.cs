@@ -223,16 +223,26 @@ namespace RenlaNia
 			{
 				string folderName="";
                 XmlReader xmlReader = XmlReader.Create(summaryPath);
-                while (xmlReader.Read())
+                try
                 {
-                    if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "REV")
+                    while (xmlReader.Read())
                     {
-                        // get the REV node infomation
-                        folderName = xmlReader.ReadString();
-                        break;
+                        if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "REV")
+                        {
+                            // get the REV node infomation
+                            folderName = xmlReader.ReadString();
+                            break;
+                        }
                     }
                 }
-                xmlReader.Close();
+                catch (XmlException)
+                {
+                    folderName = "";
+                }
+                finally
+                {
+                    xmlReader.Close();
+                }
                 // An empty REV value leaves every folder in place and returns "".
                 if(folderName != "")
                 {
@@ -250,7 +260,7 @@ namespace RenlaNia
                     string curPath = System.IO.Path.GetDirectoryName(this.XmlFilePath);
                     foreach(string folder in folders)
                     {
-                        if(folder != revPath)
+                        if(folder != revPath && !string.Equals(folder, curPath, StringComparison.OrdinalIgnoreCase))
 						{
                             try
                             {
