@@ -42,9 +42,9 @@ namespace WebClip
         {
             try
             {
-                foreach (XmlElement xmlNode in xmlElement.ChildNodes) {
+                foreach (XmlNode xmlNode in xmlElement.ChildNodes) {
                     if (xmlNode.Name.ToLower() == "head") {
-                        foreach (XmlElement xmlChild in xmlNode.ChildNodes) {
+                        foreach (XmlNode xmlChild in xmlNode.ChildNodes) {
                             if (xmlChild.Name.ToLower() == "title") {
                                 foreach (XmlNode titleNode in xmlChild.ChildNodes) {
                                     if (titleNode.NodeType == XmlNodeType.Text) {
