@@ -62,6 +62,19 @@ public class BoardTests
             CheckVersion.Check(XElement.Parse("<Board version='1.6'/>"), "version", BoardXml.CURRENT_VERSION));
         Assert.Equal(CheckVersion.CheckVersionResult.Unknown,
             CheckVersion.Check(XElement.Parse("<Board/>"), "version", BoardXml.CURRENT_VERSION));
+
+        // Under a culture whose decimal separator is a comma, 1.10 still reads as one point one.
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(CheckVersion.CheckVersionResult.Older,
+                CheckVersion.Check(XElement.Parse("<Board version='1.10'/>"), "version", BoardXml.CURRENT_VERSION));
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -298,6 +298,10 @@ public class EvernoteTests : EvernoteTestBase
         var b = SignedIn("b");
         var resource = b.Notes.Single().FirstResource;
         Assert.Equal("second version", File.ReadAllText(resource.GetFullPath()));
+
+        // An attachment that has no file name is copied under its cache file's name.
+        resource.Resource.Attributes.FileName = null;
+        Assert.Equal("second version", File.ReadAllText(resource.GetOrCreateCopyPath()));
     }
 
     [Fact]

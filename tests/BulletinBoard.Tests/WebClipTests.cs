@@ -17,7 +17,7 @@ public class WebClipTests : EvernoteTestBase
         string photo = Path.Combine(dir, "photo.png");
         File.WriteAllBytes(photo, Png);
         string clip = Path.Combine(dir, "clip.html");
-        File.WriteAllText(clip, "<HTML><HEAD><TITLE>Clipped page</TITLE></HEAD><BODY><DIV class=\"box\">Hello <B>web</B>" +
+        File.WriteAllText(clip, "<HTML><HEAD><!-- saved from the browser --><TITLE>Clipped page</TITLE></HEAD><BODY><DIV class=\"box\">Hello <B>web</B>" +
             "<IMG src=\"" + logo + "\" /></DIV><P>More</P><IMG src=\"" + photo + "\" /></BODY></HTML>");
 
         var note = new ImportWebClip().Import(clip, "http://example.com/page", this, cache, cache.DefaultNotebook.CacheGuid);
