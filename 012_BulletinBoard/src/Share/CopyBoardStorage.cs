@@ -36,8 +36,8 @@ namespace BulletinBoard.Share {
 		/// window to update.
 		/// </summary>
 		void _progressWindow_Loaded(object sender, RoutedEventArgs e) {
-			var threat = new System.Threading.Thread(this.ThreadProc);
-			threat.Start();
+			var thread = new System.Threading.Thread(this.ThreadProc);
+			thread.Start();
 		}
 
 		/// <summary>
