@@ -100,8 +100,7 @@ namespace BulletinBoard.Gadget
 		OK,
 		Cancel,
 		Yes,
-		No,
-		Ok = OK, Canceled = Cancel
+		No
 	}
 
 	public enum ChildWindowButton

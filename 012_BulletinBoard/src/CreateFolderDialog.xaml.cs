@@ -20,7 +20,7 @@ namespace BulletinBoard
 
             this.textBox.TextChanged += new TextChangedEventHandler(textBox_TextChanged);
             this.buttonOk.Click += (sender, e) => { host.CloseChildWindow(ChildWindowResult.OK); };
-            this.buttonCancel.Click += (sender, e) => { host.CloseChildWindow(ChildWindowResult.Canceled); };
+            this.buttonCancel.Click += (sender, e) => { host.CloseChildWindow(ChildWindowResult.Cancel); };
         }
 
         public string FolderName

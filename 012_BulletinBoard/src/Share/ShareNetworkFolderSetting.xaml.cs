@@ -17,14 +17,14 @@ namespace BulletinBoard.Share
             InitializeComponent();
 
             // OK stays disabled until a folder name is entered.
-            _host.EnableButton(ChildWindowResult.Ok, false);
+            _host.EnableButton(ChildWindowResult.OK, false);
 
             folderInputBox.FolderNameChanged += new EventHandler<EventArgs>(folderInputBox_FolderNameChanged);
         }
 
         void folderInputBox_FolderNameChanged(object sender, EventArgs e)
         {
-            _host.EnableButton(ChildWindowResult.Ok, !String.IsNullOrEmpty(folderInputBox.FolderName));
+            _host.EnableButton(ChildWindowResult.OK, !String.IsNullOrEmpty(folderInputBox.FolderName));
         }
 
         private void buttonCancel_Click(object sender, RoutedEventArgs e)
@@ -59,7 +59,7 @@ namespace BulletinBoard.Share
 
             // ResultStorage is set only on success, so it stays null after Cancel.
             ResultStorage = new NetworkFolderStorage(filePath);
-            _host.CloseChildWindow(ChildWindowResult.Ok);
+            _host.CloseChildWindow(ChildWindowResult.OK);
         }
 
         private IBulletinBoardChildWindowHost _host;
