@@ -122,8 +122,6 @@ namespace EvernoteLib
 
         private bool _cancelSync;
 
-        private bool _downloadDisconnected;
-
         private Exception _lastException;
 
         private string _logFileName;
@@ -2309,9 +2307,12 @@ namespace EvernoteLib
             return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
         }
 
-        private void SyncDownloadChunk(Evernote.EDAM.NoteStore.SyncChunk chunk)
+        /// <summary>
+        /// False when the network dropped before every note of the chunk was downloaded.
+        /// </summary>
+        private bool SyncDownloadChunk(Evernote.EDAM.NoteStore.SyncChunk chunk)
         {
-            _downloadDisconnected = false;
+            bool notesDownloaded = true;
             // ノートとリソースのサイズが進行状況に使われている。
             // ノートブックとタグは同期時にすべてダウンロードしている
             SyncProgressState state = new SyncProgressState();
@@ -2370,7 +2371,7 @@ namespace EvernoteLib
                     if (!IsNetworkAvailable())
                     {
                         WriteLogTime("DownloadNoteContents: disconnected");
-                        _downloadDisconnected = true;
+                        notesDownloaded = false;
                         break;
                     }
 
@@ -2495,6 +2496,7 @@ namespace EvernoteLib
                     if (NoteChanged != null) NoteChanged(this, arg);
                 }
             }
+            return notesDownloaded;
         }
 
         private void DownloadFailedResources()
@@ -2585,9 +2587,7 @@ namespace EvernoteLib
                 this.UpdateSharedNotebooks();
             }
 
-            SyncDownloadChunk(chunk);
-
-            if (!_downloadDisconnected)
+            if (SyncDownloadChunk(chunk))
             {
                 lastSyncUSN = chunk.ChunkHighUSN;
                 lastSyncTime = chunk.CurrentTime;
