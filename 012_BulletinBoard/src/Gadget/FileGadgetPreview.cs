@@ -150,9 +150,9 @@ namespace BulletinBoard.Gadget
                 StopWaiting();
                 if (gadget != null)
                 {
-                    // PreviewThreadDispatcher is null until the dispatch thread has created its
-                    // window. Until then the current thread's dispatcher is used instead.
-                    (PreviewThreadDispatcher ?? Dispatcher.CurrentDispatcher).BeginInvoke(
+                    // Until the dispatch thread has created its window, PreviewThreadDispatcher is
+                    // the current thread's.
+                    PreviewThreadDispatcher.BeginInvoke(
                             new NoArgDelegate(() =>
                             {
                                 ShowPreviewWindow(gadget);
@@ -589,7 +589,7 @@ namespace BulletinBoard.Gadget
                 // real hide is queued on the dispatch thread.
                 _previewWindow.Left = 10000;
                 _previewWindow.Top = 10000;
-                (PreviewThreadDispatcher ?? Dispatcher.CurrentDispatcher).BeginInvoke(
+                PreviewThreadDispatcher.BeginInvoke(
                     new NoArgDelegate(_previewWindow.HidePreviewWindow));
                 _current = null;
             }
@@ -660,14 +660,15 @@ namespace BulletinBoard.Gadget
 
         /// <summary>
         /// The dispatch thread's dispatcher, which is separate from the preview window's own
-        /// dispatcher. It is null until ThreadStartingPoint has created its window.
+        /// dispatcher. Until ThreadStartingPoint has created its window, the current thread's
+        /// dispatcher stands in for it.
         /// </summary>
         private static Dispatcher PreviewThreadDispatcher
         {
             get
             {
                 if (_dispatchWindow == null)
-                    return null;
+                    return Dispatcher.CurrentDispatcher;
                 return _dispatchWindow.Dispatcher;
             }
         }
