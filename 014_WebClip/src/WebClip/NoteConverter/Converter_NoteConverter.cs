@@ -56,7 +56,7 @@ namespace WebClip.NoteConverter
         {
             foreach (XmlNode xNode in srcNode.ChildNodes)
             {
-                if ((xNode.Name == "BODY") || (xNode.Name == "FRAMESET"))
+                if ((String.Compare(xNode.Name, "BODY", true) == 0) || (String.Compare(xNode.Name, "FRAMESET", true) == 0))
                 {
                     return xNode;
                 }
@@ -180,7 +180,13 @@ namespace WebClip.NoteConverter
                     {
                         xmlReader.Close();
                         stream.Dispose();
-                        Resolve();
+                        // An error on text or another node names no element to mend, and reading
+                        // again would only meet it again.
+                        if (_invalidElementName == "" || !Resolve())
+                        {
+                            _isInvalid = false;
+                            return false;
+                        }
                         stream = new MemoryStream();
                         _xmldoc.Save(stream);
                         stream.Seek(0, SeekOrigin.Begin);
@@ -249,7 +255,7 @@ namespace WebClip.NoteConverter
                     while (errorNode.HasChildNodes)
                     {
                         XmlNode childNode = errorNode.ChildNodes.Item(0);
-                        if (childNode.NodeType == XmlNodeType.Element)
+                        if (childNode.NodeType == XmlNodeType.Element || childNode.NodeType == XmlNodeType.Text)
                         {
                             errorNodeParentNode.InsertBefore(childNode, errorNodeNextSibling);
                         }
@@ -576,6 +582,11 @@ namespace WebClip.NoteConverter
                     {
                         Uri baseUri = new Uri(attr.BaseURI);
                         Uri srcUri = new Uri(baseUri, attr.Value);
+                        // As with images, only a frame saved inside the clip's folder is read.
+                        if (!srcUri.IsFile || !IsInsideBaseDirectory(srcUri.LocalPath))
+                        {
+                            break;
+                        }
 
                         MyDebug.WriteLine("Load frame document. ({0})", srcUri.ToString());
 
@@ -666,7 +677,7 @@ namespace WebClip.NoteConverter
                         lastNode = tableNode;
                     }
 
-                    XmlNode node2 = lastNode.AppendChild(eachTrNode);
+                    XmlNode node2 = tableNode.AppendChild(eachTrNode);
 
                     ConvertBodyNode(FrameSetNode, ref node2);
 
