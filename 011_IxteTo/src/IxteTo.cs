@@ -133,7 +133,10 @@ namespace IxteTo
                 }
             }
             HtmlXmlConverter HXconv = new HtmlXmlConverter(htmldoc2);
-            HXconv.Convert(htmldoc2.body, dicFramesMap, ContentsFolderPath,ref FilePath);
+            if (!HXconv.Convert(htmldoc2.body, dicFramesMap, ContentsFolderPath,ref FilePath))
+            {
+                throw new Exception("Cannot convert the page");
+            }
             // Writes a copy of the page as the browser holds it, beside the converted file.
             SaveOrgHtmlDoc(htmldoc2, FilePath);
         }
@@ -235,7 +238,10 @@ namespace IxteTo
                 }
                 HtmlXmlConverter HXconv = new HtmlXmlConverter((IHTMLDocument2)imgelement.document);
                 Dictionary<string, string> dicFramesMap = new Dictionary<string, string>();
-                HXconv.Convert(saveElement, dicFramesMap, ContentsFolderPath,ref FilePath);
+                if (!HXconv.Convert(saveElement, dicFramesMap, ContentsFolderPath,ref FilePath))
+                {
+                    throw new Exception("Cannot convert the page");
+                }
             }
             catch (Exception ex)
             {
@@ -262,7 +268,10 @@ namespace IxteTo
                 fragmentBody.innerHTML = txtRange.htmlText;
                 HtmlXmlConverter HXconv = new HtmlXmlConverter(doc);
                 Dictionary<string, string> dicFramesMap = new Dictionary<string, string>();
-                HXconv.Convert(fragmentBody, dicFramesMap, ContentsFolderPath,ref FilePath);
+                if (!HXconv.Convert(fragmentBody, dicFramesMap, ContentsFolderPath,ref FilePath))
+                {
+                    throw new Exception("Cannot convert the page");
+                }
             }
             catch (Exception ex)
             {
@@ -376,7 +385,8 @@ namespace IxteTo
             _Xmldoc.Save(FilePath);
         }
         /// <summary>
-        /// Returns false instead of throwing; callers in this file ignore the return value.
+        /// Returns false instead of throwing; callers in this file throw then, so that nothing
+        /// unwritten is handed on.
         /// </summary>
         public bool Convert(mshtml.IHTMLElement srcElement, Dictionary<string, string> FrameMap, string ContentsSaveFolder, ref string FilePath)
         {

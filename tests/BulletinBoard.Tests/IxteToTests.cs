@@ -116,4 +116,13 @@ public class IxteToTests : IDisposable
         Assert.Equal(Path.Combine(_dir, "clip.files", "small.png"), body.SelectSingleNode("A/IMG/@src").Value);
         Assert.Null(body.SelectSingleNode("P"));
     }
+
+    [Fact]
+    public void ClipPageThatCannotBeWrittenFailsAndStartsNothing()
+    {
+        // A folder stands where clip.html would be written.
+        Directory.CreateDirectory(Path.Combine(_dir, "clip.html"));
+
+        Assert.False(_ixteTo.ClipPage(Page(), _dir));
+    }
 }
