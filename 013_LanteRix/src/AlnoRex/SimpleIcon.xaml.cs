@@ -69,8 +69,7 @@ namespace AlnoRex
 				}
 			}
 
-			// Only ImageFile1 tolerates a null path; ImageFile2 always goes through Path.Combine
-			// with the given path.
+			// A null path leaves the image file names as they are written.
 			x = (XmlElement)xmlelement.SelectSingleNode("ImageFile1");
 			if(x != null && x.InnerText != ""){
 				if(path!=null){
@@ -81,7 +80,11 @@ namespace AlnoRex
 			}
 			x = (XmlElement)xmlelement.SelectSingleNode("ImageFile2");
 			if(x != null && x.InnerText != ""){
-				imagefile2 =System.IO.Path.Combine(path,x.InnerText);
+				if(path!=null){
+				    imagefile2 =System.IO.Path.Combine(path,x.InnerText);
+				}else{
+				    imagefile2 = x.InnerText;
+				}
 			}
 			XmlElement tt = (XmlElement)xmlelement.SelectSingleNode("ToolTip");
 			if(tt != null && tt.InnerText != ""){
