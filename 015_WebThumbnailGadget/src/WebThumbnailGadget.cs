@@ -464,6 +464,7 @@ namespace WebThumbnailGadget
         {
             
             MyDebug.Enter();
+            isRetryAfterCancel = false;
 
             try
             {
@@ -484,6 +485,7 @@ namespace WebThumbnailGadget
                     {
                         BackgroundWorker cancel_worker = new BackgroundWorker();
                         cancel_worker.DoWork += new DoWorkEventHandler(CancelServerThread);
+                        cancel_worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(CancelServerComplete);
                         cancel_worker.RunWorkerAsync(this.serv);
                     }
                     catch (Exception ex)
@@ -528,6 +530,25 @@ namespace WebThumbnailGadget
             catch (RemotingException ex)
             {
                 MyDebug.WriteLine(ex);
+            }
+            catch ( Exception ex )
+            {
+                MyDebug.WriteLine(ex);
+            }
+
+            try
+            {
+                // Each connection registers its own channel and receiver.
+                if (recv != null)
+                {
+                    RemotingServices.Disconnect(recv);
+                    recv = null;
+                }
+                if (clientchannel != null)
+                {
+                    ChannelServices.UnregisterChannel(clientchannel);
+                    clientchannel = null;
+                }
             }
             catch ( Exception ex )
             {
@@ -590,6 +611,18 @@ namespace WebThumbnailGadget
                 isRetry = true ;
 
                 SetThumbnailMode(true);
+                isRetryAfterCancel = true;
+            }
+        }
+
+        private bool isRetryAfterCancel = false;
+        private void CancelServerComplete(object sender, RunWorkerCompletedEventArgs e)
+        {
+            // The retry connects only once the cancelled connection has let go of the worker,
+            // the service and the semaphore.
+            if (isRetryAfterCancel)
+            {
+                isRetryAfterCancel = false;
                 Reload();
             }
         }
@@ -1195,7 +1228,7 @@ namespace WebThumbnailGadget
 
         public string ContentEnnote()
         {
-            return String.Format("<en-note><a href=\"{0}\">{0}</a></en-note>", this._url);
+            return String.Format("<en-note><a href=\"{0}\">{0}</a></en-note>", System.Security.SecurityElement.Escape(this._url));
         }
 
         public bool HasContent()
