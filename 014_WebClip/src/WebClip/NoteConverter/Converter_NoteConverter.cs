@@ -671,12 +671,6 @@ namespace WebClip.NoteConverter
 
                 XmlNode eachTrNode = _ContentDataDocumnet.CreateElement(EN_TR_TAG);
                 {
-                    XmlNode lastNode  = tableNode.LastChild;
-                    
-                    if (lastNode == null) {
-                        lastNode = tableNode;
-                    }
-
                     XmlNode node2 = tableNode.AppendChild(eachTrNode);
 
                     ConvertBodyNode(FrameSetNode, ref node2);
